@@ -1,0 +1,47 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Button that reports the index it was given through setDelegate to a shared handler, so one
+/// handler can serve a whole row of buttons.
+/// </summary>
+public class CharacterBtn : MonoBehaviour
+{
+	public Image backImg, borderImg;
+	public Text text;		
+	public RectTransform rt;
+    public Button btn;
+
+	CharacterBtnDel del;
+	int num;
+
+	public void setDelegate(CharacterBtnDel _del, int _num)
+	{
+		del = _del;
+		num = _num;
+	}
+
+	public void click()
+	{
+		if (del != null)
+		{
+			del(num);
+		}
+	}
+
+    public void lockBtn()
+    {
+        btn.interactable = false;
+    }
+
+    public void setBackImgColor(Color c)
+    {
+        backImg.color = c;
+    }
+
+    public void setTextColor(Color c)
+    {
+        text.color = c;
+    }
+
+}
