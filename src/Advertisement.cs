@@ -2,6 +2,12 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 
+public enum AdvType
+{
+	main,
+	search
+}
+
 //-----------------------------------------------
 public class Advertisement : MonoBehaviour
 {

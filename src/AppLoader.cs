@@ -4,6 +4,8 @@ using UnityEngine;
 
 using MiniJSON;
 
+public delegate void checkVersionDel(bool isRight);
+
 public class AppLoader : MonoBehaviour
 {
     public Splash splash = null;

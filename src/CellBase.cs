@@ -1,6 +1,27 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void BtnClickDelegate();
+
+public enum CellType
+{
+    AdvListCellType,
+    CommentListCellType,
+    DrugListCellType,
+    FavoriteListCellType,
+    FormCostCellType,
+    HistoryCellType,
+    ListDropDownCellType,
+    MailBoxCellType,
+    NothingFoundCellType,
+    ProfileCellType,
+    ReminderCellType,
+    ReviewListCellType,
+    SearchListCellType,
+    SearchVarBtnCellType,
+    StorageListCellType
+}
+
 /// <summary>
 /// Base for list cells: holds the cell type and sort index, and forwards click, touch-down and
 /// touch-up to optional delegates.

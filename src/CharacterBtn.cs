@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void CharacterBtnDel(int index);
+
 /// <summary>
 /// Button that reports the index it was given through setDelegate to a shared handler, so one
 /// handler can serve a whole row of buttons.

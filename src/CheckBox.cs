@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void CheckBoxEventDelegate(CheckBox checkBox);
+
 /// <summary>
 /// Toggle switch. The knob moves to x = ±21.6 and the color and on/off labels follow the state.
 /// </summary>

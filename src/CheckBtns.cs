@@ -2,6 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 
+public delegate void BtnNumberClickDelegate(int number);
+
 /// <summary>
 /// Segmented buttons: one is highlighted in blue, and each slot maps to an element id.
 /// </summary>

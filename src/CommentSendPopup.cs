@@ -9,6 +9,8 @@ using Mopsicus.Plugins.MobileInput;
 
 using Belbetra;
 
+public delegate void CommentSendPopupDel(string sender, string text);
+
 /// <summary>
 /// Comment entry popup with a blinking placeholder cursor for an empty field.
 /// </summary>

@@ -1,6 +1,9 @@
 using UnityEngine;
 using System.Collections;
 
+public delegate void SetResultDel(object result);
+public delegate void TimeOutDel();
+
 public class CoroutineWithData
 { 
 	private SetResultDel resultDel;

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Belbetra;
 using UnityEngine;
 
+public delegate float PredicatDelegate(DrugFormCellData data);
+
 /// <summary>
 /// Row model for one drug in a given form. Holds what the list needs to size, sort and draw the
 /// row, plus the other-maker forms shown when the row is expanded.

@@ -3,6 +3,17 @@ using Belbetra;
 using UnityEngine;
 using UnityEngine.UI;
 
+public enum DrugListCellViewType
+{
+	DrugListCellViewTypeDopInfo,
+	DrugListCellViewTypeAnalogs,
+	DrugListCellViewTypeAnalogsForSubs,
+	DrugListCellViewTypeAnalogsForSympt,
+	DrugListCellViewTypeCategories,
+	DrugListCellViewTypeSubstances,
+	DrugListCellViewTypeSymptoms
+}
+
 /// <summary>
 /// One visual row in the drug list. setDrug must run before setForTitle, because setForTitle reads
 /// data.viewType.

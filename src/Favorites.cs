@@ -4,6 +4,13 @@ using Belbetra;
 using UnityEngine;
 using UnityEngine.UI;
 
+public enum SortType
+{
+	CategoryAlphabet,
+	SymptomeAlphabet,
+	ExpiredDate
+}
+
 /// <summary>
 /// Window showing two lists in one scroll: the home medicine cabinet (searchable, filterable,
 /// sortable) and the favourites list; the top buttons switch between them.

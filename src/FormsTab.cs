@@ -4,6 +4,17 @@ using Belbetra;
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void ShowMainCellWithManufacturerDel(Belbetra.ManufacturerLinkFullData data);
+
+public enum SortingType
+{
+	None,
+	AlphabetMax,
+	AlphabetMin,
+	CostMax,
+	CostMin
+}
+
 /// <summary>
 /// Drug forms tab listed by maker, recycling a small set of cells: only enough for the visible
 /// viewport are created, and scrolling moves them to other data rows.

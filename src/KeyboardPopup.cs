@@ -3,6 +3,22 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void KeyboardBtnDel(string text);
+
+public enum KeyboardType
+{
+	KeyboardTypeNumbers,
+	KeyboardTypeAlphabetRU,
+	KeyboardTypeDate,
+	KeyboardTypeAlphabetEN
+}
+
+public enum CharBtnType
+{
+	Normal,
+	RedBtn
+}
+
 class CharBtnInfo {
 	public CharBtnType type;
 	public string str;

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using Gamelogic.Extensions;
-using Gamelogic.Extensions.Algorithms;
 using Belbetra;
 using Mopsicus.Plugins.MobileInput;
 

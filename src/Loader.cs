@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Gamelogic.Extensions;
 
 public class Loader : Window {
 	private static CoroutineWithData cor = null;

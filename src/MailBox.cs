@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using assetloader.app;
 using UnityEngine.UI;
-using Helpers;
 using Belbetra;
 using System;
 

@@ -2,6 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 
+public delegate void PhotoDelegate(Color[] pixels, int w, int h);
+public delegate void QPhotoWinCreateDel(PhotoWin w);
+
 public class PhotoWin : Window
 {
     public Text info;

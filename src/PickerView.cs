@@ -2,6 +2,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
 
+public delegate void PickerViewItemChanged(int itemId);
+
 public class PickerView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler
 {
 

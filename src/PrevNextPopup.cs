@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void ResultDel(int next, string result);
+
 public class PrevNextPopup : Popup {
 
 	public Text title;

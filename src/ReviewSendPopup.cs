@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using UniRx;
+
+public delegate void ReviewSendPopupDel(int stars, string sender, string text);
 
 /// <summary>
 /// Popup for writing or editing the user's own review of one drug: a 1-5 style star grade plus

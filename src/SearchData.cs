@@ -6,6 +6,18 @@ using UnityEngine.UI;
 
 using SQLite4Unity3d;
 
+public enum HystorySearchType
+{
+    ByDrug,
+    BySubstance,
+    BySymptome,
+    ByCategory,
+    ByAnalog,
+    AnalogBySubstance,
+    AnalogBySymptome,
+    FullSearch
+}
+
 /// <summary>
 /// One history entry; the search terms are stored joined by "|" in textsStr, since the table keeps
 /// only that string.

@@ -41,7 +41,7 @@ public class SearchPage : SearchBase {
         titleBar.setSubmitSearch((string newText) => {
             // On submit the search runs only when exactly one variant matches; otherwise nothing
             // happens and the typed text stays.
-            List<Belbetra.ItemInfo> data = Belbetra.SpellCheckerOnlyTree.instance.GetVariants(newText, Belbetra.ItemType.ItemTypeFullSearch, 0.5f);
+            List<Belbetra.ItemInfo> data = SpellCheckerOnlyTree.instance.GetVariants(newText, Belbetra.ItemType.ItemTypeFullSearch, 0.5f);
             if (data.Count == 1){
                 SearchProcess(data [0], "full_search", newText);
                 titleBar.clearSearches();
@@ -78,7 +78,7 @@ public class SearchPage : SearchBase {
                         
                         // The scan is saved to the active profile's history as a search by drug
                         // name.
-                        Saves.addSearchForActiveProfile(new SearchData(HystorySearchType.ByDrug, drugInfoWin.getDrugData().Name, drugInfoWin.getDrugData().categoryName ));
+                        Saves.addSearchForActiveProfile(new SearchData(HystorySearchType.ByDrug, drugInfoWin.getDrugData().Name, drugInfoWin.getDrugData().categoryName, 1));
                     } else {
                         string eventName = "barcode_not_found";
                         Dictionary<string, object> noteParameters = new Dictionary<string, object>();

@@ -7,6 +7,16 @@ using UnityEngine.UI;
 
 using MiniJSON;
 
+public delegate void EventDelegateBool(bool result);
+public delegate void EventDelegateComments(List<CommentData> comments);
+public delegate void EventDelegateData(Dictionary<string, object> data);
+public delegate void EventDelegateDataBool(Dictionary<string, object> data, bool result);
+public delegate void EventDelegateFileData(byte[] data);
+public delegate void EventDelegateFloat(float value);
+public delegate void EventDelegateNumber(int number);
+public delegate void EventDelegateReview(ReviewData review);
+public delegate void EventDelegateReviews(List<ReviewData> reviews);
+
 public class ServerConnector : MonoBehaviour
 {
     public static ServerConnector instance = null;
@@ -127,7 +137,7 @@ public class ServerConnector : MonoBehaviour
         {
             ServerRequest _serverRequest = sr;
 
-            GetResponseData getResponseData = delegate (long responceCode, string dataStr)
+            WebLoader.GetResponseData getResponseData = delegate (long responceCode, string dataStr)
             {
                 Dictionary<string, object> prevResponse = null;
                 try
@@ -408,7 +418,7 @@ public class ServerConnector : MonoBehaviour
 
         string sex = pr.gender == 1 ? "male" : "female";
 
-        string age = pr.age;
+        int age = pr.age;
 
         string city = pr.regionData.RegionName;
 

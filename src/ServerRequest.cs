@@ -1,6 +1,14 @@
 using System.Collections.Generic;
 using UnityEngine;
 
+public enum RequestMethod
+{
+    Get,
+    Post,
+    Put,
+    Delete
+}
+
 public class ServerRequest
 {
     public Dictionary<string, object> data;

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using UnityEngine.Purchasing;
 using UnityEngine;
 
+public delegate void purchaseErrorDelegate();
+public delegate void restoreEndDelegate();
+public delegate void ValidationResponseDel(Dictionary<string, object> storeResponse, string responce);
+
 
 public class Store : MonoBehaviour, IStoreListener
 {

@@ -1,6 +1,8 @@
 using UnityEngine;
 using UnityEngine.UI;
 
+public delegate void TimePickerPopupDelegate(int hour, int minutes);
+
 public class TimePickerPopup : Popup
 {
     public Text title;

@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-public delegate void BtnVoidCal();
+public delegate void BtnCalback();
 
 public class TwoBtnPopUp : Popup {
 

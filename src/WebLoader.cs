@@ -6,6 +6,11 @@ using System.Text;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 
+public delegate void ProgressDel(float progress);
+public delegate void SaveFile(byte[] data);
+public delegate void SaveNewConfigText(string text);
+public delegate void ServerResponseDel(string responce);
+
 public class WebLoader : MonoBehaviour
 {
     private const string cryptKey = "CRYPT_KEY_PLACEHOLDER";

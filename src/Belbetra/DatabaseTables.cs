@@ -77,6 +77,12 @@ namespace Belbetra
 	[SQLite4Unity3d.Table("Symptoms")]
 	public class Symptom
 	{
+		public enum Type
+		{
+			CRITICAL = 3,
+			DEADLY = 4
+		}
+
 		public Symptom()
 		{
 		}

@@ -4,6 +4,14 @@ using System.Collections.Generic;
 
 namespace Belbetra
 {
+	public enum ItemType
+	{
+		ItemTypeDrug,
+		ItemTypeSubstance,
+		ItemTypeSymptome,
+		ItemTypeCategory,
+		ItemTypeFullSearch
+	}
 
 	// for search by manufacturres
 	public class ManufacturerSearchData 
