@@ -118,7 +118,7 @@ public static class Player
 
 	/// <summary>
 	/// The array lengths and lists the prefabs hold: five stars, three sort choices, four form rows,
-	/// three segment buttons, thirty day buttons, ages to 100, a full-screen window container.
+	/// three segment buttons, thirty day buttons, ages to 100, a full-screen window container and scroll views.
 	/// </summary>
 	static void setup(Component c) {
 		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
@@ -126,6 +126,8 @@ public static class Player
 				f.SetValue(c, new Image[5]);
 			else if (f.FieldType == typeof(CheckBtns))
 				fillList((CheckBtns)f.GetValue(c), 3);
+			else if (f.GetValue(c) is ScrollRect sr)
+				sr.viewport.sizeDelta = new Vector2(1080, 1920);
 		}
 		if (c is ProfileEdit pe)
 			pe.ageSlider.maxValue = 100;
@@ -150,6 +152,7 @@ public static class Player
 		if (cb == null)
 			return;
 		cb.button = children<Button>(cb, n);
+		cb.button.ForEach(b => b.image = b.gameObject.AddComponent<Image>());
 		cb.btnLabels = children<Text>(cb, n);
 	}
 

@@ -153,15 +153,21 @@ public class Favorites : Window
             foreach (var item in items)
             {
                 // An item is dropped when any excluded group matches it: unchosen dietary
-                // supplements, unchosen homeopathy, or a form whose flag is false.
+                // supplements, unchosen homeopathy, unchosen prescription-only drugs (in the item's
+                // form), or a form whose flag is false.
                 bool add = false;
 
-                if (!currentState.dietarySupplementChoisen && item.drugFullData.DietarySupplement)
+                if (!currentState.dietarySupplementChoisen && item.drugFullData != null && item.drugFullData.DietarySupplement)
                 {
                     add = true;
                 }
 
-                if (!currentState.homeopathyChoisen && item.drugFullData.Homeopathy)
+                if (!currentState.homeopathyChoisen && item.drugFullData != null && item.drugFullData.Homeopathy)
+                {
+                    add = true;
+                }
+
+                if (!currentState.onlyForRecipeChoisen && item.drugFullData != null && item.drugFullData.ManufacturerNames.Exists(m => m.OnlyForRecipe && m.FormName == item.form))
                 {
                     add = true;
                 }
@@ -304,7 +310,7 @@ public class Favorites : Window
                 return p1.searchWeight.CompareTo(p2.searchWeight);
             }
 
-            return p1.drugFullData.categoryName.CompareTo(p2.drugFullData.categoryName);
+            return (p1.drugFullData == null ? "" : p1.drugFullData.categoryName).CompareTo(p2.drugFullData == null ? "" : p2.drugFullData.categoryName);
         });
     }
 
@@ -317,7 +323,7 @@ public class Favorites : Window
                 return p1.searchWeight.CompareTo(p2.searchWeight);
             }
 
-            return p1.drugFullData.baseSymptomName.CompareTo(p2.drugFullData.baseSymptomName);
+            return (p1.drugFullData == null ? "" : p1.drugFullData.baseSymptomName).CompareTo(p2.drugFullData == null ? "" : p2.drugFullData.baseSymptomName);
         });
     }
 

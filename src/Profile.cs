@@ -166,8 +166,11 @@ public class Profile
 		}
 
 		historyOfSearches.Add(sd);
+		sd.profileId = id;
+		Saves.instance.conn.Insert(sd);
 		// The history keeps the five newest searches by dropping the oldest first.
 		if(historyOfSearches.Count > 5) {
+			Saves.instance.conn.Execute("DELETE FROM SearchDatas WHERE id=?", historyOfSearches[0].id);
 			historyOfSearches.RemoveAt(0);
 		}
 		Saves.saveProfile(this, true);

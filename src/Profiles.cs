@@ -67,10 +67,8 @@ public class Profiles : Window {
 
         Loader.Push();
         ServerConnector.updateUser((b) => {
+            Loader.Pull();
             if(b) {
-                // The loader is hidden only on success; the failure branch leaves it up under the
-                // warning.
-                Loader.Pull();
                 LoadSavePopup.push();
             } else {
                 WarningPopup.push().setText(Localization.localize("str_internet_or_server_error"), true);

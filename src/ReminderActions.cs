@@ -81,9 +81,11 @@ public class ReminderActions : Popup {
         map.Add("manage_type", "copy");
         Analitycs.sendEvent(name, map);
 
-        // Copy saves the same reminder object through addReminder; the window below is refreshed
-        // to show the result.
-        Saves.addReminder(reminder);
+        // The copy is the saved reminder under a new id, with its drugs and notifications; the
+        // original keeps its id. The window below is refreshed to show the result.
+        Reminder copy = Saves.getReminders().Find(r => r.id == reminder.id);
+        copy.id = 0;
+        Saves.addOrUpdateReminder(copy);
         backClicked();
         WinManager.instance.getTopWindowGO().GetComponent<Window>().active();
     }

@@ -1173,18 +1173,22 @@ public class Saves
     {
         if (!isInFavorite(drugId))
         {
-            instance.conn.Insert(new FavoriteData(drugId));
+            FavoriteData fd = new FavoriteData(drugId);
+            instance.conn.Insert(fd);
+            fd.serverUpdate();
             UserExpiriensNotifScheduler.instance.addFavoriteEvent(drugId);
         }
     }
 
     public static void removeFromFavorite(int drugId)
     {
+        List<FavoriteData> fds = instance.conn.Query<FavoriteData>("SELECT * FROM FavoriteTable WHERE drugId=?", drugId);
         instance.conn.Execute("DELETE FROM FavoriteTable WHERE drugId=?", drugId);
 
-        // The local row is removed first. The server delete runs without waiting and its result is
-        // ignored.
-        ServerConnector.deleteDrugFromFavorites(drugId, (b) => { });
+        // The local row is removed first. The server record, when there is one, is deleted without
+        // waiting and its result is ignored.
+        if (fds.Count > 0 && fds[0].serverId > 0)
+            ServerConnector.deleteDrugFromFavorites(fds[0].serverId, (b) => { });
     }
 
     public static bool isInFavorite(int drugId)

@@ -133,6 +133,11 @@ public class ServerConnector : MonoBehaviour
             si.serverUpdate();
         }
 
+        foreach (FavoriteData fd in Saves.getFavorits())
+        {
+            fd.serverUpdate();
+        }
+
         foreach(ServerRequest sr in serverRequests)
         {
             ServerRequest _serverRequest = sr;

@@ -85,6 +85,7 @@ public class StorageSearchController
 			}	
 
 			// Category names also feed the table, so searching a category finds its stored drugs.
+			if(wr.drugFullData != null)
 			for(var n = 0; n < wr.drugFullData.categoryName.Length - 2; n++)
 			{
 				var g = wr.drugFullData.categoryName[n].ToString() + wr.drugFullData.categoryName[n+1] + wr.drugFullData.categoryName[n+2];
