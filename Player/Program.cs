@@ -231,7 +231,7 @@ public static class Player
 		if (p.Length > 1)
 			return all[int.Parse(p[1])];
 		GameObject top = WinManager.instance.getTopWindowGO();
-		return all.LastOrDefault(c => top != null && under(c.transform, top.transform)) ?? all.First();
+		return all.FirstOrDefault(c => top != null && under(c.transform, top.transform)) ?? all.First();
 	}
 
 	static bool under(Transform t, Transform parent) {
