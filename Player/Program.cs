@@ -118,7 +118,8 @@ public static class Player
 
 	/// <summary>
 	/// The array lengths and lists the prefabs hold: five stars, three sort choices, four form rows,
-	/// three segment buttons, thirty day buttons, ages to 100, a full-screen window container and scroll views.
+	/// three segment buttons, thirty day buttons, ages to 100, a full-screen window container and scroll views,
+	/// the ten rows of the storage item editor (the receipt row last).
 	/// </summary>
 	static void setup(Component c) {
 		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
@@ -146,6 +147,16 @@ public static class Player
 			rlp.btnLabels = children<Text>(c, 30);
 			rlp.btnImages = children<Image>(c, 30);
 		}
+		if (c is StorageItemWin siw)
+			siw.elements = new[] { "Form", "Dosage", "Package", "Manufacturer", "Substance", "Cost", "Recidue", "PurchaseDate", "ShelfLife", "Reciept" }.Select(n => {
+				GameObject go = new GameObject("StorageElem" + n);
+				go.transform.SetParent(c.transform, false);
+				StorageElement e = (StorageElement)go.AddComponent(type("StorageElem" + n));
+				List<Text> t = children<Text>(e, 2);
+				e.title = t[0];
+				e.value = t[1];
+				return e;
+			}).ToList();
 	}
 
 	static void fillList(CheckBtns cb, int n) {
@@ -245,7 +256,16 @@ public static class Player
 		int dot = spec.LastIndexOf('.');
 		Component c = find(spec.Substring(0, dot));
 		MethodInfo m = c.GetType().GetMethods().First(mi => mi.Name == spec.Substring(dot + 1) && mi.GetParameters().Length == args.Length);
-		m.Invoke(c, m.GetParameters().Select((pi, i) => Convert.ChangeType(args[i], pi.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+		m.Invoke(c, m.GetParameters().Select((pi, i) => pi.ParameterType == typeof(Vector2) ? vector(args[i])
+			: Convert.ChangeType(args[i], pi.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
+	}
+
+	/// <summary>
+	/// A scroll position or drag point written "x,y".
+	/// </summary>
+	static Vector2 vector(string arg) {
+		float[] xy = arg.Split(',').Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+		return new Vector2(xy[0], xy[1]);
 	}
 
 	static void type(string spec, string text) {
