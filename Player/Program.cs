@@ -129,9 +129,13 @@ public static class Player
 				fillList((CheckBtns)f.GetValue(c), 3);
 			else if (f.GetValue(c) is ScrollRect sr)
 				sr.viewport.sizeDelta = new Vector2(1080, 1920);
+			else if (f.GetValue(c) is ReviewTab || f.GetValue(c) is FormsTab)
+				setup((Component)f.GetValue(c));
 		}
 		if (c is ProfileEdit pe)
 			pe.ageSlider.maxValue = 100;
+		if (c is Window)
+			((Image)typeof(Window).GetField("image", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)).rectTransform.sizeDelta = new Vector2(1080, 1920);
 		if (c is WinManager wm) {
 			wm.winContainer.anchorMin = new Vector2(0, 0);
 			wm.winContainer.anchorMax = new Vector2(1, 1);

@@ -202,8 +202,9 @@ public class DrugInfoWin : Window {
 
 	public override void willDisappear() {
 		// The drug's cached sprite is released when the window goes away. The key must match the
-		// one used by createDrugImgSprite.
-		WinManager.instance.removeSprite("drugIcon_" + drugData.DrugId);
+		// one used by createDrugImgSprite. A card pulled for an unknown drug has none.
+		if (drugData != null)
+			WinManager.instance.removeSprite("drugIcon_" + drugData.DrugId);
 	}
 
 	public override void disactive() {

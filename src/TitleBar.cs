@@ -360,7 +360,7 @@ public class TitleBar : MonoBehaviour {
 
 		// animTimeDelta starts at 1, which is above animTime (0.2), so nothing animates until
 		// searchAnim resets it to 0.
-		if (animTimeDelta <= animTime) {
+		if (animTimeDelta < animTime) {
 			animTimeDelta += Time.deltaTime;
 
 			// t = 0 is the active pose and t = 1 is the idle pose. When opening, t runs from 1 to

@@ -33,3 +33,10 @@ INSERT INTO ManufacturerLinks VALUES
 	(4, 3, 2, 1, 2, 1, '4600000000042', 1, 'ЛС-4', 30, 0, 0, 0, 1, 0, 0, 0, 0, '', 1, 4),
 	(5, 4, 3, 1, 2, 2, '4600000000059', 1, 'ЛС-5', 90, 0, 0, 0, 1, 0, 0, 0, 0, '', 0, 5),
 	(6, 5, 2, 1, 1, 1, '4600000000066', 1, 'ЛС-6', 200, 0, 1, 0, 0, 18, 0, 1, 0, '', 0, 6);
+-- A child category (tree browsing) and a vital drug over 500 with a photo and a store link.
+INSERT INTO Categories VALUES (4, 'Снотворные', 'снотворные', '', 0);
+INSERT INTO CategoryClosureTable VALUES (4, 3, 4);
+INSERT INTO CategoryLinks VALUES (7, 4, 5);
+INSERT INTO Drugs VALUES (6, 'Аспирин', 'аспирин,aspirin', 'Аспирин разжижает кровь.', 0, 600, 1, 0, 0, 0);
+INSERT INTO ManufacturerLinks VALUES
+	(7, 6, 3, 1, 2, 1, '4600000000073', 1, 'ЛС-7', 600, 0, 0, 0, 1, 0, 0, 0, 0, 'https://shop.example/aspirin', 1, 7);

@@ -21,8 +21,16 @@ namespace UnityEngine {
 		static readonly List<Task> requests = new List<Task>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
 		internal static double time;
+		static bool inFrame;
+		static readonly List<Coroutine> inputEnds = new List<Coroutine>();
 
 		public static void Frame() {
+			// Input (a tap) comes between frames here but within a frame in Unity, whose end comes before the next frame.
+			Coroutine[] ends = inputEnds.ToArray();
+			inputEnds.Clear();
+			inFrame = true;
+			foreach (Coroutine co in ends)
+				if (!co.done && co.wait == Coroutine.Wait.EndOfFrame) Step(co);
 			Time.frameCount++;
 			time += frameTime;
 			Time.deltaTime = frameTime;
@@ -59,6 +67,7 @@ namespace UnityEngine {
 			}
 			components.RemoveAll(c => c.m_Destroyed);
 			coroutines.RemoveAll(co => co.done);
+			inFrame = false;
 		}
 
 		public static void Frames(int n) { for (int i = 0; i < n; i++) Frame(); }
@@ -209,7 +218,7 @@ namespace UnityEngine {
 			switch (cur) {
 				case WaitForSeconds s: co.wait = Coroutine.Wait.Seconds; co.resumeTime = time + s.m_Seconds; break;
 				case WaitForSecondsRealtime s: co.wait = Coroutine.Wait.Seconds; co.resumeTime = time + s.m_Seconds; break;
-				case WaitForEndOfFrame _: co.wait = Coroutine.Wait.EndOfFrame; break;
+				case WaitForEndOfFrame _: co.wait = Coroutine.Wait.EndOfFrame; if (!inFrame) inputEnds.Add(co); break;
 				case IAsyncDone _: co.wait = Coroutine.Wait.Async; co.waitObj = cur; break;
 				case Coroutine child when !child.done: co.wait = Coroutine.Wait.Child; child.waiter = co; break;
 			}
