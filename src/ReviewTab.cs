@@ -439,6 +439,8 @@ public class ReviewTab : MonoBehaviour
                 {
                     itsLastPage = true;
                 }
+                // The user's own review is already shown first.
+                comments.RemoveAll(r => r.user_id == Saves.userId);
                 addReviews(comments);
                 Loader.Pull();
             });
