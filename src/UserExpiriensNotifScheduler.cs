@@ -143,6 +143,8 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
             for (int i = 0; i < pi.repeats; i++) {
                 dayAdd += 7;
                 upe.show_time = Utils.localTime().Date.AddDays(dayAdd).AddMinutes(pi.time_minutes);
+                // Each repeat is a tip of its own.
+                upe.id = 0;
                 Saves.addOrUpdateUserExpNotifys (upe);
             }
         }
@@ -162,8 +164,10 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                 upe.show_time = si.expirationTime.Date.AddDays (-30).AddMinutes (pi.time_minutes);
                 Saves.addOrUpdateUserExpNotifys (upe);
                 upe.show_time = si.expirationTime.Date.AddDays(-14).AddMinutes(pi.time_minutes);
+                upe.id = 0;
                 Saves.addOrUpdateUserExpNotifys(upe);
                 upe.show_time = si.expirationTime.Date.AddDays(-7).AddMinutes(pi.time_minutes);
+                upe.id = 0;
                 Saves.addOrUpdateUserExpNotifys(upe);
             }
         }
