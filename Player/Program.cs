@@ -19,8 +19,16 @@ public static class Player
 		Boot(args.Length > 0 ? args[0] : "data");
 		string line;
 		while (!Host.quitRequested && (line = Console.ReadLine()) != null) {
-			if (line.Trim().Length > 0)
-				Console.Write(Run(line));
+			if (line.Trim().Length > 0) {
+				// As on the phone, a fault in a handler is logged and the app goes on.
+				try {
+					Console.Write(Run(line));
+				} catch (TargetInvocationException e) {
+					Debug.LogException(e.InnerException);
+				} catch (Exception e) {
+					Debug.LogException(e);
+				}
+			}
 		}
 		if (!Host.quitRequested)
 			Run("quit");
@@ -113,13 +121,13 @@ public static class Player
 	}
 
 	static Type type(string name) {
-		return app.GetType(name) ?? typeof(QRCodeDecodeController).Assembly.GetType(name);
+		return app.GetType(name) ?? typeof(QRCodeDecodeController).Assembly.GetType(name) ?? typeof(Slider).Assembly.GetType("UnityEngine.UI." + name);
 	}
 
 	/// <summary>
 	/// The array lengths and lists the prefabs hold: five stars, three sort choices, four form rows,
 	/// three segment buttons, thirty day buttons, ages to 100, a full-screen window container and scroll views,
-	/// the ten rows of the storage item editor (the receipt row last).
+	/// the ten rows of the storage item editor (the receipt row last), the native input of three popups.
 	/// </summary>
 	static void setup(Component c) {
 		foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public)) {
@@ -134,6 +142,8 @@ public static class Player
 		}
 		if (c is ProfileEdit pe)
 			pe.ageSlider.maxValue = 100;
+		if (c is ReviewSendPopup || c is CommentSendPopup || c is LoadSavePopup)
+			((InputField)c.GetType().GetField("inputField").GetValue(c)).gameObject.AddComponent<Mopsicus.Plugins.MobileInput.MobileInput>();
 		if (c is Window)
 			((Image)typeof(Window).GetField("image", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c)).rectTransform.sizeDelta = new Vector2(1080, 1920);
 		if (c is WinManager wm) {

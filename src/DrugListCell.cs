@@ -194,7 +194,7 @@ public class DrugListCell : CellBase
 		                // Snippet end is the first space at least five characters after the match.
 		                // If there is no space, it is clamped up to at least the match end. For
 		                // example, a word ending at 20 looks for a space from 25 onward.
-		                int s2 = Mathf.Clamp(data.searchInfo.Info.IndexOf(" ", (idx + s.Length) + 5), (idx + s.Length), data.searchInfo.Info.Length);
+		                int s2 = Mathf.Clamp(data.searchInfo.Info.IndexOf(" ", Mathf.Clamp((idx + s.Length) + 5, 0, data.searchInfo.Info.Length)), (idx + s.Length), data.searchInfo.Info.Length);
 		                if (s1 >= 0 && s2 > s1)
 		                {
 			                highlightData.Add(new KeyValuePair<int, int>(s1, s2));

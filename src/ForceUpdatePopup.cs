@@ -29,4 +29,8 @@ public class ForceUpdatePopup : Popup
         Debug.Log("ForceUpdatePopup::clicked");
         Application.OpenURL("market://details?id=com.ixsavik.belbetra");
     }
+
+    public override void esqapeClicked()
+    {
+    }
 }

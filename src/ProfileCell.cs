@@ -27,6 +27,8 @@ public class ProfileCell : CellBase
         profile = _profile;
         profile.loadSearches();
         profilesWin = _profilesWin;
+        if (isHistoryShows)
+            hideShowClicked();
         historyLabel.text = Localization.localize("str_profile_search_history");
         deleteLabel.text = Localization.localize("str_profile_delete");
         editLabel.text = Localization.localize("str_profile_edit");

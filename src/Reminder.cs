@@ -122,6 +122,7 @@ public class Reminder
     public void clearDrugs()
     {
         names.Clear();
+        ids.Clear();
     }
 
     public void addDrug(string name)

@@ -1089,8 +1089,12 @@ public class Saves
 
     public static void removeStorageItem(int id)
     {
+        List<StorageItem> sis = instance.conn.Query<StorageItem>("SELECT * FROM StorageItems WHERE id=?", id);
         instance.conn.Execute("DELETE FROM StorageItems WHERE id=?", id);
-        
+        removeUserExpNotifyForItemId(id);
+        StorageSearchController.instance.recreateIndex();
+        if (sis.Count > 0 && sis[0].server_id > 0)
+            ServerConnector.deleteDrugFromStorage(sis[0].server_id, (b) => { });
     }
     
      public static List<StorageItem> getStorageItems()

@@ -217,6 +217,7 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
         if (ue != null) {
             MessageInfo mi = new MessageInfo (ue);
             mi.viewed = true;
+            Saves.removeUserExpNotifys (ue.id);
             ShowPopup (mi);
         }
     }

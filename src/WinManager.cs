@@ -73,8 +73,8 @@ public class WinManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Takes the window off the stack at once and slides it out; a new top window is shown and
-	/// activated again.
+	/// Takes the window off the stack at once and slides it out; a new top window that was hidden
+	/// under it is shown and activated again.
 	/// </summary>
 	public void PullWin(Window w) {
 		int index = windows.IndexOf(w);
@@ -90,8 +90,8 @@ public class WinManager : MonoBehaviour
 			if (!top.gameObject.activeSelf) {
 				top.gameObject.SetActive(true);
 				top.willAppear();
+				top.active();
 			}
-			top.active();
 		}
 	}
 

@@ -223,6 +223,15 @@ public class AccountTests
 	}
 
 	[Fact]
+	public void TheAgeSetWithTheSliderFiltersTheDrugLists() {
+		using (TestApp app = new TestApp()) {
+			app.Run("type ProfileEdit.inputField Anna", "tap Slider.set_value 30", "tap ProfileEdit.saveClicked", "tap ProfileChoiseRegion.saveClicked");
+			Open(app, "Успокоительные");
+			Assert.Contains("nameLabel: ФЕНАЗЕПАМ", app.Run("screen"));
+		}
+	}
+
+	[Fact]
 	public void J33_SwitchProfilesSeeHistoryAndDeleteOne() {
 		using (TestApp app = new TestApp()) {
 			app.CreateProfile();
@@ -245,6 +254,7 @@ public class AccountTests
 			Tap(app, anna, "deleteClicked");
 			Assert.Equal(new[] { "Petya" }, Saves.getProfiles().Select(p => p.name));
 			Assert.Equal(new[] { "Petya" }, Host.FindAll<ProfileCell>().Where(c => c.transform.parent != null).Select(c => c.nameLabel.text));
+			Assert.Empty(Under<HistoryCell>(Find<ProfileCell>(c => c.nameLabel.text == "Petya")));
 			Assert.Equal(1, Sent(app, "DELETE", "/profiles/" + annaSid));
 			Assert.DoesNotContain(app.state.Profiles.Values, p => (string)p["name"] == "Anna");
 		}

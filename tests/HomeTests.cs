@@ -138,9 +138,12 @@ public class HomeTests : IDisposable
 		Assert.False(Saves.getReminders().Single().active);
 		Assert.Contains("str_closed", Row<ReminderCell>(c => c.nameLabel, "Нурофен").endTimeValue.text);
 		Tap(Row<ReminderCell>(c => c.nameLabel, "Нурофен"), "clicked");
-		app.Run("tap ReminderActions.changeClicked", "tap ReminderEdit.lengthClicked", "tap ReminderLengthPopup.btnClicked 2", "tap ReminderEdit.saveClicked");
+		app.Run("tap ReminderActions.changeClicked", "tap ReminderEdit.lengthClicked", "tap ReminderLengthPopup.btnClicked 2");
+		Tap(Row<SearchVarBtn>(c => c.txtLabel, "Нурофен"), "clicked");
+		Search("Панадол");
+		app.Run("tap SearchListCell.clicked", "wait 1", "tap ReminderEdit.saveClicked");
 		Reminder r = Assert.Single(Saves.getReminders());
-		Assert.Equal((nurofen.id, 3, "Нурофен"), (r.id, r.days_length, r.names.Single()));
+		Assert.Equal((nurofen.id, 3, "Панадол", 4), (r.id, r.days_length, r.names.Single(), r.ids.Single()));
 		Assert.Equal(0, Saves.instance.conn.ExecuteScalar<int>("SELECT Count(*) FROM ReminderDrugNames WHERE remId<>?", r.id));
 		NoErrors();
 	}
@@ -201,6 +204,7 @@ public class HomeTests : IDisposable
 		Assert.Equal("TextPopup", Top());
 		Assert.Contains("infoLabel: " + tip.push_text, Screen());
 		Assert.Contains("btnLabel: Нурофен", Screen());
+		Assert.Empty(Tips("notyf_drug_search"));
 		app.Run("tap TextPopup.btnClick");
 		Assert.Equal("DrugInfoWin", Top());
 		Assert.Equal(1, app.Top<DrugInfoWin>().getDrugData().DrugId);
@@ -427,6 +431,9 @@ public class HomeTests : IDisposable
 	public void J46_StoredDrugIsChangedThenRemoved() {
 		Start();
 		StorageItem si = Stored("Нурофен", 1, "Таблетки", 365, 10);
+		si.serverUpdate();
+		app.Run("wait 1");
+		Reindex();
 		app.Run("tap MainMenu.favoritsClicked", "tap StorageListCell.clicked");
 		Assert.Contains("titleLabel: НУРОФЕН", Screen());
 		app.Run("tap StorageActions.changeClicked");
@@ -439,8 +446,13 @@ public class HomeTests : IDisposable
 		StorageItem changed = Assert.Single(Saves.getStorageItems());
 		Assert.Equal((si.id, 3), (changed.id, changed.residue));
 		Assert.Contains("residueLabel: str_residue", Screen());
+		Assert.Single(app.state.StorageItems);
 		app.Run("tap StorageListCell.clicked", "tap StorageActions.removeClicked");
 		Assert.Empty(Saves.getStorageItems());
+		Assert.Empty(app.state.StorageItems);
+		Assert.DoesNotContain(Saves.getUserExpNotifys(), t => t.item_id == si.id);
+		Assert.True(System.Threading.SpinWait.SpinUntil(() => { Search("Нурофен"); return StorageRows().Count == 0; }, 5000));
+		Search("");
 		Assert.Empty(StorageRows());
 		Assert.Contains("noDrugsInFavorites: str_no_drugs_in_belbetra", Screen());
 		NoErrors();

@@ -30,7 +30,7 @@ public class StartTests
 		string seed = Path.GetTempFileName();
 		File.WriteAllText(seed, "{\"min_version\": \"" + Application.version + ".1\"}");
 		using (TestApp app = new TestApp(seed: seed)) {
-			Assert.EndsWith(" ForceUpdatePopup*", app.Run("wait 10", "screen").Split('\n')[0]);
+			Assert.EndsWith(" ForceUpdatePopup*", app.Run("wait 10", "tap WinManager.esqapeClicked", "wait 10", "screen").Split('\n')[0]);
 			app.Run("tap ForceUpdatePopup.clicked");
 			Assert.StartsWith("market://details?id=", Host.openedUrls.Single());
 		}

@@ -73,6 +73,10 @@ public class SearchTests
 			Assert.Equal(new[] { "Нурофен снимает боль", "Нурофен снимает боль", "Ибупрофен снимает" }, labels(s, "searchInfoLabel").Take(3).Select(t => t.Trim('.')));
 			SearchData sd = Saves.getActiveProfile().historyOfSearches.Last();
 			Assert.Equal((HystorySearchType.FullSearch, "снимает"), (sd.type, sd.textsStr));
+			app.Run("tap WinManager.esqapeClicked");
+			search(app, "взрослых");
+			s = app.Run("tap NothingFoundCell.searchBtnClicked", "wait 1", "screen");
+			Assert.Contains("для взрослых", Assert.Single(labels(s, "searchInfoLabel")));
 		}
 	}
 
@@ -186,6 +190,8 @@ public class SearchTests
 			search(app, "Тошнота");
 			s = app.Run("tap SearchListCell#0.clicked", "screen");
 			Assert.Equal(new[] { "str_stop_symptom_info" }, labels(s, "textLabel"));
+			s = app.Run("tap WinManager.esqapeClicked", "tap SymptomeSearches.goClicked", "screen");
+			Assert.Equal(new[] { "ГОЛОВНАЯ БОЛЬ, ТОШНОТА" }, labels(s, "title"));
 			app.Run("tap WinManager.esqapeClicked", "tap SymptomeSearches.dropClicked", "wait 2");
 			search(app, "Потеря сознания");
 			s = app.Run("tap SearchListCell#0.clicked", "screen");
