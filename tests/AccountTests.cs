@@ -80,11 +80,11 @@ public class AccountTests
 		using (TestApp app = new TestApp()) {
 			app.CreateProfile();
 			Open(app, "Панадол");
-			Assert.Contains("textLabel: str_add_to_favorites", app.Run("tap TitleBar.favoriteClicked", "screen"));
+			Assert.Contains("textLabel: Препарат добавлен в избранное", app.Run("tap TitleBar.favoriteClicked", "screen"));
 			Assert.True(Saves.isInFavorite(4));
 			int sid = Saves.getFavorits().Single().serverId;
 			Assert.Equal(4, (int)app.state.Favourites[sid]["drug_id"]);
-			Assert.Contains("textLabel: str_remove_from_favorites", app.Run("tap NoticePopup.backClicked", "tap TitleBar.favoriteClicked", "screen"));
+			Assert.Contains("textLabel: Препарат удалён из избранного", app.Run("tap NoticePopup.backClicked", "tap TitleBar.favoriteClicked", "screen"));
 			Assert.False(Saves.isInFavorite(4));
 			Assert.Equal(1, Sent(app, "DELETE", "/users-favourites/" + sid));
 			Assert.Empty(app.state.Favourites);
@@ -97,12 +97,12 @@ public class AccountTests
 			app.CreateProfile();
 			Open(app, "Панадол");
 			app.Run("tap TitleBar.favoriteClicked", "tap NoticePopup.backClicked", "wait 3", "tap Raiteme.backClicked", "tap MainMenu.favoritsClicked");
-			Tap(app, Find<TherapyScenarioBtn>(b => b.btnLabel.text == "STR_FAVORITES"), "clicked");
+			Tap(app, Find<TherapyScenarioBtn>(b => b.btnLabel.text == "ИЗБРАННОЕ"), "clicked");
 			string list = app.Run("screen");
 			Assert.Contains("nameLabel: ПАНАДОЛ\n  costLabel: 90\n  categoryLabel: Жаропонижающие\n  symptomeLabel: Температура\n  substanceLabel: Парацетамол", list);
 			Assert.Contains("title: ПАНАДОЛ", app.Run("tap FavoriteListCell.clicked", "screen"));
 			app.Run("tap WinManager.esqapeClicked", "tap FavoriteListCell.faforiteClicked");
-			Assert.Contains("noDrugsInFavorites: str_no_drugs_in_favorites", app.Run("screen"));
+			Assert.Contains("noDrugsInFavorites: В избранном пока нет препаратов", app.Run("screen"));
 			Assert.Empty(Saves.getFavorits());
 			Assert.Empty(app.state.Favourites);
 		}
@@ -116,7 +116,7 @@ public class AccountTests
 			Review(app, 51, 2, "Ira");
 			Review(app, 52, 1, "Ivan", drug: 2);
 			Open(app, "Нурофен");
-			Assert.Equal("str_reviews (2)", app.Top<DrugInfoWin>().reviewTabLabel.text);
+			Assert.Equal("Отзывы (2)", app.Top<DrugInfoWin>().reviewTabLabel.text);
 			Assert.Equal(new[] { 1f, 1f, 1f, 0.5f, 0f }, Stars());
 		}
 	}
@@ -151,9 +151,9 @@ public class AccountTests
 			Server.Review mine = app.state.Reviews.Values.Single(r => r.user_id == 1);
 			Assert.Equal((1, 4, 5, "Anna", "Хорошо"), (mine.drug_id, mine.grade, mine.weight, mine.sender, mine.text));
 			ReviewCell first = Row(c => c.rt.anchoredPosition.y == 0);
-			Assert.Equal(("str_yours_review", "Хорошо"), (first.userNameLabel.text, first.textLabel.text));
-			Assert.Equal("str_update_review", app.Top<DrugInfoWin>().reviewTab.sendBtnLabel.text);
-			Assert.Equal("str_reviews (2)", app.Top<DrugInfoWin>().reviewTabLabel.text);
+			Assert.Equal(("Ваш отзыв", "Хорошо"), (first.userNameLabel.text, first.textLabel.text));
+			Assert.Equal("Изменить отзыв", app.Top<DrugInfoWin>().reviewTab.sendBtnLabel.text);
+			Assert.Equal("Отзывы (2)", app.Top<DrugInfoWin>().reviewTabLabel.text);
 			app.Run("tap ReviewTab.sendClicked");
 			Assert.Equal("Хорошо", app.Top<ReviewSendPopup>().inputField.text);
 			app.Run("type ReviewSendPopup.inputField Так себе", "tap ReviewSendPopup.starClicked 2", "tap ReviewSendPopup.sendBtnClicked", "wait 2", "tap NoticePopup.backClicked");
@@ -174,7 +174,7 @@ public class AccountTests
 			Tap(app, Row(c => c.rcd.rd.id == oleg.id), "commentClicked");
 			app.Run("type CommentSendPopup.inputField Спасибо", "tap CommentSendPopup.sendBtnClicked");
 			Server.Comment sent = app.state.Comments.Values.Last();
-			Assert.Equal((oleg.id, 1, "str_default_review_sender_name", "Спасибо"), (sent.drug_review_id, sent.user_id, sent.sender, sent.text));
+			Assert.Equal((oleg.id, 1, "Пользователь", "Спасибо"), (sent.drug_review_id, sent.user_id, sent.sender, sent.text));
 			Assert.Equal(2, oleg.comments);
 			ReviewCell row = Row(c => c.rcd.rd.id == oleg.id);
 			Assert.Equal(new[] { "Спасибо", "Согласна" }, Under<CommentCell>(row).OrderByDescending(c => c.rt.anchoredPosition.y).Select(c => c.commentsLabel.text));
@@ -448,17 +448,17 @@ public class AccountTests
 			Assert.Equal(1, Saves.getProfileCount());
 			app.Run("tap MainMenu.searchClicked");
 			OpenReviews(app);
-			Assert.Contains("WarningPopup*\n  textLabel: str_rating_required", app.Run("tap ReviewTab.sendClicked", "tap ReviewSendPopup.sendBtnClicked", "screen"));
+			Assert.Contains("WarningPopup*\n  textLabel: Поставьте оценку препарату.", app.Run("tap ReviewTab.sendClicked", "tap ReviewSendPopup.sendBtnClicked", "screen"));
 			Assert.Equal(0, Sent(app, "POST", "/drug-reviews"));
 			app.Run("wait 3", "tap ReviewSendPopup.backClicked", "tap MainMenu.profileClicked", "tap Profiles.loadSaveClicked");
 			foreach ((string id, string error) in new[] { ("", "error_2"), ("abc", "error_2"), ("0", "error_2"), ("-3", "error_2"), ("1", "error_1") })
-				Assert.Contains("WarningPopup*\n  textLabel: str_shift_aptechka_" + error, app.Run("type LoadSavePopup.inputField " + id, "tap LoadSavePopup.sendBtnClicked", "screen", "wait 3"));
+				Assert.Contains("WarningPopup*\n  textLabel: " + Localization.localize("str_shift_aptechka_" + error), app.Run("type LoadSavePopup.inputField " + id, "tap LoadSavePopup.sendBtnClicked", "screen", "wait 3"));
 			string settings = PlayerPrefs.GetString("UserInfo", "");
-			Assert.Contains(" Profiles WarningPopup*\n  textLabel: str_internet_or_server_error",
+			Assert.Contains(" Profiles WarningPopup*\n  textLabel: Не удалось связаться с сервером. Проверьте интернет и попробуйте ещё раз.",
 				app.Run("type LoadSavePopup.inputField 99", "tap LoadSavePopup.sendBtnClicked", "screen"));
 			Assert.Equal(settings, PlayerPrefs.GetString("UserInfo", ""));
 			app.state.Users.Clear();
-			Assert.Contains(" Profiles WarningPopup*\n  textLabel: str_internet_or_server_error",
+			Assert.Contains(" Profiles WarningPopup*\n  textLabel: Не удалось связаться с сервером. Проверьте интернет и попробуйте ещё раз.",
 				app.Run("wait 3", "tap Profiles.loadSaveClicked", "screen"));
 		}
 	}
@@ -477,7 +477,7 @@ public class AccountTests
 				Review(app, 1, 3, "Anna");
 			OpenReviews(app);
 			Assert.Equal(mineIsNewest ? 0 : 1, Sent(app, "GET", "/drug-reviews/user-id/1/drug-id/1"));
-			Assert.Equal("str_yours_review", Row(c => c.rt.anchoredPosition.y == 0).userNameLabel.text);
+			Assert.Equal("Ваш отзыв", Row(c => c.rt.anchoredPosition.y == 0).userNameLabel.text);
 			ReviewTab tab = app.Top<DrugInfoWin>().reviewTab;
 			for (int i = 0; i < 3; i++) {
 				tab.scroll.content.anchoredPosition = new Vector2(0, tab.scroll.content.sizeDelta.y);
@@ -496,12 +496,12 @@ public class AccountTests
 			Open(app, "Нурофен");
 			DrugInfoWin card = app.Top<DrugInfoWin>();
 			Assert.False(card.starsBackground.gameObject.activeSelf);
-			Assert.Equal("str_reviews", card.reviewTabLabel.text);
+			Assert.Equal("Отзывы", card.reviewTabLabel.text);
 			Application.internetReachability = NetworkReachability.NotReachable;
 			Tap(app, card.reviewTabBtn, "clicked");
 			Assert.False(card.reviewTab.gameObject.activeSelf);
-			Assert.Contains("WarningPopup*\n  textLabel: str_internet_error", app.Run("screen"));
-			Assert.Contains("WarningPopup*\n  textLabel: str_internet_error", app.Run("wait 3", "tap MainMenu.profileClicked", "tap Profiles.loadSaveClicked", "screen"));
+			Assert.Contains("WarningPopup*\n  textLabel: Нет подключения к интернету.", app.Run("screen"));
+			Assert.Contains("WarningPopup*\n  textLabel: Нет подключения к интернету.", app.Run("wait 3", "tap MainMenu.profileClicked", "tap Profiles.loadSaveClicked", "screen"));
 		}
 	}
 }

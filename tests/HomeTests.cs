@@ -101,7 +101,7 @@ public class HomeTests : IDisposable
 		Assert.Contains("time1Label: 9:15", Screen());
 		app.Run("tap ReminderEdit.saveClicked");
 		Assert.Equal("Reminders", Top());
-		Assert.Contains("nameLabel: Нурофен (2 str_reminder_notif_count)", Screen());
+		Assert.Contains("nameLabel: Нурофен (2 шт.)", Screen());
 		Reminder r = Assert.Single(Saves.getReminders());
 		Assert.Equal(new[] { "Нурофен" }, r.names);
 		Assert.Equal(new[] { 1 }, r.ids);
@@ -136,7 +136,7 @@ public class HomeTests : IDisposable
 		Tap(Row<ReminderCell>(c => c.nameLabel, "Нурофен"), "clicked");
 		app.Run("tap ReminderActions.closeClicked");
 		Assert.False(Saves.getReminders().Single().active);
-		Assert.Contains("str_closed", Row<ReminderCell>(c => c.nameLabel, "Нурофен").endTimeValue.text);
+		Assert.Contains("Завершено", Row<ReminderCell>(c => c.nameLabel, "Нурофен").endTimeValue.text);
 		Tap(Row<ReminderCell>(c => c.nameLabel, "Нурофен"), "clicked");
 		app.Run("tap ReminderActions.changeClicked", "tap ReminderEdit.lengthClicked", "tap ReminderLengthPopup.btnClicked 2");
 		Tap(Row<SearchVarBtn>(c => c.txtLabel, "Нурофен"), "clicked");
@@ -168,7 +168,7 @@ public class HomeTests : IDisposable
 		app.Run("pause");
 		List<UTNotifications.ScheduledNotification> sent = UTNotifications.Manager.Instance.scheduled.Where(n => n.userData["event_type"] == "reminders").ToList();
 		Assert.Equal(r.notyfications.Count, sent.Count);
-		Assert.All(sent, n => Assert.Equal(("str_reminder_push_title", "Нурофен (1/4 str_reminder_notif_count) "), (n.title, n.text)));
+		Assert.All(sent, n => Assert.Equal(("Напоминание", "Нурофен (1/4 шт.) "), (n.title, n.text)));
 		Assert.Equal(r.notyfications.Select(n => n.notifTime).OrderBy(t => t), sent.Select(n => n.triggerTime).OrderBy(t => t), new Near());
 		app.Run("focus", "notification " + UTNotifications.Manager.Instance.scheduled.IndexOf(sent[0]));
 		Assert.Equal("Reminders", Top());
@@ -361,7 +361,7 @@ public class HomeTests : IDisposable
 		Assert.Equal("250.00р", Row("Cost"));
 		app.Run("tap StorageItemWin.addClicked");
 		Assert.Equal("TwoBtnPopUp", Top());
-		Assert.Contains("infoLabel: str_not_all_fields", Screen());
+		Assert.Contains("infoLabel: Заполнены не все поля. Сохранить препарат как есть?", Screen());
 		app.Run("tap TwoBtnPopUp.quitClicked");
 		Assert.Equal("Favorites", Top());
 		StorageItem si = Assert.Single(Saves.getStorageItems());
@@ -441,11 +441,11 @@ public class HomeTests : IDisposable
 		Edit("Recidue");
 		Keys("<<3");
 		app.Run("tap StorageItemWin.addClicked");
-		Assert.Contains("quitLabel: str_save", Screen());
+		Assert.Contains("quitLabel: Сохранить", Screen());
 		app.Run("tap TwoBtnPopUp.quitClicked");
 		StorageItem changed = Assert.Single(Saves.getStorageItems());
 		Assert.Equal((si.id, 3), (changed.id, changed.residue));
-		Assert.Contains("residueLabel: str_residue", Screen());
+		Assert.Contains("residueLabel: Остаток: 3 шт.", Screen());
 		Assert.Single(app.state.StorageItems);
 		app.Run("tap StorageListCell.clicked", "tap StorageActions.removeClicked");
 		Assert.Empty(Saves.getStorageItems());
@@ -454,8 +454,20 @@ public class HomeTests : IDisposable
 		Assert.True(System.Threading.SpinWait.SpinUntil(() => { Search("Нурофен"); return StorageRows().Count == 0; }, 5000));
 		Search("");
 		Assert.Empty(StorageRows());
-		Assert.Contains("noDrugsInFavorites: str_no_drugs_in_belbetra", Screen());
+		Assert.Contains("noDrugsInFavorites: В аптечке пока нет препаратов", Screen());
 		NoErrors();
+	}
+
+	[Fact]
+	public void StorageRowShowsItsOwnExpiryPriceAndResidue() {
+		Start();
+		StorageItem si = Stored("Нурофен", 1, "Таблетки", 365, 7);
+		si.cost = 250;
+		Saves.instance.conn.Update(si);
+		app.Run("tap MainMenu.favoritsClicked");
+		Assert.Contains("bestBeforeLabel: Годен до " + si.expirationTime.ToString("yy.MM.dd"), Screen());
+		Assert.Contains("purchaseLabel: Цена: 250.00р", Screen());
+		Assert.Contains("residueLabel: Остаток: 7 шт.", Screen());
 	}
 
 	[Fact]
@@ -494,7 +506,7 @@ public class HomeTests : IDisposable
 		StorageItem si = Stored("Нурофен", 1, "Таблетки", 365);
 		app.Run("tap MainMenu.favoritsClicked", "tap StorageListCell.clicked", "tap StorageActions.changeClicked");
 		Edit("Reciept");
-		Assert.Contains("textLabel: str_you_mast_input_drug_name_and_purchase_date", Screen());
+		Assert.Contains("textLabel: Сначала укажите название препарата и дату покупки.", Screen());
 		app.Run("wait 3");
 		Edit("PurchaseDate");
 		Drag(app.Top<DatePickerPopup>().dayPicker, 1 - DateTime.Today.Day);
@@ -502,7 +514,7 @@ public class HomeTests : IDisposable
 		try {
 			UniAndroidPermission.granted = false;
 			Edit("Reciept");
-			Assert.Contains("textLabel: str_need_access_to_camera", Screen());
+			Assert.Contains("textLabel: Разрешите приложению доступ к камере в настройках телефона.", Screen());
 		} finally {
 			UniAndroidPermission.granted = true;
 		}
@@ -605,7 +617,7 @@ public class HomeTests : IDisposable
 		app.Run("tap MainMenu.remindersClicked", "tap WinManager.esqapeClicked");
 		Assert.Equal("windows: SearchPage*", Stack());
 		app.Run("tap WinManager.esqapeClicked");
-		Assert.Contains("infoLabel: str_quit_question", Screen());
+		Assert.Contains("infoLabel: Выйти из приложения?", Screen());
 		app.Run("tap TwoBtnPopUp.btnClicked");
 		Assert.Equal("windows: SearchPage*", Stack());
 		Assert.False(Host.quitRequested);
@@ -618,17 +630,17 @@ public class HomeTests : IDisposable
 	public void J54_TextsComeFromTheLocalisationDatabaseWhichIsRecopiedForANewVersion() {
 		Start();
 		Assert.Equal("ru", (string)app.state.Users[1]["language"]);
-		Localization.instance.conn.Execute("INSERT INTO TextsStringTable VALUES ('str_reminders', 'Напоминания')");
 		app.Run("tap MainMenu.remindersClicked");
 		Assert.Contains("title: НАПОМИНАНИЯ", Screen());
-		Assert.Contains("remindersInfoLabel: str_reminder_add_info", Screen());
+		Assert.Contains("remindersInfoLabel: Добавьте напоминание, чтобы не пропускать приём лекарств.", Screen());
+		Localization.instance.conn.Execute("UPDATE TextsStringTable SET value=? WHERE key=?", "Приём лекарств", "str_reminders");
 		app.Restart();
 		app.Run("tap MainMenu.remindersClicked");
-		Assert.Contains("title: НАПОМИНАНИЯ", Screen());
+		Assert.Contains("title: ПРИЁМ ЛЕКАРСТВ", Screen());
 		Saves.dbLocalizeVersion = "0.9";
 		app.Restart();
 		app.Run("tap MainMenu.remindersClicked");
-		Assert.Contains("title: STR_REMINDERS", Screen());
+		Assert.Contains("title: НАПОМИНАНИЯ", Screen());
 	}
 
 	[Fact]
@@ -656,7 +668,7 @@ public class HomeTests : IDisposable
 		Drag(app.Top<PickerVariantsPopup>().variantPicker, 2);
 		app.Run("tap PickerVariantsPopup.okClicked");
 		ReminderEdit re = app.Top<ReminderEdit>();
-		Assert.Equal("str_three_times_a_day", re.countInDayBtns.getActiveBtnLabel());
+		Assert.Equal("3 раза", re.countInDayBtns.getActiveBtnLabel());
 		Assert.True(re.time1Label.gameObject.activeSelf && re.time2Label.gameObject.activeSelf && re.time3Label.gameObject.activeSelf);
 		NoErrors();
 	}
@@ -710,7 +722,7 @@ public class HomeTests : IDisposable
 		Assert.Equal(" Debug!", MainMenu.instance.warningLabel.text);
 		string[] dump = File.ReadAllLines(Path.Combine(app.dataDir, "pushes.txt"));
 		Assert.Equal(UTNotifications.Manager.Instance.scheduled.Count, dump.Length);
-		Assert.Contains(dump, l => l.EndsWith(" || Нурофен (1/4 str_reminder_notif_count) "));
+		Assert.Contains(dump, l => l.EndsWith(" || Нурофен (1/4 шт.) "));
 		NoErrors();
 	}
 
@@ -751,7 +763,7 @@ public class HomeTests : IDisposable
 		Func<int, List<string>> sortBy = n => {
 			app.Run("tap Favorites.sortClicked");
 			StorageSortPopup sp = app.Top<StorageSortPopup>();
-			Assert.Equal(new[] { "str_sort_category_alphabet", "str_sort_symptome_alphabet", "str_sort_exparation_date" }, sp.variantIems.Select(v => v.text.text));
+			Assert.Equal(new[] { "По категории, от А до Я", "По симптому, от А до Я", "По сроку годности" }, sp.variantIems.Select(v => v.text.text));
 			Tap(sp.variantIems[n], "click");
 			return StorageRows();
 		};
@@ -769,12 +781,12 @@ public class HomeTests : IDisposable
 	public void BadInputRule_NoDrugNoNameAndUnknownBarcodeWarn() {
 		Start();
 		app.Run("tap MainMenu.remindersClicked", "tap Reminders.addReminderClicked", "type TitleBar.inputField Ну", "tap TitleBar.OnSubmit", "tap ReminderEdit.saveClicked");
-		Assert.Contains("textLabel: str_you_mast_add_drug_name", Screen());
+		Assert.Contains("textLabel: Добавьте название препарата.", Screen());
 		Assert.Empty(Saves.getReminders());
 		app.Run("tap MainMenu.favoritsClicked", "tap Favorites.addClicked", "tap AddDrugToStorage.manualClicked", "tap StorageItemWin.addClicked");
-		Assert.Contains("textLabel: str_you_mast_input_drug_name", Screen());
+		Assert.Contains("textLabel: Укажите название препарата.", Screen());
 		app.Run("wait 3", "tap StorageItemWin.barCodeClicked", "scan 4600000000999");
-		Assert.Contains("textLabel: str_bar_code_not_found", Screen());
+		Assert.Contains("textLabel: Препарат с таким штрихкодом не найден.", Screen());
 		app.Run("wait 3", "tap StorageItemWin.qrCodeClicked", "scan hello");
 		Assert.Equal("StorageItemWin", Top());
 		Assert.Empty(Saves.getStorageItems());

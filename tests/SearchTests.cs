@@ -67,7 +67,7 @@ public class SearchTests
 	[Fact]
 	public void J5_NothingFoundOffersAFullTextSearchOfTheDescriptions() {
 		using (TestApp app = started()) {
-			Assert.Equal(new[] { "str_nothing_found_need_full_search" }, labels(search(app, "снимает"), "nothingFoundTextLabel"));
+			Assert.Equal(new[] { "Ничего не найдено. Попробуйте полный поиск." }, labels(search(app, "снимает"), "nothingFoundTextLabel"));
 			string s = app.Run("tap NothingFoundCell.searchBtnClicked", "wait 1", "screen");
 			Assert.Equal("СНИМАЕТ", labels(s, "title")[0]);
 			Assert.Equal(new[] { "Нурофен снимает боль", "Нурофен снимает боль", "Ибупрофен снимает" }, labels(s, "searchInfoLabel").Take(3).Select(t => t.Trim('.')));
@@ -148,7 +148,7 @@ public class SearchTests
 	public void J10_UnknownBarcodeOrDeniedCameraWarns() {
 		using (TestApp app = started()) {
 			string s = app.Run("tap TitleBar.barCodeBtnClicked", "scan 4600000009999", "screen");
-			Assert.Equal(new[] { "str_bar_code_not_found" }, labels(s, "textLabel"));
+			Assert.Equal(new[] { "Препарат с таким штрихкодом не найден." }, labels(s, "textLabel"));
 			app.Run("wait 3");
 			UniAndroidPermission.granted = false;
 			try {
@@ -157,7 +157,7 @@ public class SearchTests
 				UniAndroidPermission.granted = true;
 			}
 			Assert.StartsWith("windows: SearchPage WarningPopup*", s);
-			Assert.Equal(new[] { "str_need_access_to_camera" }, labels(s, "textLabel"));
+			Assert.Equal(new[] { "Разрешите приложению доступ к камере в настройках телефона." }, labels(s, "textLabel"));
 		}
 	}
 
@@ -189,13 +189,13 @@ public class SearchTests
 			tap<SearchVarBtn>(app, b => b.txtLabel.text == "Головная боль");
 			search(app, "Тошнота");
 			s = app.Run("tap SearchListCell#0.clicked", "screen");
-			Assert.Equal(new[] { "str_stop_symptom_info" }, labels(s, "textLabel"));
+			Assert.StartsWith("Симптом Тошнота вместе с симптомом Головная боль может", labels(s, "textLabel").Single());
 			s = app.Run("tap WinManager.esqapeClicked", "tap SymptomeSearches.goClicked", "screen");
 			Assert.Equal(new[] { "ГОЛОВНАЯ БОЛЬ, ТОШНОТА" }, labels(s, "title"));
 			app.Run("tap WinManager.esqapeClicked", "tap SymptomeSearches.dropClicked", "wait 2");
 			search(app, "Потеря сознания");
 			s = app.Run("tap SearchListCell#0.clicked", "screen");
-			Assert.Equal(new[] { "str_stop_diagnoz_info" }, labels(s, "textLabel"));
+			Assert.StartsWith("Симптом Потеря сознания может", labels(s, "textLabel").Single());
 		}
 	}
 
@@ -205,7 +205,7 @@ public class SearchTests
 			app.Run("tap SearchPage.analogSearchesClicked");
 			tap<SearchVarBtn>(app, b => b.txtLabel.text == "Нурофен");
 			string s = app.Run("screen");
-			Assert.Equal(new[] { "STR_ANALOGS НУРОФЕН" }, labels(s, "title"));
+			Assert.Equal(new[] { "АНАЛОГИ НУРОФЕН" }, labels(s, "title"));
 			Assert.Equal(new[] { "ИБУПРОФЕН" }, labels(s, "nameLabel"));
 			app.Run("tap WinManager.esqapeClicked");
 			search(app, "Парацетамол");
@@ -236,7 +236,7 @@ public class SearchTests
 		using (TestApp app = started()) {
 			string s = app.Run("tap SearchPage.categorySearchesClicked", "screen");
 			Assert.Equal(new[] { "Обезболивающие", "Жаропонижающие" }, labels(s, "txtLabel"));
-			tap<TherapyScenarioBtn>(app, b => b.btnLabel.text == "STR_CATEGORY_ALL");
+			tap<TherapyScenarioBtn>(app, b => b.btnLabel.text == "ВСЕ");
 			Assert.Equal(new[] { "Жаропонижающие", "Обезболивающие", "Успокоительные" }, labels(app.Run("screen"), "txtLabel"));
 			tap<SearchVarBtn>(app, b => b.txtLabel.text == "Успокоительные");
 			Assert.Contains("Снотворные", labels(app.Run("screen"), "txtLabel"));
@@ -252,9 +252,9 @@ public class SearchTests
 		using (TestApp app = started()) {
 			search(app, "Обезболивающие");
 			string s = app.Run("tap SearchListCell#0.clicked", "tap DrugListWin.filterClicked", "screen");
-			Assert.Equal(new[] { "str_show_with_filter (3)" }, labels(s, "searchBtnLabel"));
+			Assert.Equal(new[] { "Применить (3)" }, labels(s, "searchBtnLabel"));
 			app.Top<SearchFilterWin>().sugarPoint.click();
-			Assert.Equal(new[] { "str_show_with_filter (2)" }, labels(app.Run("screen"), "searchBtnLabel"));
+			Assert.Equal(new[] { "Применить (2)" }, labels(app.Run("screen"), "searchBtnLabel"));
 			s = app.Run("tap SearchFilterWin.searchBtnClicked", "screen");
 			Assert.StartsWith("windows: SearchPage DrugListWin*", s);
 			Assert.Equal(new[] { "ТАБЛЕТКИ", "ТАБЛЕТКИ" }, labels(s, "formLabel"));
@@ -265,12 +265,12 @@ public class SearchTests
 	public void J17_TheCardShowsDescriptionVitalBadgeAndRegionalPrice() {
 		using (TestApp app = started()) {
 			string s = open(app, "Панадол");
-			Assert.StartsWith("str_there_is_no_description", labels(s, "infoLabel")[0]);
+			Assert.StartsWith("Описание пока не добавлено.", labels(s, "infoLabel")[0]);
 			Assert.Equal(new[] { "90" }, labels(s, "costLabel"));
 			Assert.Empty(labels(s, "lifeNeededLabel"));
 			app.Run("tap WinManager.esqapeClicked");
 			s = open(app, "Ибупрофен");
-			Assert.Equal(new[] { "str_in_needed_for_life_list" }, labels(s, "lifeNeededLabel"));
+			Assert.Equal(new[] { "Жизненно важный" }, labels(s, "lifeNeededLabel"));
 			Assert.Equal(new[] { "59" }, labels(s, "costLabel"));
 			Assert.Equal(new[] { "Обезболивающие", "Головная боль", "Ибупрофен" },
 				new[] { "categoryValueLabel", "symptomeValueLabel", "substanseValueLabel" }.Select(l => labels(s, l).Single()));
@@ -305,9 +305,9 @@ public class SearchTests
 			Assert.True(w.impactOnAttentionImg.gameObject.activeSelf);
 			Assert.True(w.onlyRecipeRt.gameObject.activeSelf);
 			Assert.False(w.sugarImg.gameObject.activeSelf);
-			foreach (string[] t in new[] { new[] { "ageClicked", "str_min_age" }, new[] { "sugarClicked", "str_with_sugar" },
-				new[] { "impactOfAttentionClicked", "str_impact_on_attention" }, new[] { "alcoholClicked", "str_with_alcohol" },
-				new[] { "pregnancyClicked", "str_forbidden_during_pregnancy" } }) {
+			foreach (string[] t in new[] { new[] { "ageClicked", "Препарат можно принимать начиная с указанного возраста." }, new[] { "sugarClicked", "Препарат содержит сахар." },
+				new[] { "impactOfAttentionClicked", "Препарат может влиять на внимание и скорость реакции." }, new[] { "alcoholClicked", "Препарат содержит спирт." },
+				new[] { "pregnancyClicked", "Препарат противопоказан при беременности." } }) {
 				Assert.Equal(new[] { t[1] }, labels(app.Run("tap DrugInfoWin." + t[0], "screen"), "textLabel"));
 				app.Run("wait 3");
 			}
@@ -355,12 +355,12 @@ public class SearchTests
 		using (TestApp app = started()) {
 			open(app, "Ибупрофен");
 			string s = app.Run("tap DrugInfoWin.costClicked", "screen");
-			Assert.Equal(new[] { "str_add_cost (г.Москва)", "40.00руб.", "35.00%", "59.40руб." },
+			Assert.Equal(new[] { "Надбавка (г.Москва)", "40.00руб.", "35.00%", "59.40руб." },
 				new[] { "addCostLabel", "baseCostValueLabel", "addCostValueLabel", "resultCostValueLabel" }.Select(l => labels(s, l).Single()));
 			Assert.Equal("windows: SearchPage DrugInfoWin*", app.Run("wait 4", "screen").Split('\n')[0]);
 			app.Run("tap WinManager.esqapeClicked");
 			open(app, "Нурофен");
-			Assert.Equal(new[] { "str_avereg_cost" }, labels(app.Run("tap DrugInfoWin.costClicked", "screen"), "textLabel"));
+			Assert.Equal(new[] { "Указана средняя цена по аптекам." }, labels(app.Run("tap DrugInfoWin.costClicked", "screen"), "textLabel"));
 		}
 	}
 
@@ -374,7 +374,7 @@ public class SearchTests
 			app.Run("tap WinManager.esqapeClicked");
 			open(app, "Нурофен");
 			Assert.Equal(2, posts());
-			Assert.StartsWith("str_not_ready_wait", labels(app.Run("screen"), "offDescriptionLabel")[0]);
+			Assert.StartsWith("Инструкция скоро появится.", labels(app.Run("screen"), "offDescriptionLabel")[0]);
 			app.Run("tap WinManager.esqapeClicked");
 			open(app, "Парацетамол");
 			app.Top<DrugInfoWin>().formTabBtn.clicked();

@@ -1,4 +1,4 @@
--- Source of Shop_config.db3, the subscription products (DATA.md §3.2): the nine ids SubscriptionPopup.getInappForAB builds.
+-- Source of Shop_config.db3, the subscription products: the nine ids SubscriptionPopup.getInappForAB builds.
 -- length is the free-trial text shown as is in the subscription popup; btn_text is never read.
 CREATE TABLE ShopItems (id INTEGER PRIMARY KEY AUTOINCREMENT, inapp_id TEXT, btn_text TEXT, length TEXT);
 INSERT INTO ShopItems (inapp_id, btn_text, length) VALUES

@@ -1,5 +1,5 @@
--- Source of belbetraDB.db3, the read-only drug reference (DATA.md §2.1), shipped zipped as belbetraDB.zip.
--- Only the rows the code names: the regions Moscow (profile default) and Saint Petersburg. The catalogue comes with the data.
+-- Source of belbetraDB.db3, the read-only drug reference, shipped zipped as belbetraDB.zip.
+-- Holds only the rows the code names: the regions Moscow (profile default) and Saint Petersburg; the drug catalogue tables are left empty.
 CREATE TABLE Drugs (
   DrugId            INTEGER PRIMARY KEY,
   Name              TEXT,

@@ -1,4 +1,4 @@
--- Source of push_config.db3, the tip templates UserExpiriensNotifScheduler fills with string.Format (DATA.md §3.3).
+-- Source of push_config.db3, the tip templates UserExpiriensNotifScheduler fills with string.Format.
 -- Search and review tips are date-free (one a day, time_minutes after midnight of the next free day);
 -- storage tips set their own dates (residue: every 7 days, repeats times; expiry: 30/14/7 days before) at time_minutes.
 CREATE TABLE PushInfos (id INTEGER PRIMARY KEY AUTOINCREMENT, push_type TEXT, push_text TEXT, repeats INTEGER, is_date_free INTEGER, time_minutes INTEGER);
