@@ -21,7 +21,12 @@ public sealed class TestApp : IDisposable
 	public readonly Server.State state;
 	public readonly string dataDir = Path.Combine(Path.GetTempPath(), "medkit-test-" + Guid.NewGuid().ToString("N"));
 
-	public TestApp(bool withServer = true, string seed = null) {
+	readonly System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+
+	/// <param name="phoneCulture">the phone's culture (e.g. "ru-RU") for the test's thread and the app's worker threads</param>
+	public TestApp(bool withServer = true, string seed = null, string phoneCulture = null) {
+		if (phoneCulture != null)
+			System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo(phoneCulture);
 		if (withServer) {
 			server = Server.App.Build(seed == null ? new[] { "--urls", "http://127.0.0.1:0" } : new[] { "--urls", "http://127.0.0.1:0", "--seed", seed });
 			server.StartAsync().Wait();
@@ -90,5 +95,7 @@ public sealed class TestApp : IDisposable
 		Player.Run("quit");
 		if (server != null)
 			server.StopAsync().Wait();
+		System.Globalization.CultureInfo.CurrentCulture = culture;
+		System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
 	}
 }
