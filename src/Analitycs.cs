@@ -32,14 +32,14 @@ public class Analitycs : MonoBehaviour {
 
     public static void StartSession()
     {
-        if(isInitializet == true)return;
+        if(isInitializet == false)return;
 
         Debug.Log("Analitycs::StartSession 1");
 
         //yandex
         AppMetrica.Instance.ResumeSession ();
         //amplitude
-        updateUserInfo();
+        if(Saves.getActiveProfile() != null)updateUserInfo();
     }
 
     public static void StopSession()

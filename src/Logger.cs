@@ -13,8 +13,8 @@ public class Logger : MonoBehaviour, ILogHandler {
     private StreamWriter OutputStream = null;
 
     /// <summary>
-    /// Only the args are written, never the format string itself. An arg that is null would throw
-    /// in ToString.
+    /// Only the args are written, never the format string itself. An arg that is null is written
+    /// as an empty line.
     /// </summary>
     public void LogFormat(LogType logType, Object context, string format, params object[] args) {
         defaultLogHandler.LogFormat(logType, context, format, args);
@@ -26,7 +26,7 @@ public class Logger : MonoBehaviour, ILogHandler {
         string res = "logType = " + logType.ToString();
 
         foreach(object o in args) {
-            res += "\n " + o.ToString();
+            res += "\n " + o;
         }
         if (context != null) {
             res += "\n context = " + context.ToString();
@@ -86,7 +86,7 @@ public class Logger : MonoBehaviour, ILogHandler {
         }
     }
 
-    void OnDestory() {
+    void OnDestroy() {
         if (OutputStream != null) {
             OutputStream.Close();
             OutputStream = null;

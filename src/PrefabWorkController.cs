@@ -32,7 +32,7 @@ public class PrefabWorkController
             return result;
         }        
 
-        if (!prefabs.ContainsKey(prefabName))
+        if (prefabs[prefabName] == null)
         {
             return null;
         }

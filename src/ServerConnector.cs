@@ -412,6 +412,7 @@ public class ServerConnector : MonoBehaviour
         if(apr == null)
         {
             Debug.Log("createProfile apr == null");
+            del(-1);
             return;
         }
 
@@ -445,9 +446,9 @@ public class ServerConnector : MonoBehaviour
 
             if(responceCode <= 201)
             {
-                Dictionary<string, object> responceData = (Dictionary<string, object>)Json.Deserialize(dataStr);
+                Dictionary<string, object> responceData = Json.Deserialize(dataStr) as Dictionary<string, object>;
 
-                if(responceData.ContainsKey("id")) {
+                if(responceData != null && responceData.ContainsKey("id")) {
                     del(System.Convert.ToInt32(responceData["id"]));
                 }
                 else
@@ -577,9 +578,9 @@ public class ServerConnector : MonoBehaviour
 
             if (responceCode <= 201)
             {
-                Dictionary<string, object> responceData = (Dictionary<string, object>)Json.Deserialize(dataStr);
+                Dictionary<string, object> responceData = Json.Deserialize(dataStr) as Dictionary<string, object>;
 
-                if (responceData.ContainsKey("id"))
+                if (responceData != null && responceData.ContainsKey("id"))
                 {
                     del(System.Convert.ToInt32(responceData["id"]));
                 }
@@ -636,9 +637,9 @@ public class ServerConnector : MonoBehaviour
 
             if (responceCode <= 201)
             {
-                Dictionary<string, object> responceData = (Dictionary<string, object>)Json.Deserialize(dataStr);
+                Dictionary<string, object> responceData = Json.Deserialize(dataStr) as Dictionary<string, object>;
 
-                if (responceData.ContainsKey("id"))
+                if (responceData != null && responceData.ContainsKey("id"))
                 {
                     del(System.Convert.ToInt32(responceData["id"]));
                 }
@@ -992,7 +993,7 @@ public class ServerConnector : MonoBehaviour
             try
             {
                 Debug.Log("responceData = " + responceData);
-                del((float)System.Convert.ToDouble(responceData.Replace("\"", string.Empty)));
+                del((float)System.Convert.ToDouble(responceData.Replace("\"", string.Empty), System.Globalization.CultureInfo.InvariantCulture));
             }
             catch
             {

@@ -12,6 +12,7 @@ public class Splash : MonoBehaviour {
     private float currentProgress;
     private float targetProgres;
     private float animProgress;
+    private float startProgress;
 
     private void Start ()
     {
@@ -27,7 +28,7 @@ public class Splash : MonoBehaviour {
             animProgress += Time.deltaTime;
             // Lerp clamps its factor, so animProgress running past 0.4 seconds just holds the
             // target.
-            float _progress = Mathf.Lerp(currentProgress, targetProgres, animProgress / 0.4f);
+            float _progress = Mathf.Lerp(startProgress, targetProgres, animProgress / 0.4f);
 
             currentProgress = _progress;
             loaderProgress.sizeDelta = new Vector2(loaderBack.rect.width * _progress, 0f);
@@ -39,7 +40,7 @@ public class Splash : MonoBehaviour {
         // Snaps the bar to the previous target first so a new target never starts from a
         // half-finished animation.
         loaderProgress.sizeDelta = new Vector2(loaderBack.rect.width * targetProgres, 0f);
-        currentProgress = targetProgres;
+        currentProgress = startProgress = targetProgres;
         targetProgres = t;
         animProgress = 0f;
     }

@@ -45,7 +45,13 @@ public class ThreadTask
     }
     private void Run()
     {
-        threadFunc();
-        IsDone = true;
+        try
+        {
+            threadFunc();
+        }
+        finally
+        {
+            IsDone = true;
+        }
     }
 }

@@ -6,8 +6,8 @@ public class Utility  {
 
     public static bool CheckIsUrlFormat(string strValue)
     {
-        // The pattern is applied to the whole string through CheckIsFormat.
-        return CheckIsFormat(@"(http://)?([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?", strValue);
+        // The pattern is anchored, so it must match the whole string.
+        return CheckIsFormat(@"^(http://)?([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?$", strValue);
     }
 
     public static bool CheckIsFormat(string strRegex, string strValue)

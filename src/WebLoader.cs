@@ -82,6 +82,7 @@ public class WebLoader : MonoBehaviour
         {
             del(www.responseCode, www.downloadHandler.text);
         }
+        www.Dispose();
     }
     public void sendRequestPut(string url, Dictionary<string, object> param, GetResponseData del)
     {
@@ -98,6 +99,7 @@ public class WebLoader : MonoBehaviour
         {
             del(www.responseCode, www.downloadHandler.text);
         }
+        www.Dispose();
     }
     public void sendRequestDelete(string url, GetResponseData del)
     {
@@ -112,6 +114,7 @@ public class WebLoader : MonoBehaviour
         {
             del(www.responseCode, string.Empty);
         }
+        www.Dispose();
     }
     public void sendRequestPost(string url, Dictionary<string, object> param, GetResponseData del)
     {
@@ -138,6 +141,7 @@ public class WebLoader : MonoBehaviour
                 del(500, www.text);
             }
         }
+        www.Dispose();
     }
 
     IEnumerator loadConfigFromUrlParam(string url, Dictionary<string, object> param, SaveNewConfigText func)
@@ -150,6 +154,7 @@ public class WebLoader : MonoBehaviour
         WWW www = new WWW(url, form);
         yield return www;
         func(www.text);
+        www.Dispose();
     }
     public void loadDataParam(string url,
         Dictionary<string, object> param, SaveNewConfigText func)
@@ -175,6 +180,7 @@ public class WebLoader : MonoBehaviour
         {
             func(www.bytes);
         }
+        www.Dispose();
     }
 
     public void loadFile(string url, SaveFile func, ProgressDel pr)

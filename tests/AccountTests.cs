@@ -110,7 +110,7 @@ public class AccountTests
 
 	[Fact]
 	public void J27_TheCardShowsTheAverageRatingAndReviewCount() {
-		using (TestApp app = new TestApp()) {
+		using (TestApp app = new TestApp(phoneCulture: "ru-RU")) {
 			app.CreateProfile();
 			Review(app, 50, 5, "Oleg");
 			Review(app, 51, 2, "Ira");

@@ -710,6 +710,9 @@ public class HomeTests : IDisposable
 		Assert.Equal(number + 1, Saves.getEventNumber());
 		app.Run("pause");
 		Assert.Contains("AppMetrica::PauseSession", Lines());
+		app.Run("focus");
+		Assert.Contains("AppMetrica::ResumeSession", Lines());
+		Assert.Contains("Amplitude::appendUserProperty current_profile_name Anna", Lines());
 		NoErrors();
 	}
 
