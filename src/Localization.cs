@@ -72,12 +72,12 @@ public class Localization {
                 }
                 if (!string.IsNullOrEmpty(loadDb.error)) {
                     Debug.LogError("Can't read " + loadDb.error);
+                } else {
+                    // The bytes are written and the version is saved only when the read
+                    // succeeded, so a failed copy is tried again at the next start.
+                    System.IO.File.WriteAllBytes(resultDviceDb, loadDb.bytes);
+                    Saves.dbLocalizeVersion = Application.version;
                 }
-
-                // The bytes are written and the version is saved even when an error was logged
-                // above.
-                System.IO.File.WriteAllBytes(resultDviceDb, loadDb.bytes);
-                Saves.dbLocalizeVersion = Application.version;
             }
             return resultDviceDb;
         }

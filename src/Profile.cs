@@ -90,7 +90,7 @@ public class Profile
 		data.Add("historyOfSearches", shilist);
 
 		// This text format must match the ParseExact pattern in FromDict, or loading fails.
-		data.Add("createTime", string.Format("{0:d/M/yyyy HH:mm:ss}", createTime));
+		data.Add("createTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", createTime));
 
 		return data;
 	}
@@ -138,11 +138,6 @@ public class Profile
 	}
 
 	public void addSearch(SearchData sd) {
-		// Only a profile already in sync on the server gets the search pushed at once; otherwise
-		// it travels with the next profile upload.
-		if (server_id > 0 && !needDelete && !needCreate) {
-			ServerConnector.createSearchHistory(this, sd, delegate(bool error) {});
-		}
 		// A search with the same texts in the same order on the same calendar day counts as a
 		// duplicate and is not stored again.
 		foreach(SearchData i in historyOfSearches) {
@@ -165,6 +160,11 @@ public class Profile
 			}
 		}
 
+		// Only a profile already in sync on the server gets the search pushed at once; otherwise
+		// it travels with the next profile upload.
+		if (server_id > 0 && !needDelete && !needCreate) {
+			ServerConnector.createSearchHistory(this, sd, delegate(bool error) {});
+		}
 		historyOfSearches.Add(sd);
 		sd.profileId = id;
 		Saves.instance.conn.Insert(sd);

@@ -358,7 +358,7 @@ public class Reminder
         dict.Add("time_3", time_3);  
         // This format must match the ParseExact pattern in FromDict, or stored reminders fail to
         // load.
-        dict.Add("createTime", string.Format("{0:d/M/yyyy HH:mm:ss}", createTime));               
+        dict.Add("createTime", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", createTime));               
         // Stored as 1 or 0; FromDict treats any nonzero value as active.
         dict.Add("active", active?1:0);
         List<object> names_temp = new List<object>();
@@ -430,9 +430,10 @@ public class Reminder
         }
         Debug.Log("FromDict 4");    
         // When ids are missing or their count differs from names, ids are looked up again by name
-        // and appended to any ids already read, so duplicates can appear.
+        // in place of any ids already read.
         if (!data.ContainsKey("ids") || result.ids.Count != result.names.Count)
         {
+            result.ids = new List<int>();
             foreach (string s in result.names)
             {
                 int id = Belbetra.DatabaseController.instance.getDrugIdForName(s);

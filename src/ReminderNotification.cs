@@ -37,7 +37,7 @@ public class ReminderNotification
 		Dictionary<string, object> data = new Dictionary<string, object>();
 
 		data.Add("text", text);
-		data.Add("notifTime", string.Format("{0:d/M/yyyy HH:mm:ss}", notifTime));
+		data.Add("notifTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", notifTime));
 		return data;
 	}
 

@@ -29,6 +29,8 @@ public class Saves
         {
             userInfo = Json.Deserialize(str) as Dictionary<string, object>;
         }
+        // The moves below read through the static helpers, which must find this instance.
+        _instance = this;
 
         // The tables and triggers are built only when the StorageItems table is missing. The whole
         // block is therefore a one-time move of old PlayerPrefs JSON data into SQLite, and it
@@ -283,7 +285,7 @@ public class Saves
             // the 24-hour rule alone.
             if (value == false)
             {
-                AddOrUpdateValueObj<string>("RaitmeBadgeHideTime", String.Format("{0:d/M/yyyy HH:mm:ss}", DateTime.UtcNow));
+                AddOrUpdateValueObj<string>("RaitmeBadgeHideTime", String.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", DateTime.UtcNow));
             }
         }
     }
@@ -334,7 +336,7 @@ public class Saves
             {
                 return DateTime.ParseExact(lastShow,"d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             }
-            AddOrUpdateValueObj<string>("firstStartTime", string.Format("{0:d/M/yyyy HH:mm:ss}", DateTime.UtcNow));
+            AddOrUpdateValueObj<string>("firstStartTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", DateTime.UtcNow));
             return DateTime.UtcNow;
         }
     }
@@ -347,7 +349,7 @@ public class Saves
             // The first start time is set 10 minutes earlier, so that dayOfUse and any time-based
             // checks made right after first launch already see elapsed time. An existing value is
             // never overwritten.
-            AddOrUpdateValueObj<string>("firstStartTime", string.Format("{0:d/M/yyyy HH:mm:ss}", DateTime.UtcNow.AddMinutes(-10)));
+            AddOrUpdateValueObj<string>("firstStartTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", DateTime.UtcNow.AddMinutes(-10)));
         }
 
         generateUserId();
@@ -1300,7 +1302,7 @@ public class Saves
     private static List<string> getLastParamSearches(string paramName)
     {
         List<string> result = new List<string>();
-        for (int i = 5; i >= 0; i--)
+        for (int i = 0; i <= 5; i++)
         {
             string searchData = GetValueOrDefaultObj<string>(paramName + i, string.Empty);
             if (searchData.Length > 0)

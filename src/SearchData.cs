@@ -117,7 +117,7 @@ public class SearchData
             shilist.Add(item.ToString());
         }
         data.Add("texts", shilist);
-        data.Add("searchTime", string.Format("{0:d/M/yyyy HH:mm:ss}", searchTime));
+        data.Add("searchTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", searchTime));
         data.Add("type", (int)type);
 		data.Add("category", category);
         data.Add("resultCount", resultCount);

@@ -253,9 +253,9 @@ public class StorageItem : IEquatable<StorageItem> {
 
 		data.Add("needCreate", needCreate ? 1 : 0);
 
-		data.Add("createTime", string.Format("{0:d/M/yyyy HH:mm:ss}", createTime));
-		data.Add("expirationTime", string.Format("{0:d/M/yyyy HH:mm:ss}", expirationTime));
-		data.Add("boughtTime", string.Format("{0:d/M/yyyy HH:mm:ss}", boughtTime));
+		data.Add("createTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", createTime));
+		data.Add("expirationTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", expirationTime));
+		data.Add("boughtTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", boughtTime));
 
 		return data;
 	}

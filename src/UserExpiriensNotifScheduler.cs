@@ -46,7 +46,7 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
         }
     }
     private DateTime getFreeDayForDateFree() {
-        if (Saves.instance.conn.ExecuteScalar<int> ("SELECT Count(*) FROM UserExpirienceNotyfications") > 0) {
+        if (Saves.instance.conn.ExecuteScalar<int> ("SELECT Count(*) FROM UserExpirienceNotyfications WHERE is_date_free=1") > 0) {
             List<UserExpirienceNotyfication> upe = Saves.instance.conn.Query<UserExpirienceNotyfication> ("SELECT max(show_time) as show_time FROM UserExpirienceNotyfications WHERE is_date_free=1");
             if (upe.Count > 0) {
                 return upe [0].show_time.AddDays (1).Date;
@@ -316,9 +316,12 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                 {
                     Debug.LogError("Can't read " + loadDB.error);
                 }
-                File.WriteAllBytes(filepath, loadDB.bytes);
+                else
+                {
+                    File.WriteAllBytes(filepath, loadDB.bytes);
 
-                Saves.dbPushVersion = Application.version;
+                    Saves.dbPushVersion = Application.version;
+                }
             }
             #endif
             return filepath;

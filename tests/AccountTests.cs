@@ -278,6 +278,33 @@ public class AccountTests
 		}
 	}
 
+	[Fact]
+	public void AnOlderVersionsSavedProfilesRemindersAndStorageLoadOnARussianPhone() {
+		using (TestApp app = new TestApp(phoneCulture: "ru-RU")) {
+			// What an older version kept in its settings, written on this phone; they are read to move them into the database.
+			DateTime t = new DateTime(2024, 3, 25, 9, 30, 0);
+			Profile p = new Profile { id = 1, name = "Anna", age = 30, createTime = t };
+			p.historyOfSearches.Add(new SearchData(HystorySearchType.ByDrug, "Нурофен", null, 1) { searchTime = t });
+			Reminder r = new Reminder { id = 1, createTime = t };
+			r.addDrug("Нурофен");
+			r.addDrug("Сбор с рынка");
+			r.notyfications.Add(new ReminderNotification(t.AddDays(1), 1, "Нурофен"));
+			StorageItem si = new StorageItem { drugId = 1, drugName = "Нурофен", createTime = t, expirationTime = t.AddYears(3), boughtTime = t };
+			Saves.setSave(new Dictionary<string, object> { ["profiles"] = new List<object> { p.ToDict() }, ["reminders"] = new List<object> { r.ToDict() },
+				["StorageItems"] = new List<object> { si.ToDict() } });
+			app.Restart();
+			Profile mp = Assert.Single(Saves.getProfilesJson());
+			Assert.Equal(("Anna", t), (mp.name, mp.createTime));
+			Assert.Equal(t, Assert.Single(mp.historyOfSearches).searchTime);
+			Reminder mr = Assert.Single(Saves.getRemindersJSON());
+			Assert.Equal((t, 2), (mr.createTime, mr.names.Count));
+			Assert.Equal(new[] { 1 }, mr.ids);
+			Assert.Equal(t.AddDays(1), Assert.Single(mr.notyfications).notifTime);
+			StorageItem ms = Assert.Single(Saves.getStorageItemsFromJson());
+			Assert.Equal((t, t.AddYears(3), t), (ms.createTime, ms.expirationTime, ms.boughtTime));
+		}
+	}
+
 	// Each switch sends its own PUT /users/1 with all three flags; they may arrive in any order.
 	static bool PushesSent(TestApp app, bool push, bool review, bool comment) {
 		string flags = "\"push_notification\":" + (push ? "true" : "false") + ",\"push_token\":\"\",\"review_push_notification\":" + (review ? "true" : "false")
@@ -323,7 +350,7 @@ public class AccountTests
 
 	[Fact]
 	public void J37_RateTheAppFromTheSettingsOrThePrompt() {
-		using (TestApp app = new TestApp()) {
+		using (TestApp app = new TestApp(phoneCulture: "ru-RU")) {
 			app.CreateProfile();
 			const string store = "https://play.google.com/store/apps/details?id=";
 			TitleBar bar = app.Top<TitleBar>();
@@ -375,7 +402,7 @@ public class AccountTests
 
 	[Fact]
 	public void TheServerUserIsCreatedOnTheSecondStartAfterAnOfflineFirstStart() {
-		using (TestApp app = new TestApp(withServer: false)) {
+		using (TestApp app = new TestApp(withServer: false, phoneCulture: "ru-RU")) {
 			app.CreateProfile();
 			Assert.Equal(-1, Saves.userId);
 			WebApplication server = Serve(out Server.State state);

@@ -225,6 +225,20 @@ public class HomeTests : IDisposable
 	}
 
 	[Fact]
+	public void J41_SearchTipAfterOnlyDatedTipsIsForTomorrow() {
+		Start();
+		Saves.addOrUpdateStorageItem(new StorageItem { drugId = 3, drugName = "Парацетамол", residue = 5, expirationTime = DateTime.Today.AddDays(40) });
+		UserExpirienceNotyfication review = Assert.Single(Tips("notyf_create_review_for_drug_add"));
+		review.show_time = DateTime.Now.AddMinutes(-1);
+		Saves.updateUserExpNotifys(review);
+		app.Restart();
+		Assert.Equal(3, Tips("notyf_exparation_date").Count);
+		Search("Нурофен");
+		app.Run("tap SearchListCell.clicked");
+		Assert.Equal(DateTime.Today.AddDays(1).AddMinutes(720), Assert.Single(Tips("notyf_drug_search")).show_time);
+	}
+
+	[Fact]
 	public void UsageTipRule_PastTimesAreRefusedAndLowStockIsThreeOrLess() {
 		Start();
 		StorageItem si = new StorageItem { drugId = 1, drugName = "Нурофен", residue = 5, expirationTime = DateTime.Today.AddDays(10) };

@@ -228,6 +228,7 @@ public class SearchTests
 			s = app.Run("tap WinManager.esqapeClicked", "tap DrugInfoWin.analogSymptClicked", "screen");
 			Assert.Equal("НУРОФЕН", labels(s, "nameLabel")[0]);
 			Assert.Equal(new[] { "ИБУПРОФЕН", "ПАНАДОЛ", "ПАРАЦЕТАМОЛ" }, labels(s, "nameLabel").Skip(1).OrderBy(n => n));
+			Assert.Equal(3, Belbetra.DatabaseController.instance.getAnalogsForDrugBySymptI(1).Count());
 		}
 	}
 

@@ -842,9 +842,12 @@ namespace Belbetra
                 }
 
                 int count = 0;
+                // The weak query finds the strong one's rows again; each drug form is given once.
+                HashSet<long> found = new HashSet<long>();
 			    foreach(ManufacturerLink cl in getDragsForSymptomsI(sympIds, 1, drugId))
 			    {
 			        count++;
+			        found.Add(((long)cl.DrugId << 32) | (uint)cl.FormId);
 			        yield return cl;
 			    }
 
@@ -852,7 +855,8 @@ namespace Belbetra
 			    { 
 			        foreach(ManufacturerLink cl in getDragsForSymptomsI(sympIds, 2, drugId))
 			        { 
-			            yield return cl;
+			            if (found.Add(((long)cl.DrugId << 32) | (uint)cl.FormId))
+			                yield return cl;
 			        }
 				}
 			}

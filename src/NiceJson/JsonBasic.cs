@@ -28,7 +28,7 @@ namespace NiceJson
 
         public override string ToString()
         {
-            return m_value.ToString();
+            return m_value == null ? STRING_LITERAL_NULL : m_value.ToString();
         }
 
         /// <summary>
@@ -58,8 +58,8 @@ namespace NiceJson
             }
             else
             {
-                // It's another type. Return it's plain value
-                return m_value.ToString();
+                // It's another type. Return it's plain value, a number with the invariant decimal point
+                return Convert.ToString(m_value, System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
