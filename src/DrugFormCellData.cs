@@ -89,9 +89,9 @@ public class DrugFormCellData : CellData
 
     public void loadForms()
     {
-        // Makers are loaded lazily, and only when none are cached but some exist. This line reads
-        // man.FormId before the null check below.
-        if (drug.ManufacturerNames.Count == 0 && drug.manufacturersCount > 0)
+        // Makers are loaded lazily, and only when none are cached but some exist. A row without a
+        // maker has no form to load them for.
+        if (man != null && drug.ManufacturerNames.Count == 0 && drug.manufacturersCount > 0)
         {
             drug.LoadManufacturersForForm(man.FormId);
         }

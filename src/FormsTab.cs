@@ -235,8 +235,8 @@ public class FormsTab : MonoBehaviour
 
 	/// <summary>
 	/// Cell recycling: cells scrolled fully above or below the viewport are parked off-screen and
-	/// kept for reuse. At most one cell is added above the top cell and one below the bottom cell
-	/// per call, so a fast scroll fills in across several calls.
+	/// kept for reuse. Cells are added above the top cell and below the bottom cell until the
+	/// viewport is covered, so a fast scroll fills in within the call.
 	/// </summary>
 	public void secondTabScrolled(Vector2 pos)
 	{
@@ -302,50 +302,48 @@ public class FormsTab : MonoBehaviour
 
         cellsToRemove.Clear();
 
-        // A gap above the topmost cell is filled with the previous data row, if any.
-        if (-maxCellCellTopYPos > currentYScrollPos)
+        // A gap above the topmost cell is filled with the previous data rows, if any.
+        while (-maxCellCellTopYPos > currentYScrollPos && maxCell.sortingIndex > 0)
 		{
-			if (maxCell.sortingIndex > 0)
-			{
-                DrugListCell newCell;
+            DrugListCell newCell;
 
-                if (drugListCellsDisActive.Count > 0)
-                {
-                    newCell = (DrugListCell)drugListCellsDisActive[0];
+            if (drugListCellsDisActive.Count > 0)
+            {
+                newCell = (DrugListCell)drugListCellsDisActive[0];
 
-                    drugListCellsDisActive.RemoveAt(0);
-                }
-                else
-                {
-                    newCell = CreateManufacturerCell(maxCell.sortingIndex - 1);
-                }
-
-                setManCell(newCell, maxCell.sortingIndex - 1);
-
-                drugListCells.Add(newCell);
+                drugListCellsDisActive.RemoveAt(0);
             }
+            else
+            {
+                newCell = CreateManufacturerCell(maxCell.sortingIndex - 1);
+            }
+
+            setManCell(newCell, maxCell.sortingIndex - 1);
+
+            drugListCells.Add(newCell);
+            maxCell = newCell;
+            maxCellCellTopYPos = newCell.rt.anchoredPosition.y;
 		}
 
-		// A gap below the lowest cell is filled with the next data row, if any.
-		if (minCellCellBottomYPos > -currentYScrollPos - scroll.viewport.rect.height)
+		// A gap below the lowest cell is filled with the next data rows, if any.
+		while (minCellCellBottomYPos > -currentYScrollPos - scroll.viewport.rect.height && minCell.sortingIndex < drugListDatas.Count - 1)
 		{
-			if (minCell.sortingIndex < drugListDatas.Count - 1)
-			{
-                DrugListCell newCell;
+            DrugListCell newCell;
 
-                if (drugListCellsDisActive.Count > 0)
-                {
-                    newCell = (DrugListCell)drugListCellsDisActive[0];
+            if (drugListCellsDisActive.Count > 0)
+            {
+                newCell = (DrugListCell)drugListCellsDisActive[0];
 
-                    drugListCellsDisActive.RemoveAt(0);
-                }
-                else
-                {
-                    newCell = CreateManufacturerCell(minCell.sortingIndex + 1);
-                }
-                setManCell(newCell, minCell.sortingIndex + 1);
-                drugListCells.Add(newCell);
-			}
+                drugListCellsDisActive.RemoveAt(0);
+            }
+            else
+            {
+                newCell = CreateManufacturerCell(minCell.sortingIndex + 1);
+            }
+            setManCell(newCell, minCell.sortingIndex + 1);
+            drugListCells.Add(newCell);
+            minCell = newCell;
+            minCellCellBottomYPos = newCell.rt.anchoredPosition.y - newCell.rt.rect.height;
 		}
 	}
 }

@@ -18,6 +18,7 @@ public class ReviewTab : MonoBehaviour
     DrugFullData drugData;
     int page;
     bool itsLastPage;
+    bool pageLoading;
 
     List<ReviewCellData> commentsList = new List<ReviewCellData>();
     List<CellBase> reviewListCells = new List<CellBase>();
@@ -168,7 +169,10 @@ public class ReviewTab : MonoBehaviour
             {
                 if (curY + commentsList[i].getCellHeight() > Mathf.Abs(scroll.content.anchoredPosition.y))
                 {
-                    ReviewCell dlc = CreateReviewCell();
+                    // A row gets back the cell that just showed it, so a tap handler holding that cell
+                    // stays on its row.
+                    ReviewCell dlc = (ReviewCell)reviewListCellsDisActive.FindLast(cb => ((ReviewCell)cb).rcd == commentsList[i]) ?? CreateReviewCell();
+                    reviewListCellsDisActive.Remove(dlc);
                     reviewListCells.Add(dlc);
                     setCommentData(dlc, i);
                 }
@@ -408,33 +412,40 @@ public class ReviewTab : MonoBehaviour
         }
         disactiveList.Clear();
 
-        // Докладываем верхнюю
-        if (-upperPointY > curY && dlcUP.sortingIndex > 0)
+        // Докладываем верхние, пока не закроют промежуток
+        while (-upperPointY > curY && dlcUP.sortingIndex > 0)
         {
             ReviewCell dlc = CreateReviewCell();
             setCommentData(dlc, dlcUP.sortingIndex - 1);
             reviewListCells.Add(dlc);
+            dlcUP = dlc;
+            upperPointY = dlc.rt.anchoredPosition.y;
         }
 
-        // Докладываем нижнюю
-        if (downPointY > -curY - scroll.viewport.rect.height && dlcDOWN.sortingIndex < commentsList.Count - 1)
+        // Докладываем нижние, пока не закроют промежуток
+        while (downPointY > -curY - scroll.viewport.rect.height && dlcDOWN.sortingIndex < commentsList.Count - 1)
         {
             ReviewCell dlc = CreateReviewCell();
             setCommentData(dlc, dlcDOWN.sortingIndex + 1);
             reviewListCells.Add(dlc);
+            dlcDOWN = dlc;
+            downPointY = dlc.rt.anchoredPosition.y - commentsList[dlc.sortingIndex].getCellHeight();
         }
 
         // Подгрузка новых
         if(curY - 30 > scroll.content.sizeDelta.y - scroll.viewport.rect.height)
         {
-            if (itsLastPage)
+            // One page is asked for at a time; scroll events before its answer ask for nothing.
+            if (itsLastPage || pageLoading)
             {
                 return;
             }
 
             page++;
+            pageLoading = true;
             Loader.Push();
             ServerConnector.getReviews(drugData.DrugId, page, (comments) => {
+                pageLoading = false;
                 if (comments.Count < 20)
                 {
                     itsLastPage = true;

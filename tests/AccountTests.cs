@@ -182,6 +182,26 @@ public class AccountTests
 	}
 
 	[Fact]
+	public void J30_ACommentGoesToTheTappedReviewWhileCellsWaitInThePool() {
+		using (TestApp app = new TestApp()) {
+			app.CreateProfile();
+			for (int i = 0; i < 14; i++)
+				Review(app, 60 + i, 4, "U" + i);
+			Server.Review ira = Review(app, 51, 2, "Ira", 1);
+			Server.Review oleg = Review(app, 50, 5, "Oleg", 1);
+			Comment(app, ira.id, "Нет");
+			Comment(app, oleg.id, "Согласна, мне тоже помогло: голова прошла через полчаса, а жар спал к вечеру.");
+			OpenReviews(app);
+			// Oleg's comment grows his row, so the lowest row's cell goes to the pool.
+			Tap(app, Row(c => c.rcd.rd.id == oleg.id), "showCommentsClicked");
+			Tap(app, Row(c => c.rcd.rd.id == ira.id), "commentClicked");
+			app.Run("type CommentSendPopup.inputField Спасибо", "tap CommentSendPopup.sendBtnClicked");
+			Assert.Equal((ira.id, "Спасибо"), (app.state.Comments.Values.Last().drug_review_id, app.state.Comments.Values.Last().text));
+			Assert.Equal(new[] { "Спасибо", "Нет" }, Under<CommentCell>(Row(c => c.rcd.rd.id == ira.id)).OrderByDescending(c => c.rt.anchoredPosition.y).Select(c => c.commentsLabel.text));
+		}
+	}
+
+	[Fact]
 	public void J31_DidItHelpPopupReportsAndClosesWithTheCard() {
 		using (TestApp app = new TestApp()) {
 			app.CreateProfile();
@@ -480,12 +500,19 @@ public class AccountTests
 			Assert.Equal("Ваш отзыв", Row(c => c.rt.anchoredPosition.y == 0).userNameLabel.text);
 			ReviewTab tab = app.Top<DrugInfoWin>().reviewTab;
 			for (int i = 0; i < 3; i++) {
-				tab.scroll.content.anchoredPosition = new Vector2(0, tab.scroll.content.sizeDelta.y);
+				tab.scroll.content.anchoredPosition = new Vector2(0, tab.scroll.content.sizeDelta.y - tab.scroll.viewport.rect.height + 40);
+				// A second scroll event before the page's answer asks for no other page.
+				tab.secondTabScrolled(new Vector2(0, 0));
 				app.Run("tap ReviewTab.secondTabScrolled 0,0");
+				Assert.Equal(0, Sent(app, "GET", "/drug-reviews/drug-id/1/page/" + (i + 2)));
 			}
 			Assert.Equal(new[] { 1, 1, 1, 0 }, Enumerable.Range(0, 4).Select(p => Sent(app, "GET", "/drug-reviews/drug-id/1/page/" + p)));
 			// 46 rows of 123 units: my review is listed once.
 			Assert.Equal(46 * 123 + 20, tab.scroll.content.sizeDelta.y);
+			// A fling back to the top fills the viewport at once.
+			tab.scroll.content.anchoredPosition = new Vector2(0, 0);
+			app.Run("tap ReviewTab.secondTabScrolled 0,0");
+			Assert.Equal("Ваш отзыв", Row(c => c.rt.anchoredPosition.y == 0).userNameLabel.text);
 		}
 	}
 

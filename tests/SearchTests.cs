@@ -351,6 +351,28 @@ public class SearchTests
 	}
 
 	[Fact]
+	public void J21_AFlingAlongTheFormsTabFillsTheViewportAtOnce() {
+		using (TestApp app = started()) {
+			using (SQLite4Unity3d.SQLiteConnection conn = new SQLite4Unity3d.SQLiteConnection(DatabaseController.instance.conn.DatabasePath, false))
+				for (int i = 0; i < 40; i++)
+					conn.Execute("INSERT INTO ManufacturerLinks VALUES (?, 1, 2, 1, 1, 2, '', 0, '', ?, 0, 0, 0, 1, 0, 0, 0, 0, '', 0, ?)", 100 + i, 200 + i, 100 + i);
+			open(app, "Нурофен");
+			app.Top<DrugInfoWin>().factoryTabBtn.clicked();
+			FormsTab tab = app.Top<DrugInfoWin>().formsTab;
+			float height = tab.scroll.viewport.rect.height;
+			// One scroll event far down, then one back to the top: the rows in view have their cells.
+			foreach (float y in new[] { 2000f, 0f }) {
+				tab.scroll.content.anchoredPosition = new Vector2(0, y);
+				app.Run("tap FormsTab.secondTabScrolled 0," + y);
+				float[] tops = Host.FindAll<DrugListCell>().Where(c => c.transform.parent == tab.scroll.content.transform && c.rt.anchoredPosition.x == 0
+					&& -c.rt.anchoredPosition.y < y + height && -c.rt.anchoredPosition.y + c.rt.rect.height > y).Select(c => -c.rt.anchoredPosition.y).OrderBy(t => t).ToArray();
+				Assert.True(tops.Length > 0 && tops[0] <= Math.Max(y, 20) && tops.Last() + 125 >= y + height
+					&& tops.Zip(tops.Skip(1), (a, b) => b - a).All(d => d <= 125), y + ": " + string.Join(" ", tops));
+			}
+		}
+	}
+
+	[Fact]
 	public void J22_AVitalPriceExplainsItsRegionalMarkupOthersAreAverages() {
 		using (TestApp app = started()) {
 			open(app, "Ибупрофен");
