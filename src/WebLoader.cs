@@ -80,7 +80,7 @@ public class WebLoader : MonoBehaviour
         yield return www.SendWebRequest();
         if (del != null)
         {
-            del(www.responseCode, www.downloadHandler.text);
+            del(www.responseCode == 0 ? 500 : www.responseCode, www.downloadHandler.text);
         }
         www.Dispose();
     }
@@ -97,7 +97,7 @@ public class WebLoader : MonoBehaviour
         yield return www.SendWebRequest();
         if (del != null)
         {
-            del(www.responseCode, www.downloadHandler.text);
+            del(www.responseCode == 0 ? 500 : www.responseCode, www.downloadHandler.text);
         }
         www.Dispose();
     }
@@ -112,7 +112,7 @@ public class WebLoader : MonoBehaviour
         yield return www.SendWebRequest();
         if (del != null)
         {
-            del(www.responseCode, string.Empty);
+            del(www.responseCode == 0 ? 500 : www.responseCode, string.Empty);
         }
         www.Dispose();
     }

@@ -408,6 +408,16 @@ public class AccountTests
 			Assert.Equal("[]", Queue);
 			Assert.Equal((1, 4), app.state.Reviews.Values.Select(r => (r.user_id, r.grade)).Single());
 			Assert.Equal("Нурофен", (string)app.state.SearchHistories.Values.Single()["query"]);
+			Open(app, "Панадол");
+			app.Run("tap TitleBar.favoriteClicked", "tap NoticePopup.backClicked");
+			HttpClient.DefaultProxy = offline;
+			app.Restart();
+			Open(app, "Панадол");
+			app.Run("tap TitleBar.favoriteClicked");
+			Assert.Single(app.state.Favourites);
+			HttpClient.DefaultProxy = online;
+			app.Restart();
+			Assert.Empty(app.state.Favourites);
 		}
 	}
 
