@@ -56,7 +56,8 @@ public class DatePickerPopup : PrevNextPopup
 				updateResult();
 			}
 		);
-        // Days run from 1 to 31 in every month, so impossible dates such as 31.02 can be picked.
+        // Days run from 1 to 31 in every month; updateResult turns an impossible day such as 31.02
+        // into the month's last day.
         for (int i = 1; i <= 31; i++)
         {
             dayPicker.AddItem(i.ToString());
@@ -99,8 +100,9 @@ public class DatePickerPopup : PrevNextPopup
 
 	void updateResult()
 	{
-		// E.g. day 4, month 2, year 2025 gives "05.03.2025".
-		result = (pickedDay + 1).ToString("D2") + "." + (pickedMonth + 1).ToString("D2") + "." + pickedYear.ToString();
+		// E.g. day 4, month 2, year 2025 gives "05.03.2025"; day 30, month 1, year 2025 gives
+		// "28.02.2025".
+		result = Math.Min(pickedDay + 1, DateTime.DaysInMonth(pickedYear, pickedMonth + 1)).ToString("D2") + "." + (pickedMonth + 1).ToString("D2") + "." + pickedYear.ToString();
 	}
 
 	/// <summary>

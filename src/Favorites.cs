@@ -282,13 +282,20 @@ public class Favorites : Window
 
 
     /// <summary>
-    /// Higher search weight first, then later expiry first, so already expired items gather at the
-    /// bottom where the divider expects them.
+    /// Unexpired items first, then higher search weight, then later expiry first, so already
+    /// expired items gather at the bottom where the divider expects them.
     /// </summary>
     private void sortStorageExparationDate(List<StorageItem> items)
     {
         items.Sort(delegate(StorageItem p1, StorageItem p2)
         {
+            bool expired1 = (p1.expirationTime - Utils.localTime()).TotalMinutes < 0;
+            bool expired2 = (p2.expirationTime - Utils.localTime()).TotalMinutes < 0;
+            if (expired1 != expired2)
+            {
+                return expired1.CompareTo(expired2);
+            }
+
             if (p1.searchWeight != p2.searchWeight)
             {
                 return p2.searchWeight.CompareTo(p1.searchWeight);

@@ -193,10 +193,11 @@ public class PickerView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDr
         {
             int prev = _currentItem;
             // A drag of a full step or more snaps to the nearest item, e.g. offset 95 with step 30
-            // gives (95+15)/30 = item 3; a drag between half and one step moves by one item.
+            // gives (95+15)/30 = item 3, kept within the first and last item when the drag
+            // overshoots an end; a drag between half and one step moves by one item.
             if (Mathf.Abs(shift.y) >= itemStep)
             {
-                _currentItem = (int)((Mathf.Abs(content.anchoredPosition.y) + itemStep * 0.5f) / itemStep);
+                _currentItem = Mathf.Clamp((int)((content.anchoredPosition.y + itemStep * 0.5f) / itemStep), 0, items.Count - 1);
             }
             else if (Mathf.Abs(shift.y) > itemStep * 0.5f)
             {

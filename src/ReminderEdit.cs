@@ -168,8 +168,7 @@ public class ReminderEdit : Window {
         periodicalBtns.setActiveBtn(0);
 
         // If the saved dose sits past the third config entry, the last button is relabelled to
-        // carry that entry's index. Its setActiveBtn is not called in that branch, so the default
-        // chosen earlier stays active.
+        // carry that entry's index and made active.
         for (int i = 0; i < RemindConfig.instance.dose_count.Count; i++) {
             if (RemindConfig.instance.dose_count[i].Equals(reminder.dose_count)) {
 				if (i < 3) {
@@ -177,6 +176,7 @@ public class ReminderEdit : Window {
 				}
 				else {
 					doseBtns.setBtnLabel (2, i, RemindConfig.instance.dose_count [i]);
+					doseBtns.setActiveBtn(2);
 				}
             }
         }
@@ -305,14 +305,12 @@ public class ReminderEdit : Window {
                 reminder.addDrug(s);
             }
 
-            // per_day and days are captured here, before the fields below are overwritten. For an
-            // edited reminder the event gets the previous values; a new reminder gets the Reminder
-            // defaults.
+            // per_day and days are the values chosen on this screen, the same that are stored below.
             Dictionary<string, object> args = new Dictionary<string, object> {
                         { "drug_name", choisenDrugs[0] },
                         { "items_number", choisenDrugs.Count.ToString() },
-                        { "per_day", reminder.dose_per_day },
-                        { "days", reminder.days_length },
+                        { "per_day", RemindConfig.instance.dose_per_day[countInDayBtns.activeElement].count },
+                        { "days", int.Parse(lengthLabel.text) },
                     };
 
             reminder.dose_count = doseBtns.getActiveBtnLabel();
@@ -510,17 +508,19 @@ public class ReminderEdit : Window {
     /// <summary>
     /// Removes the first list entry with this name, but the last matching chip, so duplicate names
     /// stay paired only by count. A chip is registered in createdChoisenBtns only when its add
-    /// animation ends. Removing it before then finds no button, leaves searchVarBtn null and
-    /// throws.
+    /// animation ends. A tap before then finds no button and leaves the list and chips as they are.
     /// </summary>
     void removeDrugForReminded(string s) {
-        choisenDrugs.Remove(s);
         SearchVarBtn searchVarBtn = null;
         foreach (SearchVarBtn sva in createdChoisenBtns) {
             if (sva.nameStr.Equals(s)) {
                 searchVarBtn = sva;
             }
         }
+        if (searchVarBtn == null) {
+            return;
+        }
+        choisenDrugs.Remove(s);
         createdChoisenBtns.Remove(searchVarBtn);
 
         AnimatedObject aoRemoveFromLeftt = new AnimatedObject(searchVarBtn.rt, AnimationController.animTime, () => {

@@ -45,7 +45,11 @@ public class Reminders : Window {
         oldRemindersLabel.gameObject.SetActive(false);
         List<Reminder> reminders = Saves.getReminders();
         remindersInfoLabel.gameObject.SetActive(reminders.Count == 0);
-        oldRemindersLabel.gameObject.SetActive(reminders.Count > 0);
+        // The schedules are rebuilt before sorting, so the active flag used below reflects the
+        // current time.
+        foreach (Reminder reminder in reminders) {
+            reminder.CreateSchadule();
+        }
         // Active reminders come first; within each group the order is by createTime ascending.
         // This ordering lets a single "old" header sit before the first inactive reminder.
         reminders.Sort((Reminder lho, Reminder rho) => {
@@ -57,9 +61,6 @@ public class Reminders : Window {
         bool oldShowed = false;
         int y = 10;
         foreach (Reminder reminder in reminders) {
-            // The schedule is rebuilt before the cell reads the reminder, so the active flag used
-            // below reflects the current time.
-            reminder.CreateSchadule();
             GameObject cell = PrefabWorkController.Instantiate("Prefabs/elements/reminderListCell");
             ReminderCell rc = cell.GetComponent<ReminderCell>();
 
@@ -70,7 +71,7 @@ public class Reminders : Window {
             });
 
             // The header takes 25 units at the start of the inactive block and is shown only when
-            // one exists, overriding the Count>0 setting above.
+            // one exists.
             if (!oldShowed && !reminder.active) {
                 oldShowed = true;
                 oldRemindersLabel.gameObject.SetActive(true);

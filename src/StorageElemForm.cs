@@ -17,9 +17,9 @@ public class StorageElemForm : StorageElement {
 
             foreach (Belbetra.ManufacturerLinkFullData md in si.drugFullData.ManufacturerNames)
             {
-                // Unlike dosage and package, null or empty form names are not filtered, so the
-                // first default may be empty.
-                if (!forms.Contains(md.FormName))
+                // Null and empty names are skipped, as for dosage and package, so a missing form
+                // can't become the default.
+                if (!forms.Contains(md.FormName) && md.FormName != null && md.FormName.Length > 0)
                 {
                     forms.Add(md.FormName);
                 }

@@ -18,7 +18,7 @@ public class StorageElemManufacturer : StorageElement {
 
             foreach (Belbetra.ManufacturerLinkFullData md in si.drugFullData.ManufacturerNames)
             {
-                if (!manufs.Contains(md.ManufacturerName))
+                if (!manufs.Contains(md.ManufacturerName) && md.ManufacturerName != null && md.ManufacturerName.Length > 0)
                 {
                     manufs.Add(md.ManufacturerName);
                 }
@@ -54,8 +54,8 @@ public class StorageElemManufacturer : StorageElement {
         {
             List<string> manufs = new List<string>();
 
-            // Variants are deduplicated in catalogue order, so the first one matches the default
-            // chosen in setInfo.
+            // Variants are deduplicated in catalogue order, so the first named one matches the
+            // default chosen in setInfo.
             foreach (Belbetra.ManufacturerLinkFullData md in si.drugFullData.ManufacturerNames)
             {
                 if (!manufs.Contains(md.ManufacturerName))

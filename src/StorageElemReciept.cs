@@ -40,9 +40,11 @@ public class StorageElemReciept : StorageElement {
 
                             // Example: drug "Aspirin" bought 5 Mar 2018 gives
                             // "Aspirin_18-03-05.png"; a second receipt for the same drug and day
-                            // overwrites it.
-                            string name = si.drugName + "_" + si.boughtTime.ToString("yy-MM-dd") + ".png";
+                            // overwrites it. Characters not allowed in a file name, such as '/',
+                            // become '_'.
+                            string name = string.Join("_", si.drugName.Split(System.IO.Path.GetInvalidFileNameChars())) + "_" + si.boughtTime.ToString("yy-MM-dd") + ".png";
                             System.IO.File.WriteAllBytes(forlder + name, tex.EncodeToPNG());
+                            Destroy(tex);
 
                             // The name is stored only after the file is written, so a failed write
                             // leaves the field empty.

@@ -158,16 +158,16 @@ public class StorageItemWin : Window {
 			string[] ressp = res.Split('&');
 			DateTime pdt = DateTime.MinValue;
 			float pp = 0;
+			double sum;
 			foreach (string str in ressp) {
 				// A pair starting with 't' holds the purchase date, whose first 8 characters after
 				// "t=" are taken as yyyyMMdd. For example "t=20180315T1200" gives 15 Mar 2018. A
 				// pair starting with 's' holds the price, such as "s=249.50" giving 249.5. An
-				// empty pair would throw here.
-				if (str[0].Equals('t')) {
-					pdt = DateTime.ParseExact(str.Substring(2, 8),"yyyyMMdd",CultureInfo.InvariantCulture);
+				// empty, short or unreadable pair is skipped.
+				if (str.Length >= 10 && str[0].Equals('t') && DateTime.TryParseExact(str.Substring(2, 8),"yyyyMMdd",CultureInfo.InvariantCulture,DateTimeStyles.None,out pdt)) {
 					isGet = true;
-				} else if (str[0].Equals('s')) {
-					pp = (float)Convert.ToDouble(str.Substring(2, str.Length - 2), CultureInfo.InvariantCulture);
+				} else if (str.Length > 2 && str[0].Equals('s') && double.TryParse(str.Substring(2, str.Length - 2), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sum)) {
+					pp = (float)sum;
 					isGet = true;
 				}
 			}

@@ -102,11 +102,22 @@ public class HomeTests : IDisposable
 		app.Run("tap ReminderEdit.saveClicked");
 		Assert.Equal("Reminders", Top());
 		Assert.Contains("nameLabel: Нурофен (2 шт.)", Screen());
+		Assert.False(app.Top<Reminders>().oldRemindersLabel.gameObject.activeSelf);
 		Reminder r = Assert.Single(Saves.getReminders());
 		Assert.Equal(new[] { "Нурофен" }, r.names);
 		Assert.Equal(new[] { 1 }, r.ids);
 		Assert.Equal((555, 10, 2, "2", 1, "morning"), (r.time_1, r.days_length, r.notyfRepeate, r.dose_count, r.dose_per_day, r.time_config));
 		Assert.Equal(30, r.notyfications.Count);
+		app.Run("tap ReminderCell.clicked", "tap ReminderActions.changeClicked", "tap ReminderEdit.saveClicked");
+		Assert.Equal("2", Saves.getReminders().Single().dose_count);
+		Reminder over = new Reminder { createTime = DateTime.Now.AddDays(-10), days_length = 5 };
+		over.addDrug("Панадол");
+		Saves.addOrUpdateReminder(over);
+		app.Run("tap MainMenu.searchClicked", "tap MainMenu.remindersClicked");
+		RectTransform header = app.Top<Reminders>().oldRemindersLabel.rectTransform;
+		Assert.True(header.gameObject.activeSelf);
+		Assert.True(Row<ReminderCell>(c => c.nameLabel, "Нурофен").rt.anchoredPosition.y > header.anchoredPosition.y);
+		Assert.True(Row<ReminderCell>(c => c.nameLabel, "Панадол").rt.anchoredPosition.y < header.anchoredPosition.y);
 		NoErrors();
 	}
 
@@ -141,7 +152,9 @@ public class HomeTests : IDisposable
 		app.Run("tap ReminderActions.changeClicked", "tap ReminderEdit.lengthClicked", "tap ReminderLengthPopup.btnClicked 2");
 		Tap(Row<SearchVarBtn>(c => c.txtLabel, "Нурофен"), "clicked");
 		Search("Панадол");
-		app.Run("tap SearchListCell.clicked", "wait 1", "tap ReminderEdit.saveClicked");
+		app.Top<SearchListCell>().clicked();
+		Tap(Row<SearchVarBtn>(c => c.txtLabel, "Панадол"), "clicked");
+		app.Run("wait 1", "tap ReminderEdit.saveClicked");
 		Reminder r = Assert.Single(Saves.getReminders());
 		Assert.Equal((nurofen.id, 3, "Панадол", 4), (r.id, r.days_length, r.names.Single(), r.ids.Single()));
 		Assert.Equal(0, Saves.instance.conn.ExecuteScalar<int>("SELECT Count(*) FROM ReminderDrugNames WHERE remId<>?", r.id));
@@ -387,6 +400,24 @@ public class HomeTests : IDisposable
 		app.Run("tap StorageItemWin.addClicked", "tap TwoBtnPopUp.quitClicked");
 		StorageItem si = Assert.Single(Saves.getStorageItems());
 		Assert.Equal((2, "Фармстандарт", 123.45f, new DateTime(2024, 1, 15)), (si.drugId, si.manufacturer, si.cost, si.boughtTime));
+		NoErrors();
+	}
+
+	[Fact]
+	public void J45_CatalogueEntryWithoutFormAndMakerNamesIsScannedAndStored() {
+		Start();
+		using (SQLite4Unity3d.SQLiteConnection db = new SQLite4Unity3d.SQLiteConnection(Path.Combine(app.dataDir, "belbetraDB.db3"), false)) {
+			db.Execute("INSERT INTO Forms VALUES (3, NULL, '')");
+			db.Execute("INSERT INTO Manufacturers VALUES (4, NULL)");
+			db.Execute("INSERT INTO Drugs VALUES (7, 'Корвалол', 'корвалол', '', 0, 50, 0, 0, 0, 0)");
+			db.Execute("INSERT INTO ManufacturerLinks VALUES (8, 7, 4, 3, 1, 1, '4600000000080', 1, 'ЛС-8', 50, 0, 0, 0, 1, 0, 0, 0, 0, '', 0, 8)");
+		}
+		app.Run("tap MainMenu.favoritsClicked", "tap Favorites.addClicked", "tap AddDrugToStorage.barCodeClicked", "scan 4600000000080");
+		Assert.Contains("drugNameLabel: Корвалол", Screen());
+		Assert.Equal(("", "200 мг", ""), (Row("Form"), Row("Dosage"), Row("Manufacturer")));
+		app.Run("tap StorageItemWin.addClicked", "tap TwoBtnPopUp.quitClicked");
+		StorageItem si = Assert.Single(Saves.getStorageItems());
+		Assert.Equal((7, "", ""), (si.drugId, si.form, si.manufacturer));
 		NoErrors();
 	}
 
@@ -670,6 +701,16 @@ public class HomeTests : IDisposable
 		ReminderEdit re = app.Top<ReminderEdit>();
 		Assert.Equal("3 раза", re.countInDayBtns.getActiveBtnLabel());
 		Assert.True(re.time1Label.gameObject.activeSelf && re.time2Label.gameObject.activeSelf && re.time3Label.gameObject.activeSelf);
+		app.Run("tap ReminderEdit.countInDayMoreClicked");
+		PickerView wheel = app.Top<PickerVariantsPopup>().variantPicker;
+		Drag(wheel, -1);
+		app.Run("frames 30");
+		Drag(wheel, 3);
+		Assert.Equal(2, wheel.currentItem);
+		app.Run("frames 30");
+		Drag(wheel, -4);
+		app.Run("tap PickerVariantsPopup.okClicked");
+		Assert.Equal("1 раз", re.countInDayBtns.getActiveBtnLabel());
 		NoErrors();
 	}
 
@@ -788,6 +829,9 @@ public class HomeTests : IDisposable
 		app.Run("wait 3", "tap StorageItemWin.barCodeClicked", "scan 4600000000999");
 		Assert.Contains("textLabel: Препарат с таким штрихкодом не найден.", Screen());
 		app.Run("wait 3", "tap StorageItemWin.qrCodeClicked", "scan hello");
+		Assert.Equal("StorageItemWin", Top());
+		foreach (string code in new[] { "tablet", "sale", "fn=1&" })
+			app.Run("tap StorageItemWin.qrCodeClicked", "scan " + code);
 		Assert.Equal("StorageItemWin", Top());
 		Assert.Empty(Saves.getStorageItems());
 		NoErrors();
