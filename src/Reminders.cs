@@ -50,6 +50,7 @@ public class Reminders : Window {
         foreach (Reminder reminder in reminders) {
             reminder.CreateSchadule();
         }
+        oldRemindersLabel.gameObject.SetActive(reminders.Exists(r => !r.active));
         // Active reminders come first; within each group the order is by createTime ascending.
         // This ordering lets a single "old" header sit before the first inactive reminder.
         reminders.Sort((Reminder lho, Reminder rho) => {
