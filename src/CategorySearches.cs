@@ -100,9 +100,9 @@ public class CategorySearches : SearchBase
 			cell.setDelegate(delegate()
 			{
 				Analitycs.sendEvent("Search_start", new Dictionary<string, object>{{"search_type", "category_search"}, {"from", "category_tap"}, {"search_keyword", cell.txtLabel.text}});
-				// The category id is looked up again by the row's visible text, so two categories
-				// with the same name resolve to the same id.
-				Belbetra.ItemInfo catInfo = new Belbetra.ItemInfo(DatabaseController.instance.getCategoryIdForName(cell.txtLabel.text), cell.txtLabel.text, "", Belbetra.ItemType.ItemTypeCategory);
+				// The row's own category id is used, so two categories with the same name open
+				// their own lists.
+				Belbetra.ItemInfo catInfo = new Belbetra.ItemInfo(cat.CategoryId, cell.txtLabel.text, "", Belbetra.ItemType.ItemTypeCategory);
 				DrugListWin.showForCategories(catInfo, cell.txtLabel.text);
 			}
 			);
@@ -162,12 +162,10 @@ public class CategorySearches : SearchBase
 
         allCats.Sort(delegate(Belbetra.Category x, Belbetra.Category y)
                                                     {
-                                                        // Only the first 3 characters are compared,
-                                                        // case-insensitively under Russian culture, so names
-                                                        // sharing a 3-letter prefix keep no guaranteed
-                                                        // order.
-                                                        return String.Compare(x.CategoryName, 0,
-                                                                      y.CategoryName, 0, 3,
+                                                        // Whole names are compared,
+                                                        // case-insensitively under Russian culture.
+                                                        return String.Compare(x.CategoryName,
+                                                                      y.CategoryName,
                                                                       new System.Globalization.CultureInfo("ru-RU"),
                                             System.Globalization.CompareOptions.IgnoreCase
                                             );

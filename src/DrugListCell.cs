@@ -136,7 +136,7 @@ public class DrugListCell : CellBase
 
     /// <summary>
     /// Rows with no badge use the shorter 105 height. A null manufacturer means only the supplement
-    /// flag can add a badge.
+    /// and homeopathy flags can add a badge.
     /// </summary>
     public static bool isLowHeight(DrugMidleData _drug, ManufacturerLinkFullData man)
     {
@@ -147,7 +147,7 @@ public class DrugListCell : CellBase
             OnlyForRecipe = man.OnlyForRecipe;
             ImportantDrug = man.ImportantDrug;
         }
-        return !(OnlyForRecipe || ImportantDrug || _drug.DietarySupplement);
+        return !(OnlyForRecipe || ImportantDrug || _drug.DietarySupplement || _drug.Homeopathy);
     }
 
     public static float getCellHeightFor(DrugMidleData _drug, ManufacturerLinkFullData man)
@@ -208,19 +208,19 @@ public class DrugListCell : CellBase
             });
             for (int j = 0; j < highlightData.Count; j++)
             {
-                // Merge only looks forward one step, and j still advances after a merge. A third
-                // window that also overlaps the merged one stays separate, so its text can repeat.
+                // After a merge j stays on the merged window, so a third window that also overlaps
+                // it joins it too.
                 if (j < highlightData.Count - 1)
                 {
-                    // Touching or overlapping windows become one span, taking the later window's
-                    // end. That end may be smaller than the earlier one's if the second window is
-                    // nested inside the first.
+                    // Touching or overlapping windows become one span, ending at the later of the
+                    // two ends, so a window nested inside the first cuts nothing off.
                     if (highlightData[j].Value >= highlightData[j + 1].Key)
                     {
-                        KeyValuePair<int, int> kVP = new KeyValuePair<int, int>(highlightData[j].Key, highlightData[j + 1].Value);
+                        KeyValuePair<int, int> kVP = new KeyValuePair<int, int>(highlightData[j].Key, Mathf.Max(highlightData[j].Value, highlightData[j + 1].Value));
                         highlightData.RemoveAt(j + 1);
                         highlightData.RemoveAt(j);
                         highlightData.Insert(j, kVP);
+                        j--;
                     }
                 }
             }
@@ -318,6 +318,7 @@ public class DrugListCell : CellBase
         }
         else
         {
+            categoryLabel.text = string.Empty;
             categoryImage.gameObject.SetActive(false);
         }
 
@@ -327,6 +328,7 @@ public class DrugListCell : CellBase
         }
         else
         {
+            substanceLabel.text = string.Empty;
             substanceImage.gameObject.SetActive(false);
         }
 
@@ -391,6 +393,13 @@ public class DrugListCell : CellBase
         {
             formLabel.text = string.Empty;
             onlyRecipeGO.gameObject.SetActive(false);
+            // With no photo and no form to show, the row takes the fallback icon, not the one
+            // a reused row had.
+            if (!hasImgName)
+            {
+                drugImage.sprite = WinManager.instance.getSprite("icon_temporary", "nullImg");
+                drugImage.color = WinManager.getBlueColor();
+            }
         }
 
         // Everything resets to grey. The switch below then marks the field that matches the list's

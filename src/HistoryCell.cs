@@ -40,7 +40,7 @@ public class HistoryCell : CellBase {
 
 			string eventName = "Search_start";
 			Dictionary<string, object> parameters = new Dictionary<string, object>();
-			parameters.Add("search_type", "substances_search");
+			parameters.Add("search_type", "category_search");
 			parameters.Add("from", "hystory");
 			parameters.Add("search_keyword", sd.texts[0]);
 			Analitycs.sendEvent(eventName, parameters);

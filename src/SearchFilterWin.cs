@@ -69,9 +69,9 @@ public class SearchFilterWin : Window {
         base.Start();
 
         titleBar.hideInputField();
-        // drugInfo is set only by setSearchData, so that must run before Start or this line throws
-        // on a null list.
-        titleBar.setTitle(Localization.localize("str_found_drugs") + "\n<b>" + drugInfo.Count + "</b>");
+        // The filtered count is set only by setSearchData, so that must run before Start or the
+        // title shows 0.
+        titleBar.setTitle(Localization.localize("str_found_drugs") + "\n<b>" + finalDrugsCount + "</b>");
 
         fullFitPoint.setChangeStateDel(updateSearchData);
         partialFitPoint.setChangeStateDel(updateSearchData);

@@ -60,9 +60,8 @@ public class SearchListCell : CellBase {
             // Only full three-character windows are tried, so a lightText under three characters
             // lights nothing unless wordLight is set.
             if (i < lightText.Length - 2) {
-                string findingStr    = lightText[i].ToString() + lightText[i + 1] + lightText[i + 2];
-                // The slice is taken from lightText as typed but matched against lowercased text,
-                // so a slice with capitals never matches.
+                string findingStr    = (lightText[i].ToString() + lightText[i + 1] + lightText[i + 2]).ToLower();
+                // The slice is lowercased like the text it is matched against.
                 if (stringForLight.ToLower().Contains(findingStr)) {
                     if (lightText[i] != ' ' && lightText[i+1] != ' ' && lightText[i+2] != ' '){
                         int findingIndex     = 0;

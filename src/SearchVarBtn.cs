@@ -48,13 +48,12 @@ public class SearchVarBtn : CellBase {
         setTextColor(new Color(0, 0, 0));
         setLineImgColor(WinManager.getBlueColor());
 
+        isHighlighted = false;
         realHeight = selfHeight ();
         filler.color = WinManager.getBlueColor();
         // setLeftShift adds to the current position, so a zero shift leaves any earlier shift in
         // place.
         setLeftShift (0);
-
-        isHighlighted = false;
 
         img.rectTransform.sizeDelta = new Vector2 (0, selfHeight ());
         txtLabel.color = new Color(0 / 255f, 0 / 255f, 0 / 255f);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using System.Collections;
+using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Trigram index and scoring over drug names and descriptions; each public search returns the best
@@ -53,6 +54,8 @@ public class SpellCheckerOnlyTree
 	}
 
 
+	// The build on the worker thread and the searches on the main thread take turns on the index.
+	[MethodImpl(MethodImplOptions.Synchronized)]
 	private void createNameIndex()
 	{
 		this.words.Clear();
@@ -113,10 +116,10 @@ public class SpellCheckerOnlyTree
 				continue;
 				
 			wr.initInfoForSearches();
-			// Description trigrams are taken without lower-casing, unlike names.
+			// Description trigrams are lower-cased, like names and the query's.
 			for(var n = 0; n < wr.Info.Length - 2; n++)
 			{
-				var g = wr.Info[n].ToString() + wr.Info[n+1] + wr.Info[n+2];
+				var g = (wr.Info[n].ToString() + wr.Info[n+1] + wr.Info[n+2]).ToLower();
 
 				if(!g.Contains(" ") && !g.Contains(","))
 				{
@@ -144,7 +147,7 @@ public class SpellCheckerOnlyTree
 
 		for(var n = 0; n < typo.Length - 2; n++)
 		{
-			var g = typo[n].ToString() + typo[n+1] + typo[n+2];
+			var g = (typo[n].ToString() + typo[n+1] + typo[n+2]).ToLower();
 
 			if(!g.Contains(" ") && !g.Contains(",") && infoNgrams.ContainsKey(g))
 			{
@@ -236,6 +239,7 @@ public class SpellCheckerOnlyTree
 	}
 
 
+	[MethodImpl(MethodImplOptions.Synchronized)]
 	public List<Belbetra.ItemInfo> GetVariants(string typo, Belbetra.ItemType itemType = Belbetra.ItemType.ItemTypeFullSearch, float wrongTypeCoef = 0.5f)
 	{
 		typo = typo.ToLower();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using System.Collections;
+using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Trigram search over the user's stored medicines, scored the same way as the drug name search.
@@ -53,6 +54,8 @@ public class StorageSearchController
 		yield return WinManager.instance.StartCoroutine (new ThreadTask (new EventDelegate (createNameIndex)).WaitFor ());
 	}
 
+	// The rebuild on the worker thread and the searches on the main thread take turns on the index.
+	[MethodImpl(MethodImplOptions.Synchronized)]
 	private void createNameIndex()
 	{
 		this.words.Clear();
@@ -102,6 +105,7 @@ public class StorageSearchController
 		namesIndexBuilt = true;
 	}
 
+	[MethodImpl(MethodImplOptions.Synchronized)]
 	public List<StorageItem> GetVariants(string typo)
 	{
 		var argChars = new List<char[]>();

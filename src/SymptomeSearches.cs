@@ -51,14 +51,15 @@ public class SymptomeSearches : SearchBase
 
         btnsBackground.anchoredPosition = new Vector2(btnsBackground.anchoredPosition.x, 0);
         // Clears any picks from an earlier visit before adding the start symptom or the base list;
-        // it returns at once when nothing is picked.
+        // it returns at once when nothing is picked, and it shows the base list itself when it
+        // clears picks, so the base list is made here only when no suggestion is shown.
         dropClicked();
 
         if (symptomeForStart != null)
         {
             addSymptForSearch(symptomeForStart);
         }
-        else
+        else if (createdVarBtns.Count == 0)
         {
             CreateBaseVar(0);
         }
@@ -118,8 +119,10 @@ public class SymptomeSearches : SearchBase
         if (fr)
         {
             // The first pick rises to 165 and returns to the pool when done; it shows as the title
-            // text, not as a removable button, so it never joins createdChoisenBtns.
+            // text, not as a removable button, so it never joins createdChoisenBtns and a tap on it
+            // while it rises does nothing.
             finalPos = 165;
+            searchVarBtn.setDelegate(null);
             del = () =>
             {
                 PrefabWorkController.Push(searchVarBtn.gameObject);
@@ -128,8 +131,10 @@ public class SymptomeSearches : SearchBase
         else
         {
             // Later picks stack 50 units apart: the second at 50, the third at 100, the fourth at
-            // 150.
+            // 150. The button joins createdChoisenBtns at once, so a removal or reset during the
+            // animation finds it.
             finalPos = (choisenSimp.Count - 1) * 50;
+            createdChoisenBtns.Add(searchVarBtn);
             del = () =>
             {
                 searchVarBtn.setTopLine(true);
@@ -139,10 +144,6 @@ public class SymptomeSearches : SearchBase
                 searchVarBtn.setImgColor(new Color(1, 1, 1));
                 searchVarBtn.setImg("searchStopBtn");
                 searchVarBtn.setImgScale(0.7f);
-
-                // The button joins createdChoisenBtns only when the animation ends, so a removal
-                // or reset during the animation does not see it.
-                createdChoisenBtns.Add(searchVarBtn);
             };
         }
 
@@ -572,7 +573,7 @@ public class SymptomeSearches : SearchBase
 
         choisenSimp.Clear();
 
-        // Only buttons whose add animation has finished are on this list and slide out here.
+        // Every picked button but the first is on this list, animating or not, and slides out here.
         foreach(var createdBtn in createdChoisenBtns)
         {
 

@@ -408,6 +408,21 @@ public class HomeTests : IDisposable
 		NoErrors();
 	}
 
+	[Fact]
+	public void J45_StorageSearchesDuringAnIndexRebuildSeeTheWholeStorage() {
+		Start();
+		Stored("Нурофен", 1, "Таблетки", 365);
+		Reindex();
+		Func<string, string> v = t => string.Join(",", StorageSearchController.instance.GetVariants(t).Select(i => i.drugName));
+		Assert.Equal(new[] { "Нурофен", "Нурофен" }, new[] { v("нуроф"), v("нурофен") });
+		EventDelegate createNameIndex = (EventDelegate)typeof(StorageSearchController).GetMethod("createNameIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).CreateDelegate(typeof(EventDelegate), StorageSearchController.instance);
+		for (int k = 0; k < 300; k++) {
+			ThreadTask build = new ThreadTask(createNameIndex);
+			while (!build.IsDone)
+				Assert.Equal(new[] { "Нурофен", "Нурофен" }, new[] { v("нуроф"), v("нурофен") });
+		}
+	}
+
 	static StorageItem Stored(string name, int drugId, string form, int expiresInDays, int residue = 5) {
 		StorageItem si = new StorageItem { drugId = drugId, drugName = name, form = form, residue = residue,
 			expirationTime = expiresInDays == 0 ? DateTime.MinValue : DateTime.Today.AddDays(expiresInDays) };

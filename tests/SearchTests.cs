@@ -175,6 +175,35 @@ public class SearchTests
 			Assert.Equal(new[] { "ГОЛОВНАЯ БОЛЬ, ТЕМПЕРАТУРА" }, labels(s, "title"));
 			Assert.Equal("НУРОФЕН", labels(s, "nameLabel")[0]);
 			Assert.Equal(new[] { "ИБУПРОФЕН", "НУРОФЕН", "ПАНАДОЛ", "ПАРАЦЕТАМОЛ" }, labels(s, "nameLabel").Distinct().OrderBy(n => n));
+			// Back on the screen, the picks are dropped and the base list shows once, also after a second return.
+			Assert.Equal(baseSymptoms.OrderBy(n => n), labels(app.Run("tap WinManager.esqapeClicked", "wait 2", "screen"), "txtLabel").OrderBy(n => n));
+			search(app, "Нурофен");
+			tap<SearchListCell>(app, c => c.infoLabel.text == "Лекарство");
+			Assert.Equal(baseSymptoms.OrderBy(n => n), labels(app.Run("tap WinManager.esqapeClicked", "wait 2", "screen"), "txtLabel").OrderBy(n => n));
+		}
+	}
+
+	static readonly string[] baseSymptoms = { "Насморк", "Кашель", "Повышенное давление", "Головная боль", "Боль в суставах", "Диарея", "Боль в животе", "Аллергия", "Геморрой", "Изжога" };
+
+	static void tapNow(string symptom) {
+		Host.FindAll<SearchVarBtn>().First(b => b.gameObject.activeInHierarchy && b.txtLabel.text == symptom).clicked();
+	}
+
+	[Fact]
+	public void J11_ASymptomTappedAgainOrDroppedWhileItMovesLeavesNoButtonBehind() {
+		using (TestApp app = started()) {
+			app.Run("tap SearchPage.symptomeSearchesClicked", "wait 2");
+			tapNow("Головная боль");
+			tapNow("Головная боль");
+			app.Run("wait 2");
+			tapNow("Температура");
+			tapNow("Температура");
+			string s = app.Run("wait 2", "screen");
+			Assert.Equal(new[] { "ГОЛОВНАЯ БОЛЬ" }, labels(s, "title"));
+			Assert.Equal(new[] { "Температура" }, labels(s, "txtLabel"));
+			tapNow("Температура");
+			app.Run("tap SymptomeSearches.dropClicked", "wait 2");
+			Assert.Equal(baseSymptoms.OrderBy(n => n), labels(app.Run("screen"), "txtLabel").OrderBy(n => n));
 		}
 	}
 
@@ -258,6 +287,23 @@ public class SearchTests
 			s = app.Run("tap SearchFilterWin.searchBtnClicked", "screen");
 			Assert.StartsWith("windows: SearchPage DrugListWin*", s);
 			Assert.Equal(new[] { "ТАБЛЕТКИ", "ТАБЛЕТКИ" }, labels(s, "formLabel"));
+		}
+	}
+
+	[Fact]
+	public void J16_ARowReusedAfterFilteringShowsOnlyItsOwnDrugsBadgeHeightAndLabels() {
+		using (TestApp app = started()) {
+			using (SQLite4Unity3d.SQLiteConnection db = new SQLite4Unity3d.SQLiteConnection(Path.Combine(app.dataDir, "belbetraDB.db3"), false))
+				foreach (string sql in new[] { "UPDATE Drugs SET Homeopathy = 1 WHERE DrugId = 4", "DELETE FROM CategoryLinks WHERE DrugId = 4", "DELETE FROM SubstanceLinks WHERE DrugId = 4" })
+					db.Execute(sql);
+			app.Run("tap SearchPage.symptomeSearchesClicked");
+			search(app, "Температура");
+			app.Run("tap SearchListCell#0.clicked", "wait 2", "tap SymptomeSearches.goClicked", "tap DrugListWin.filterClicked");
+			app.Top<SearchFilterWin>().sugarPoint.click();
+			app.Run("tap SearchFilterWin.searchBtnClicked");
+			DrugListCell row = Host.FindAll<DrugListCell>().Single(c => c.gameObject.activeInHierarchy && c.nameLabel.text == "ПАНАДОЛ");
+			Assert.Equal(("Гомеопатия", 125f), (row.lifeNeededLabel.text, row.rt.sizeDelta.y));
+			Assert.Equal(("", ""), (row.categoryLabel.text, row.substanceLabel.text));
 		}
 	}
 
@@ -409,6 +455,21 @@ public class SearchTests
 			Assert.Equal(new[] { "Ибупрофен/ItemTypeDrug", "Ибупрофен/ItemTypeSubstance" }, v("ибупрофен", ItemType.ItemTypeDrug));
 			Assert.Empty(v("ну", ItemType.ItemTypeFullSearch));
 			Assert.Empty(v("ну ой", ItemType.ItemTypeFullSearch));
+		}
+	}
+
+	[Fact]
+	public void SpellCheckerSearchesDuringANameIndexBuildSeeTheWholeIndex() {
+		using (TestApp app = started()) {
+			Func<string, string> v = t => string.Join(",", SpellCheckerOnlyTree.instance.GetVariants(t, ItemType.ItemTypeFullSearch, 0.5f).Select(i => i.ItemName));
+			string[] full = { v("нуроф"), v("нурафен") };
+			Assert.NotEqual("", full[0]);
+			EventDelegate createNameIndex = (EventDelegate)typeof(SpellCheckerOnlyTree).GetMethod("createNameIndex", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).CreateDelegate(typeof(EventDelegate), SpellCheckerOnlyTree.instance);
+			for (int k = 0; k < 300; k++) {
+				ThreadTask build = new ThreadTask(createNameIndex);
+				while (!build.IsDone)
+					Assert.Equal(full, new[] { v("нуроф"), v("нурафен") });
+			}
 		}
 	}
 
