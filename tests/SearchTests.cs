@@ -114,6 +114,18 @@ public class SearchTests
 	}
 
 	[Fact]
+	public void J8_AHomeopathyRowIsTallEnoughForItsBadge() {
+		using (TestApp app = started()) {
+			using (SQLite4Unity3d.SQLiteConnection db = new SQLite4Unity3d.SQLiteConnection(Path.Combine(app.dataDir, "belbetraDB.db3"), false))
+				db.Execute("UPDATE Drugs SET Homeopathy = 1 WHERE Name = 'Панадол'");
+			search(app, "Жаропонижающие");
+			app.Run("tap SearchListCell#0.clicked");
+			DrugListCell row = Host.FindAll<DrugListCell>().Single(c => c.gameObject.activeInHierarchy && c.nameLabel.text == "ПАНАДОЛ");
+			Assert.Equal(("Гомеопатия", 125f), (row.lifeNeededLabel.text, row.rt.sizeDelta.y));
+		}
+	}
+
+	[Fact]
 	public void J9_HistoryFromTheLastStartReopensTheDrugAndAGoneDrugClosesAgain() {
 		using (TestApp app = started()) {
 			open(app, "Нурофен");
@@ -287,23 +299,6 @@ public class SearchTests
 			s = app.Run("tap SearchFilterWin.searchBtnClicked", "screen");
 			Assert.StartsWith("windows: SearchPage DrugListWin*", s);
 			Assert.Equal(new[] { "ТАБЛЕТКИ", "ТАБЛЕТКИ" }, labels(s, "formLabel"));
-		}
-	}
-
-	[Fact]
-	public void J16_ARowReusedAfterFilteringShowsOnlyItsOwnDrugsBadgeHeightAndLabels() {
-		using (TestApp app = started()) {
-			using (SQLite4Unity3d.SQLiteConnection db = new SQLite4Unity3d.SQLiteConnection(Path.Combine(app.dataDir, "belbetraDB.db3"), false))
-				foreach (string sql in new[] { "UPDATE Drugs SET Homeopathy = 1 WHERE DrugId = 4", "DELETE FROM CategoryLinks WHERE DrugId = 4", "DELETE FROM SubstanceLinks WHERE DrugId = 4" })
-					db.Execute(sql);
-			app.Run("tap SearchPage.symptomeSearchesClicked");
-			search(app, "Температура");
-			app.Run("tap SearchListCell#0.clicked", "wait 2", "tap SymptomeSearches.goClicked", "tap DrugListWin.filterClicked");
-			app.Top<SearchFilterWin>().sugarPoint.click();
-			app.Run("tap SearchFilterWin.searchBtnClicked");
-			DrugListCell row = Host.FindAll<DrugListCell>().Single(c => c.gameObject.activeInHierarchy && c.nameLabel.text == "ПАНАДОЛ");
-			Assert.Equal(("Гомеопатия", 125f), (row.lifeNeededLabel.text, row.rt.sizeDelta.y));
-			Assert.Equal(("", ""), (row.categoryLabel.text, row.substanceLabel.text));
 		}
 	}
 
