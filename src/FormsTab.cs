@@ -305,45 +305,51 @@ public class FormsTab : MonoBehaviour
         // A gap above the topmost cell is filled with the previous data rows, if any.
         while (-maxCellCellTopYPos > currentYScrollPos && maxCell.sortingIndex > 0)
 		{
-            DrugListCell newCell;
+			if (maxCell.sortingIndex > 0)
+			{
+                DrugListCell newCell;
 
-            if (drugListCellsDisActive.Count > 0)
-            {
-                newCell = (DrugListCell)drugListCellsDisActive[0];
+                if (drugListCellsDisActive.Count > 0)
+                {
+                    newCell = (DrugListCell)drugListCellsDisActive[0];
 
-                drugListCellsDisActive.RemoveAt(0);
+                    drugListCellsDisActive.RemoveAt(0);
+                }
+                else
+                {
+                    newCell = CreateManufacturerCell(maxCell.sortingIndex - 1);
+                }
+
+                setManCell(newCell, maxCell.sortingIndex - 1);
+
+                drugListCells.Add(newCell);
+                maxCell = newCell;
+                maxCellCellTopYPos = newCell.rt.anchoredPosition.y;
             }
-            else
-            {
-                newCell = CreateManufacturerCell(maxCell.sortingIndex - 1);
-            }
-
-            setManCell(newCell, maxCell.sortingIndex - 1);
-
-            drugListCells.Add(newCell);
-            maxCell = newCell;
-            maxCellCellTopYPos = newCell.rt.anchoredPosition.y;
 		}
 
 		// A gap below the lowest cell is filled with the next data rows, if any.
 		while (minCellCellBottomYPos > -currentYScrollPos - scroll.viewport.rect.height && minCell.sortingIndex < drugListDatas.Count - 1)
 		{
-            DrugListCell newCell;
+			if (minCell.sortingIndex < drugListDatas.Count - 1)
+			{
+                DrugListCell newCell;
 
-            if (drugListCellsDisActive.Count > 0)
-            {
-                newCell = (DrugListCell)drugListCellsDisActive[0];
+                if (drugListCellsDisActive.Count > 0)
+                {
+                    newCell = (DrugListCell)drugListCellsDisActive[0];
 
-                drugListCellsDisActive.RemoveAt(0);
-            }
-            else
-            {
-                newCell = CreateManufacturerCell(minCell.sortingIndex + 1);
-            }
-            setManCell(newCell, minCell.sortingIndex + 1);
-            drugListCells.Add(newCell);
-            minCell = newCell;
-            minCellCellBottomYPos = newCell.rt.anchoredPosition.y - newCell.rt.rect.height;
+                    drugListCellsDisActive.RemoveAt(0);
+                }
+                else
+                {
+                    newCell = CreateManufacturerCell(minCell.sortingIndex + 1);
+                }
+                setManCell(newCell, minCell.sortingIndex + 1);
+                drugListCells.Add(newCell);
+                minCell = newCell;
+                minCellCellBottomYPos = newCell.rt.anchoredPosition.y - newCell.rt.rect.height;
+			}
 		}
 	}
 }
