@@ -56,8 +56,9 @@ public static class Player
 		registerPrefabs();
 		Resources.RegisterPrefab("Scene/AppLoader", typeof(AppLoader), c => {
 			AppLoader al = (AppLoader)c;
-			al.prefabsForCreateFirst = new[] { "WinManager", "AnimationController", "Logger", "MainMenu", "WebLoader", "ServerConnector",
-				"Analitycs", "Advertisement", "RemindConfig", "InfoPushesConfig" }.Select(p => prefab("Prefabs/" + p)).ToArray();
+			// The configs come before MainMenu, whose Start is the first to open Saves (and move an older version's reminders).
+			al.prefabsForCreateFirst = new[] { "WinManager", "AnimationController", "Logger", "RemindConfig", "InfoPushesConfig", "MainMenu",
+				"WebLoader", "ServerConnector", "Analitycs", "Advertisement" }.Select(p => prefab("Prefabs/" + p)).ToArray();
 			al.prefabsForCreateLast = new[] { "Store", "QRCodeDecodeController" }.Select(p => prefab("Prefabs/" + p)).ToArray();
 		});
 		GameObject.Instantiate(prefab("Scene/AppLoader"));

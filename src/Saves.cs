@@ -117,11 +117,12 @@ public class Saves
             }
 
             // Profiles are inserted before historyOfSearches, in the same way as reminders, so the
-            // search rows are written after their parent profile.
+            // search rows are written after their parent profile. Profiles keep their ids, which
+            // their searches and activeProfileId hold.
             var profilesList = getProfilesJson();
             if (profilesList.Count > 0)
             {
-                conn.InsertAll(profilesList);
+                conn.InsertAll(profilesList, "OR REPLACE");
                 foreach (var profile in profilesList)
                 {
                     conn.InsertAll(profile.historyOfSearches);

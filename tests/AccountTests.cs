@@ -299,11 +299,11 @@ public class AccountTests
 	}
 
 	[Fact]
-	public void AnOlderVersionsSavedProfilesRemindersAndStorageLoadOnARussianPhone() {
+	public void AnOlderVersionsSavedProfilesRemindersAndStorageMoveIntoTheDatabaseOnARussianPhone() {
 		using (TestApp app = new TestApp(phoneCulture: "ru-RU")) {
-			// What an older version kept in its settings, written on this phone; they are read to move them into the database.
+			// What an older version kept in its settings, written on this phone; the first start of this version moves them into the database.
 			DateTime t = new DateTime(2024, 3, 25, 9, 30, 0);
-			Profile p = new Profile { id = 1, name = "Anna", age = 30, createTime = t };
+			Profile p = new Profile { id = 3, name = "Olga", age = 30, createTime = t, regionCCId = Belbetra.DatabaseController.instance.getRegionCCIdForName("г.Москва") };
 			p.historyOfSearches.Add(new SearchData(HystorySearchType.ByDrug, "Нурофен", null, 1) { searchTime = t });
 			Reminder r = new Reminder { id = 1, createTime = t };
 			r.addDrug("Нурофен");
@@ -311,16 +311,18 @@ public class AccountTests
 			r.notyfications.Add(new ReminderNotification(t.AddDays(1), 1, "Нурофен"));
 			StorageItem si = new StorageItem { drugId = 1, drugName = "Нурофен", createTime = t, expirationTime = t.AddYears(3), boughtTime = t };
 			Saves.setSave(new Dictionary<string, object> { ["profiles"] = new List<object> { p.ToDict() }, ["reminders"] = new List<object> { r.ToDict() },
-				["StorageItems"] = new List<object> { si.ToDict() } });
+				["StorageItems"] = new List<object> { si.ToDict() }, ["activeProfileId"] = 3 });
+			app.Run("quit");
+			System.IO.File.Delete(System.IO.Path.Combine(app.dataDir, "Save.db3"));
 			app.Restart();
-			Profile mp = Assert.Single(Saves.getProfilesJson());
-			Assert.Equal(("Anna", t), (mp.name, mp.createTime));
+			Profile mp = Saves.getActiveProfile();
+			Assert.Equal(("Olga", t), (mp.name, mp.createTime));
 			Assert.Equal(t, Assert.Single(mp.historyOfSearches).searchTime);
-			Reminder mr = Assert.Single(Saves.getRemindersJSON());
+			Reminder mr = Assert.Single(Saves.getReminders());
 			Assert.Equal((t, 2), (mr.createTime, mr.names.Count));
 			Assert.Equal(new[] { 1 }, mr.ids);
 			Assert.Equal(t.AddDays(1), Assert.Single(mr.notyfications).notifTime);
-			StorageItem ms = Assert.Single(Saves.getStorageItemsFromJson());
+			StorageItem ms = Assert.Single(Saves.getStorageItems());
 			Assert.Equal((t, t.AddYears(3), t), (ms.createTime, ms.expirationTime, ms.boughtTime));
 		}
 	}
