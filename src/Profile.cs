@@ -83,11 +83,11 @@ public class Profile
 		data.Add("needCreate", needCreate ? 1 : 0);
 
 		// Each search is nested as its own dictionary so FromDict can rebuild the list.
-		List<object> shilist = new List<object>();
+		List<object> searches = new List<object>();
 		foreach(SearchData sd in historyOfSearches) {
-			shilist.Add(sd.ToDict());
+			searches.Add(sd.ToDict());
 		}
-		data.Add("historyOfSearches", shilist);
+		data.Add("historyOfSearches", searches);
 
 		// This text format must match the ParseExact pattern in FromDict, or loading fails.
 		data.Add("createTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", createTime));
@@ -127,8 +127,8 @@ public class Profile
 		}
 
 		// Unlike the other fields, this key must be present or the cast throws.
-		List<object> shilist = (List<object>)data["historyOfSearches"];
-		foreach(object o in shilist) {
+		List<object> searches = (List<object>)data["historyOfSearches"];
+		foreach(object o in searches) {
 			SearchData sd = SearchData.FromDict((Dictionary<string, object>)o);
 			sd.profileId = p.id;
 			p.historyOfSearches.Add(sd);
@@ -140,18 +140,18 @@ public class Profile
 	public void addSearch(SearchData sd) {
 		// A search with the same texts in the same order on the same calendar day counts as a
 		// duplicate and is not stored again.
-		foreach(SearchData i in historyOfSearches) {
-			if(i.searchTime.Day == sd.searchTime.Day) {
-				if(i.searchTime.Month == sd.searchTime.Month) {
-					if(i.searchTime.Year == sd.searchTime.Year) {
-						if(i.texts.Count == sd.texts.Count) {
-							bool f = true;
-							for(int ti = 0; ti < i.texts.Count; ti++) {
-								if(!i.texts[ti].Equals(sd.texts[ti])) {
-									f = false;
+		foreach(SearchData saved in historyOfSearches) {
+			if(saved.searchTime.Day == sd.searchTime.Day) {
+				if(saved.searchTime.Month == sd.searchTime.Month) {
+					if(saved.searchTime.Year == sd.searchTime.Year) {
+						if(saved.texts.Count == sd.texts.Count) {
+							bool sameTexts = true;
+							for(int ti = 0; ti < saved.texts.Count; ti++) {
+								if(!saved.texts[ti].Equals(sd.texts[ti])) {
+									sameTexts = false;
 								}
 							}
-							if(f) {
+							if(sameTexts) {
 								return;
 							}
 						}
@@ -189,8 +189,8 @@ public class Profile
 		if (needDelete) {
 			// Creation waits for a successful delete; if the delete fails, both flags stay set and
 			// the next call retries from the start.
-			ServerConnector.deleteProfile(server_id, delegate (bool b) {	
-				if (b) {
+			ServerConnector.deleteProfile(server_id, delegate (bool deleted) {	
+				if (deleted) {
 					needDelete = false;
 					server_id = -1;
 

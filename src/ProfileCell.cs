@@ -91,12 +91,12 @@ public class ProfileCell : CellBase
             for (int i = 0; i < profile.historyOfSearches.Count; ++i)
             {
                 GameObject element = PrefabWorkController.Instantiate("Prefabs/elements/historyCell");
-                HistoryCell ccc = element.GetComponent<HistoryCell>();
+                HistoryCell historyCell = element.GetComponent<HistoryCell>();
                 // Newest searches first, one 30-unit row each, plus 30 extra for the header: 3
                 // entries give 110+90+30 = 230.
-                ccc.setSearch(profile.historyOfSearches[profile.historyOfSearches.Count - i - 1]);
+                historyCell.setSearch(profile.historyOfSearches[profile.historyOfSearches.Count - i - 1]);
                 element.transform.SetParent(anchor.gameObject.transform, false);
-                ccc.rt.anchoredPosition = new Vector2(0, -i * 30);
+                historyCell.rt.anchoredPosition = new Vector2(0, -i * 30);
             }
             rt.sizeDelta = new Vector2(rt.sizeDelta.x, 110.0f + profile.historyOfSearches.Count * 30 + 30);
         }

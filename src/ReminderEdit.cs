@@ -408,32 +408,32 @@ public class ReminderEdit : Window {
     }
 
     public void countInDayMoreClicked() {
-        List<string> lengStr = new List<string>();
+        List<string> labels = new List<string>();
         for (int i = 0; i < RemindConfig.instance.dose_per_day.Count; i++) {
-            lengStr.Add(Localization.localize("str_" + RemindConfig.instance.dose_per_day[i].count_str));
+            labels.Add(Localization.localize("str_" + RemindConfig.instance.dose_per_day[i].count_str));
         }
 
-        PickerVariantsPopup.push(Localization.localize("str_dose_per_day"), lengStr, (int i) => {
+        PickerVariantsPopup.push(Localization.localize("str_dose_per_day"), labels, (int i) => {
             int index = i;
             if (index > 2) {
                 index = 2;
             }
-            countInDayBtns.setBtnLabel(index, i, lengStr[i]);
+            countInDayBtns.setBtnLabel(index, i, labels[i]);
             countInDayBtns.btnClicked(index);
         }, countInDayBtns.activeElement);
     }
 
     public void periodicaleMoreClicked() {
-        List<string> lengStr = new List<string>();
+        List<string> labels = new List<string>();
         for (int i = 0; i < RemindConfig.instance.periodical.Count; i++) {
-            lengStr.Add(Localization.localize("str_" + RemindConfig.instance.periodical[i].id));
+            labels.Add(Localization.localize("str_" + RemindConfig.instance.periodical[i].id));
         }
-        PickerVariantsPopup.push(Localization.localize("str_periodical"), lengStr,(int i) => {
+        PickerVariantsPopup.push(Localization.localize("str_periodical"), labels,(int i) => {
             int index = i;
             if (index > 2) {
                 index = 2;
             }
-            periodicalBtns.setBtnLabel(index, i, lengStr[i]);
+            periodicalBtns.setBtnLabel(index, i, labels[i]);
             periodicalBtns.btnClicked(index);
         }, periodicalBtns.activeElement);
     }
@@ -495,14 +495,14 @@ public class ReminderEdit : Window {
     /// uses the new count for its target row.
     /// </summary>
     void addDrug(string name) {
-        SearchVarBtn m_tmpCell = createCell(name, "choiseIcon", () => {
+        SearchVarBtn drugBtn = createCell(name, "choiseIcon", () => {
             removeDrugForReminded(name);
         });
-        m_tmpCell.transform.SetParent(titleBar.rt, false);
-        m_tmpCell.rt.anchoredPosition = new Vector2(-titleBar.getSearchArea().rect.width, -choisenDrugs.Count * 50 - titleBar.rt.rect.height);
+        drugBtn.transform.SetParent(titleBar.rt, false);
+        drugBtn.rt.anchoredPosition = new Vector2(-titleBar.getSearchArea().rect.width, -choisenDrugs.Count * 50 - titleBar.rt.rect.height);
 
         choisenDrugs.Add(name);
-        animateNewDrug(m_tmpCell, name);
+        animateNewDrug(drugBtn, name);
     }
 
     /// <summary>
@@ -523,24 +523,24 @@ public class ReminderEdit : Window {
         choisenDrugs.Remove(s);
         createdChoisenBtns.Remove(searchVarBtn);
 
-        AnimatedObject aoRemoveFromLeftt = new AnimatedObject(searchVarBtn.rt, AnimationController.animTime, () => {
+        AnimatedObject removeAO = new AnimatedObject(searchVarBtn.rt, AnimationController.animTime, () => {
             PrefabWorkController.Push(searchVarBtn.gameObject);
         });
-        aoRemoveFromLeftt.setPosAnimationParam(
+        removeAO.setPosAnimationParam(
             new Vector2(0, searchVarBtn.rt.anchoredPosition.y),
             new Vector2(titleBar.getSearchArea().rect.width, searchVarBtn.rt.anchoredPosition.y)
         );
-        AnimationController.instance.Add(aoRemoveFromLeftt);
+        AnimationController.instance.Add(removeAO);
 
         // Restacks the remaining chips into 50-unit rows under the title bar. For example, after a
         // removal the chip at list index 1 moves to y = -50 - titleBar height.
         for (int i = 0; i < createdChoisenBtns.Count; i++) {
-            AnimatedObject aoRemoveFromLeftt2 = new AnimatedObject(createdChoisenBtns[i].rt, AnimationController.animTime);
-            aoRemoveFromLeftt2.setPosAnimationParam(
+            AnimatedObject restackAO = new AnimatedObject(createdChoisenBtns[i].rt, AnimationController.animTime);
+            restackAO.setPosAnimationParam(
                 new Vector2(0, createdChoisenBtns[i].rt.anchoredPosition.y),
                 new Vector2(0, -i * 50 - titleBar.rt.rect.height)
             );
-            AnimationController.instance.Add(aoRemoveFromLeftt2);
+            AnimationController.instance.Add(restackAO);
         }
         MoveInputField();
     }
@@ -554,8 +554,8 @@ public class ReminderEdit : Window {
             removeDrugForReminded(searchVarBtn.nameStr);
         });
 
-        EventDelegate ed = null;
-        ed = () => {
+        EventDelegate markChosen = null;
+        markChosen = () => {
             searchVarBtn.setTopLine(true);
             searchVarBtn.setLineImgColor(new Color(1, 1, 1));
             searchVarBtn.setLeftImgColor(new Color(1, 1, 1));
@@ -575,7 +575,7 @@ public class ReminderEdit : Window {
             new Vector2(0, posY)
         );
         AnimationController.instance.Add(orderAO);
-        AnimatedObject processAO = new AnimatedObject(searchVarBtn.rt, AnimationController.animTime, ed, (float p) => {
+        AnimatedObject processAO = new AnimatedObject(searchVarBtn.rt, AnimationController.animTime, markChosen, (float p) => {
             searchVarBtn.setProgress(p);
         });
         // The progress animation waits one animTime, so it runs after the slide finishes.
@@ -598,12 +598,12 @@ public class ReminderEdit : Window {
         AnimationController.instance.Add(inputFieldObject);
 
         {
-            AnimatedObject inputFieldObjectRect = new AnimatedObject(scrollRectTransform, AnimationController.animTime);
-            inputFieldObjectRect.setTopPosAnimationParam(
+            AnimatedObject scrollRectObject = new AnimatedObject(scrollRectTransform, AnimationController.animTime);
+            scrollRectObject.setTopPosAnimationParam(
                 scrollRectTransform.offsetMax.y,
                 -130 - choisenDrugs.Count * 50 + (choisenDrugs.Count == 0 ? 31 : 10)
                 );
-            AnimationController.instance.Add(inputFieldObjectRect);
+            AnimationController.instance.Add(scrollRectObject);
         }
     }
 
