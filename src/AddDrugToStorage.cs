@@ -16,7 +16,6 @@ public class AddDrugToStorage : Popup
 	public Text barCodeLabel;
 	public Text manualLabel;
 	public Text fromDatabaseLabel;
-	private Reminder reminder;
 
 
 	public static AddDrugToStorage push()

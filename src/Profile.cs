@@ -215,6 +215,4 @@ public class Profile
 		}
 	}
 
-	static EventDelegateBool gs;
-
 }
