@@ -53,18 +53,18 @@ public class FavoriteListCell : CellBase
 
         // The drug counts as important if any of its maker links is marked so; that changes the
         // computed price.
-        List<ManufacturerLink> fl = _drug.LoadManufacturersForForm();
-        bool _importantDrug = false;
-        foreach (ManufacturerLink ml in fl)
+        List<ManufacturerLink> links = _drug.LoadManufacturersForForm();
+        bool importantDrug = false;
+        foreach (ManufacturerLink ml in links)
         {
             if (ml.ImportantDrug)
             {
-                _importantDrug = true;
+                importantDrug = true;
                 break;
             }
         }
 
-        setCostToLabel(LawController.ComputeRealCost(_importantDrug, drug.Psychoactive, drug.MinCost, Saves.getActiveProfile().regionData));
+        setCostToLabel(LawController.ComputeRealCost(importantDrug, drug.Psychoactive, drug.MinCost, Saves.getActiveProfile().regionData));
 
         var substancies = DatabaseController.instance.getBaseSubstancesForDrug(drug.DrugId);
 

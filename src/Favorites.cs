@@ -155,32 +155,32 @@ public class Favorites : Window
                 // An item is dropped when any excluded group matches it: unchosen dietary
                 // supplements, unchosen homeopathy, unchosen prescription-only drugs (in the item's
                 // form), or a form whose flag is false.
-                bool add = false;
+                bool excluded = false;
 
                 if (!currentState.dietarySupplementChoisen && item.drugFullData != null && item.drugFullData.DietarySupplement)
                 {
-                    add = true;
+                    excluded = true;
                 }
 
                 if (!currentState.homeopathyChoisen && item.drugFullData != null && item.drugFullData.Homeopathy)
                 {
-                    add = true;
+                    excluded = true;
                 }
 
                 if (!currentState.onlyForRecipeChoisen && item.drugFullData != null && item.drugFullData.ManufacturerNames.Exists(m => m.OnlyForRecipe && m.FormName == item.form))
                 {
-                    add = true;
+                    excluded = true;
                 }
 
                 foreach (var form in currentState.formsChoisen)
                 {
                     if (form.Value == false && item.form.Equals(form.Key))
                     {
-                        add = true;
+                        excluded = true;
                     }
                 }
 
-                if (add == false)
+                if (excluded == false)
                 {
                     storageItems.Add(item);
                 }
@@ -235,7 +235,7 @@ public class Favorites : Window
 
         bool expiredSep = false;
 
-        int xy = 0;
+        int row = 0;
         foreach (var storageItem in storageItems)
         {
             if (sortType==SortType.ExpiredDate)
@@ -250,7 +250,7 @@ public class Favorites : Window
 
                         expiredLabel.gameObject.SetActive(true);
 
-                        expiredLabel.rectTransform.anchoredPosition = new Vector2(0, -xy * 110);
+                        expiredLabel.rectTransform.anchoredPosition = new Vector2(0, -row * 110);
                     }
                 }
             }
@@ -272,8 +272,8 @@ public class Favorites : Window
 
             obj.transform.SetParent(scroll.content, false);
 
-            cell.rt.anchoredPosition = new Vector2(0, -xy * 110 - (expiredSep ? 40 : 0));
-            ++xy;
+            cell.rt.anchoredPosition = new Vector2(0, -row * 110 - (expiredSep ? 40 : 0));
+            ++row;
         }
 
         // The extra 40 always reserves room for the divider, even when it is hidden.
@@ -367,7 +367,7 @@ public class Favorites : Window
             return;
         }
 
-        int xy = 0;
+        int row = 0;
         foreach (var favoriteData in favorites)
         {
             var obj      = PrefabWorkController.Instantiate("Prefabs/elements/favoritsListCell");
@@ -387,8 +387,8 @@ public class Favorites : Window
 
             obj.transform.SetParent(scroll.content, false);
 
-            cell.rt.anchoredPosition = new Vector2(0, -xy * 110);
-            ++xy;
+            cell.rt.anchoredPosition = new Vector2(0, -row * 110);
+            ++row;
         }
 
         scroll.content.sizeDelta = new Vector2(scroll.content.sizeDelta.x, favorites.Count * 110);
@@ -398,15 +398,15 @@ public class Favorites : Window
     /// Pass true to slide the add button to 55 and raise the scroll bottom by 50 so the last row
     /// stays visible; false moves both back to 0.
     /// </summary>
-    public void showAddBtn(bool t = true)
+    public void showAddBtn(bool show = true)
     {
-        var objAnim = new AnimatedObject(addBtn.image.rectTransform, AnimationController.animTime);
-        objAnim.setPosAnimationParam(new Vector2(0, addBtn.image.rectTransform.anchoredPosition.y), new Vector2(0, t ? 55 : 0));
-        AnimationController.instance.Add(objAnim);
+        var btnAnim = new AnimatedObject(addBtn.image.rectTransform, AnimationController.animTime);
+        btnAnim.setPosAnimationParam(new Vector2(0, addBtn.image.rectTransform.anchoredPosition.y), new Vector2(0, show ? 55 : 0));
+        AnimationController.instance.Add(btnAnim);
 
-        var objAnim2 = new AnimatedObject(scroll.viewport, AnimationController.animTime);
-        objAnim2.setBottomPosAnimationParam(scroll.viewport.offsetMin.y, (t ? 50 : 0));
-        AnimationController.instance.Add(objAnim2);
+        var scrollAnim = new AnimatedObject(scroll.viewport, AnimationController.animTime);
+        scrollAnim.setBottomPosAnimationParam(scroll.viewport.offsetMin.y, (show ? 50 : 0));
+        AnimationController.instance.Add(scrollAnim);
     }
 
     public void sortClicked()
