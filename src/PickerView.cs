@@ -103,20 +103,20 @@ public class PickerView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDr
         pickerViewElement.rt.anchoredPosition = new Vector2(itemShift,-(items.Count - 1) * itemStep - realVeiwportSize.y /2);
     }
 
-    public void AddInToItem(GameObject obj,int numitem)
+    public void AddInToItem(GameObject obj,int itemIndex)
     {
-        obj.transform.SetParent(items[numitem].transform);
+        obj.transform.SetParent(items[itemIndex].transform);
     }
 
     /// <summary>
     /// Does nothing when the index is unchanged; indexes out of range throw on items[].
     /// </summary>
-    public void setCurrentItemImmediately(int _ci)
+    public void setCurrentItemImmediately(int index)
     {
-        if(_currentItem != _ci)
+        if(_currentItem != index)
         {
             int prev = _currentItem;
-            _currentItem = _ci;
+            _currentItem = index;
             content.anchoredPosition = new Vector2(content.anchoredPosition.x, _currentItem * itemStep);
             items[prev].isActive = false;
             items[_currentItem].isActive = true;
@@ -128,9 +128,9 @@ public class PickerView : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDr
     /// <summary>
     /// Unlike setCurrentItemImmediately, this does not update the isActive highlight of any item.
     /// </summary>
-    public void setItem(int _currentitem)
+    public void setItem(int index)
     {
-        _currentItem = _currentitem;       	
+        _currentItem = index;       	
         content.anchoredPosition = new Vector2(content.anchoredPosition.x,_currentItem*itemStep);
         if (pickerViewItemChanged != null)
             pickerViewItemChanged(_currentItem);                
