@@ -15,9 +15,9 @@ public class StorageElemReciept : StorageElement {
 
     public override void showEditPopup()
     {
-        string forlder = Application.persistentDataPath + "/recipts/";
+        string folder = Application.persistentDataPath + "/recipts/";
         // A stored name whose file has been deleted is treated like having no receipt.
-        if (si.recieptName.Length == 0 || !System.IO.File.Exists(forlder + si.recieptName))
+        if (si.recieptName.Length == 0 || !System.IO.File.Exists(folder + si.recieptName))
         {
             // Drug name and purchase date are both needed because they make up the file name.
             if (si.drugName.Length == 0 || si.boughtTime.Year < 2017)
@@ -36,14 +36,14 @@ public class StorageElemReciept : StorageElement {
                             tex.SetPixels(pixels);
                             tex.Apply();
 
-                            System.IO.Directory.CreateDirectory(forlder);
+                            System.IO.Directory.CreateDirectory(folder);
 
                             // Example: drug "Aspirin" bought 5 Mar 2018 gives
                             // "Aspirin_18-03-05.png"; a second receipt for the same drug and day
                             // overwrites it. Characters not allowed in a file name, such as '/',
                             // become '_'.
                             string name = string.Join("_", si.drugName.Split(System.IO.Path.GetInvalidFileNameChars())) + "_" + si.boughtTime.ToString("yy-MM-dd") + ".png";
-                            System.IO.File.WriteAllBytes(forlder + name, tex.EncodeToPNG());
+                            System.IO.File.WriteAllBytes(folder + name, tex.EncodeToPNG());
                             Destroy(tex);
 
                             // The name is stored only after the file is written, so a failed write
@@ -55,7 +55,7 @@ public class StorageElemReciept : StorageElement {
         }
         else
         {
-            WinManager.instance.PushWin(WinType.WinTypeViewPhoto).GetComponent<ViewPhoto> ().setPath(forlder + si.recieptName);
+            WinManager.instance.PushWin(WinType.WinTypeViewPhoto).GetComponent<ViewPhoto> ().setPath(folder + si.recieptName);
         }
     }
 }

@@ -67,23 +67,23 @@ public class StorageFilter : Popup {
         onlyForRecipePoint.isActive = currentState == null ? true : currentState.onlyForRecipeChoisen;
         homeopathyPoint.isActive = currentState == null ? true : currentState.homeopathyChoisen;
 
-        Dictionary<string, Belbetra.FormUseFrequncy> ffd = new Dictionary<string, Belbetra.FormUseFrequncy>();
+        Dictionary<string, Belbetra.FormUseFrequncy> formCounts = new Dictionary<string, Belbetra.FormUseFrequncy>();
 
         // Counts stored items per form, e.g. three tablets and one syrup give tablets 3, syrup 1;
         // this needs every item's form to be non-null, because a null key makes the dictionary
         // throw.
-        foreach (StorageItem i in items)
+        foreach (StorageItem item in items)
         {
-            if (ffd.ContainsKey(i.form))
+            if (formCounts.ContainsKey(item.form))
             {
-                ffd[i.form]._count++;
+                formCounts[item.form]._count++;
             }
             else
             {
-                ffd.Add(
-                    i.form,
+                formCounts.Add(
+                    item.form,
                     new Belbetra.FormUseFrequncy(
-                        i.form,
+                        item.form,
                         0,
                         1
                     )
@@ -93,7 +93,7 @@ public class StorageFilter : Popup {
 
         fufs.Clear();
 
-        fufs.AddRange(ffd.Values);
+        fufs.AddRange(formCounts.Values);
         // Descending by count so the most used forms fill the four slots; ties keep no fixed
         // order.
         fufs.Sort((Belbetra.FormUseFrequncy fuf1, Belbetra.FormUseFrequncy fuf2) => fuf2._count.CompareTo(fuf1._count));

@@ -63,14 +63,14 @@ public class StorageItemWin : Window {
 				// Names of 2 characters or fewer are ignored on submit, matching the 3-character
 				// minimum in TextChanged.
 				if (newText.Length > 2) {
-					List<ItemInfo> ci = SpellCheckerOnlyTree.instance.GetVariants(newText, ItemType.ItemTypeDrug, 0);
+					List<ItemInfo> variants = SpellCheckerOnlyTree.instance.GetVariants(newText, ItemType.ItemTypeDrug, 0);
 					// With exactly one spell-checker match, that match's name is used. With no
 					// match, the typed text is used as is. With several matches nothing happens,
 					// so the user has to pick one from the hint list.
-					if (ci.Count == 1) {
+					if (variants.Count == 1) {
 						titleBar.clearSearches();
-						setDrugName(ci[0].ItemName);
-					} else if (ci.Count == 0) {
+						setDrugName(variants[0].ItemName);
+					} else if (variants.Count == 0) {
 						titleBar.clearSearches();
 						setDrugName(newText);
 					}
@@ -133,7 +133,7 @@ public class StorageItemWin : Window {
 		// Scan results are first looked up as a product barcode. If there is no match, the string
 		// is parsed as a receipt QR code made of '&'-separated key=value pairs.
 		ManufacturerLinkFullData mlfd = DatabaseController.instance.getManufacturerLinkFullDataForBarcode(res);
-		bool isGet = false;
+		bool recognized = false;
 		if (mlfd != null) {
 			if (si == null) {
 				si = new StorageItem();
@@ -151,45 +151,45 @@ public class StorageItemWin : Window {
 				si.substance = ss[0].SubstanceName;
 			}
 
-			isGet = true;
+			recognized = true;
 
 			setStorageItem(si,isNew);
 		} else {
-			string[] ressp = res.Split('&');
-			DateTime pdt = DateTime.MinValue;
-			float pp = 0;
+			string[] pairs = res.Split('&');
+			DateTime purchaseDate = DateTime.MinValue;
+			float price = 0;
 			double sum;
-			foreach (string str in ressp) {
+			foreach (string pair in pairs) {
 				// A pair starting with 't' holds the purchase date, whose first 8 characters after
 				// "t=" are taken as yyyyMMdd. For example "t=20180315T1200" gives 15 Mar 2018. A
 				// pair starting with 's' holds the price, such as "s=249.50" giving 249.5. An
 				// empty, short or unreadable pair is skipped.
-				if (str.Length >= 10 && str[0].Equals('t') && DateTime.TryParseExact(str.Substring(2, 8),"yyyyMMdd",CultureInfo.InvariantCulture,DateTimeStyles.None,out pdt)) {
-					isGet = true;
-				} else if (str.Length > 2 && str[0].Equals('s') && double.TryParse(str.Substring(2, str.Length - 2), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sum)) {
-					pp = (float)sum;
-					isGet = true;
+				if (pair.Length >= 10 && pair[0].Equals('t') && DateTime.TryParseExact(pair.Substring(2, 8),"yyyyMMdd",CultureInfo.InvariantCulture,DateTimeStyles.None,out purchaseDate)) {
+					recognized = true;
+				} else if (pair.Length > 2 && pair[0].Equals('s') && double.TryParse(pair.Substring(2, pair.Length - 2), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out sum)) {
+					price = (float)sum;
+					recognized = true;
 				}
 			}
-			if (isGet) {
+			if (recognized) {
 				if (si == null) {
 					si = new StorageItem();
 				}
 
 				// The cost is written whenever any key was found, so a QR code with a date and no
 				// sum sets cost to 0.
-				si.cost = pp;
+				si.cost = price;
 
 				// Dates before 2017, including the DateTime.MinValue used when no 't' key is
 				// present, leave boughtTime unchanged.
-				if (pdt.Year >= 2017) {
-					si.boughtTime = pdt;
+				if (purchaseDate.Year >= 2017) {
+					si.boughtTime = purchaseDate;
 				}
 				setStorageItem(si,isNew);
 			}
 		}
 
-		if (!isGet) {
+		if (!recognized) {
 			// The "not found" warning is shown only for all-digit codes, but the analytics event
 			// is sent for every unmatched scan.
 			if (Utils.IsDigitsOnly(res))
@@ -199,7 +199,7 @@ public class StorageItemWin : Window {
 		}
 	}
 
-	void setDrugName(string dn) {
+	void setDrugName(string drugName) {
 		if (titleBar != null) {
 			titleBar.hideInputField();
 		}
@@ -214,8 +214,8 @@ public class StorageItemWin : Window {
 		// database and the info panel slides in too.
 		int toOffsetMax = -95;
 
-		si.drugName = dn;
-		int drugId = DatabaseController.instance.getDrugIdForName(dn);
+		si.drugName = drugName;
+		int drugId = DatabaseController.instance.getDrugIdForName(drugName);
 		if (drugId > 0) {
 			si.drugId = drugId;
 
@@ -274,13 +274,13 @@ public class StorageItemWin : Window {
 			updateFields();
 		} 
 
-		AnimatedObject ao2 = new AnimatedObject(scrollRT, AnimationController.animTime);
+		AnimatedObject scrollAO = new AnimatedObject(scrollRT, AnimationController.animTime);
 
-		ao2.setTopPosAnimationParam(scrollRT.offsetMin.y,toOffsetMax);
+		scrollAO.setTopPosAnimationParam(scrollRT.offsetMin.y,toOffsetMax);
 
-		AnimationController.instance.Add(ao2);
+		AnimationController.instance.Add(scrollAO);
 
-		drugNameLabel.text = dn;
+		drugNameLabel.text = drugName;
 	}
 
 	public override void processSignal(string signal) {
@@ -299,8 +299,8 @@ public class StorageItemWin : Window {
 		titleBar.clearCells();
 		// Hints appear only from 3 characters, the same minimum used by the submit handler.
 		if (text.Length >= 3) {
-			List<ItemInfo> ci = SpellCheckerOnlyTree.instance.GetVariants(text, ItemType.ItemTypeDrug, 0);
-			if (ci.Count == 0) {
+			List<ItemInfo> variants = SpellCheckerOnlyTree.instance.GetVariants(text, ItemType.ItemTypeDrug, 0);
+			if (variants.Count == 0) {
 				titleBar.showNothingFound(delegate {
 					titleBar.clearSearches();
 					setDrugName(text);
@@ -312,7 +312,7 @@ public class StorageItemWin : Window {
 				});
 			}
 
-			foreach (var item in ci) {
+			foreach (var item in variants) {
 				titleBar.addCell(item, text, (ItemInfo ii) => {
 					titleBar.clearSearches();
 					setDrugName(ii.ItemName);
@@ -353,14 +353,14 @@ public class StorageItemWin : Window {
 			return;
 		}
 
-		bool isAll = false;
+		bool hasEmpty = false;
 		for (int i = 0; i < 9; i++) {
 			if (elements[i].value.text.Length == 0) {
-				isAll = true;
+				hasEmpty = true;
 			}
 		}
 
-		if (isAll) {
+		if (hasEmpty) {
 			TwoBtnPopUp.push(Localization.localize("str_add_drug_to_storage"), Localization.localize("str_not_all_fields"),Localization.localize("str_storage_go_back"),
 				isNew ? Localization.localize("str_add") : Localization.localize("str_save"), delegate() {
 

@@ -12,7 +12,7 @@ public class StorageSearchController
 {
 	private static StorageSearchController _instance = null;
 
-	private List<StorageItem> words = new List<StorageItem>();
+	private List<StorageItem> items = new List<StorageItem>();
 
 	private Dictionary<string, List<StorageItem>> ngrams = new Dictionary<string, List<StorageItem>>();
 
@@ -58,47 +58,47 @@ public class StorageSearchController
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	private void createNameIndex()
 	{
-		this.words.Clear();
+		this.items.Clear();
 		// The list is replaced by the one from Saves rather than filled, so Clear before it
 		// affects only the old list.
-		this.words = Saves.getStorageItems ();
+		this.items = Saves.getStorageItems ();
 
 		this.ngrams.Clear();
 		namesIndexBuilt = false;
 
-		foreach(StorageItem wr in words)
+		foreach(StorageItem item in items)
 		{
-			if(string.IsNullOrEmpty(wr.drugName))
+			if(string.IsNullOrEmpty(item.drugName))
 				continue;
-			wr.initForSearch();
+			item.initForSearch();
 
-			for(var n = 0; n < wr.drugName.Length - 2; n++)
+			for(var n = 0; n < item.drugName.Length - 2; n++)
 			{
 				// Name trigrams keep their case here, while queries are lower-cased only when
 				// split into words.
-				var g = wr.drugName[n].ToString() + wr.drugName[n+1] + wr.drugName[n+2];
+				var g = item.drugName[n].ToString() + item.drugName[n+1] + item.drugName[n+2];
 
 				if(!g.Contains(" ") && !g.Contains(","))
 				{
 					if(!ngrams.ContainsKey(g))
 						this.ngrams.Add(g,new List<StorageItem>());
 					
-					this.ngrams[g].Add(wr);
+					this.ngrams[g].Add(item);
 				}
 			}	
 
 			// Category names also feed the table, so searching a category finds its stored drugs.
-			if(wr.drugFullData != null)
-			for(var n = 0; n < wr.drugFullData.categoryName.Length - 2; n++)
+			if(item.drugFullData != null)
+			for(var n = 0; n < item.drugFullData.categoryName.Length - 2; n++)
 			{
-				var g = wr.drugFullData.categoryName[n].ToString() + wr.drugFullData.categoryName[n+1] + wr.drugFullData.categoryName[n+2];
+				var g = item.drugFullData.categoryName[n].ToString() + item.drugFullData.categoryName[n+1] + item.drugFullData.categoryName[n+2];
 
 				if(!g.Contains(" ") && !g.Contains(","))
 				{
 					if(!ngrams.ContainsKey(g))
 						this.ngrams.Add(g,new List<StorageItem>());
 
-					this.ngrams[g].Add(wr);
+					this.ngrams[g].Add(item);
 				}
 			}
 		}
@@ -111,46 +111,46 @@ public class StorageSearchController
 		var argChars = new List<char[]>();
 		var args = new List<string>();
 
-		string[] _strs = typo.ToLower().Split(new char[]{',',' '});
-		for (int i = 0; i < _strs.Length; i++) {
-			string _typoToLower = _strs[i].Trim();
-			if (_typoToLower.Length > 2) {
-				args.Add (_typoToLower);
-				argChars.Add (_typoToLower.ToCharArray ());
+		string[] parts = typo.ToLower().Split(new char[]{',',' '});
+		for (int i = 0; i < parts.Length; i++) {
+			string part = parts[i].Trim();
+			if (part.Length > 2) {
+				args.Add (part);
+				argChars.Add (part.ToCharArray ());
 			}
 		}
 
 		List< KeyValuePair<float, StorageItem>> sorted = new List<KeyValuePair<float, StorageItem>>();
-		List<StorageItem> _words = null;
+		List<StorageItem> candidates = null;
 		if( typo.Length > 5)
 		{
-			_words = new List<StorageItem>();
+			candidates = new List<StorageItem>();
 			for(var n = 0; n < typo.Length - 2; n++)
 			{
 				var g = typo[n].ToString() + typo[n+1] + typo[n+2];
 
 				if(!g.Contains(" ") && !g.Contains(",") && ngrams.ContainsKey(g))
 				{
-					_words.AddRange(ngrams[g]);	
+					candidates.AddRange(ngrams[g]);	
 				}
 			}
-			_words= _words.Distinct().ToList();
+			candidates= candidates.Distinct().ToList();
 		}
 		else
-			_words = words;
+			candidates = items;
 
-		for (int i = 0; i < _words.Count; i++)
+		for (int i = 0; i < candidates.Count; i++)
 		{
-			if(string.IsNullOrEmpty(_words[i].drugName))
+			if(string.IsNullOrEmpty(candidates[i].drugName))
 				continue;
 			// Reset first so items that no longer match do not keep a weight from an earlier
 			// search.
-			_words[i].searchWeight = 0f;
-			float hit = computeItemCoeff (_words [i], args, argChars, typo.Length <= 5);
+			candidates[i].searchWeight = 0f;
+			float hit = computeItemCoeff (candidates [i], args, argChars, typo.Length <= 5);
 
 			if (hit > 0) {	
-				_words[i].searchWeight = hit;
-				sorted.Add (new KeyValuePair<float, StorageItem> (hit, _words [i]));
+				candidates[i].searchWeight = hit;
+				sorted.Add (new KeyValuePair<float, StorageItem> (hit, candidates [i]));
 			}
 		}
 
