@@ -36,7 +36,7 @@ public class StorageFilter : Popup {
 
     StorageFilterState currentState;
     Action<StorageFilterState> action;
-    List<Belbetra.FormUseFrequncy> fufs = new List<Belbetra.FormUseFrequncy>();
+    List<Belbetra.FormUseFrequncy> formFrequencies = new List<Belbetra.FormUseFrequncy>();
 
     public static StorageFilter push(StorageFilterState _currentState, Action<StorageFilterState> _action)
     {
@@ -91,22 +91,22 @@ public class StorageFilter : Popup {
             }
         }
 
-        fufs.Clear();
+        formFrequencies.Clear();
 
-        fufs.AddRange(formCounts.Values);
+        formFrequencies.AddRange(formCounts.Values);
         // Descending by count so the most used forms fill the four slots; ties keep no fixed
         // order.
-        fufs.Sort((Belbetra.FormUseFrequncy fuf1, Belbetra.FormUseFrequncy fuf2) => fuf2._count.CompareTo(fuf1._count));
+        formFrequencies.Sort((Belbetra.FormUseFrequncy first, Belbetra.FormUseFrequncy second) => second._count.CompareTo(first._count));
 
         // Shrinks the popup to fit the rows shown; one or zero forms gives the smallest height, as
         // the form rows are then hidden.
-        if (fufs.Count < 4)
+        if (formFrequencies.Count < 4)
         {
-            if(fufs.Count == 3)
+            if(formFrequencies.Count == 3)
             {
                 rt.sizeDelta = new Vector2(0, 436);
             }
-            else if(fufs.Count == 2)
+            else if(formFrequencies.Count == 2)
             {
                 rt.sizeDelta = new Vector2(0, 394);
             }
@@ -117,15 +117,15 @@ public class StorageFilter : Popup {
         }
 
         // A single form is not worth filtering, so form checkboxes appear only from two forms on.
-        if (fufs.Count >= 2)
+        if (formFrequencies.Count >= 2)
         {
-            for (int i = 0; i < fufs.Count && i < 4; ++i)
+            for (int i = 0; i < formFrequencies.Count && i < 4; ++i)
             {
-                formsLabel [i].text = fufs [i].FormName;
+                formsLabel [i].text = formFrequencies [i].FormName;
 
                 // A form that is missing from the earlier state defaults to shown, so newly added
                 // forms are not hidden.
-                formPoint[i].isActive = currentState == null ? true : currentState.formsChoisen.ContainsKey(fufs [i].FormName) ? currentState.formsChoisen[fufs [i].FormName] : true;
+                formPoint[i].isActive = currentState == null ? true : currentState.formsChoisen.ContainsKey(formFrequencies [i].FormName) ? currentState.formsChoisen[formFrequencies [i].FormName] : true;
             }
         }
     }
@@ -149,11 +149,11 @@ public class StorageFilter : Popup {
         // shown" rule.
         currentState.formsChoisen.Clear();
 
-        if (fufs.Count >= 2)
+        if (formFrequencies.Count >= 2)
         {
-            for (int i = 0; i < fufs.Count && i < 4; ++i)
+            for (int i = 0; i < formFrequencies.Count && i < 4; ++i)
             {
-                currentState.formsChoisen.Add (fufs [i].FormName, formPoint[i].isActive);
+                currentState.formsChoisen.Add (formFrequencies [i].FormName, formPoint[i].isActive);
             }
         }
         
