@@ -167,7 +167,7 @@ public class StorageSearchController
 		return result;
 	}
 
-	private  float computeItemCoeff(StorageItem word, List<string> args, List<char[]> argChars, bool charIntersect = true, bool log = false)
+	private  float computeItemCoeff(StorageItem item, List<string> args, List<char[]> argChars, bool charIntersect = true, bool log = false)
 	{
 		float result = 0f;
 		int _matchCoeff1 = 0;
@@ -179,17 +179,17 @@ public class StorageSearchController
 			float wordHit = 0;
 			
 			string _wordLight = string.Empty;
-			for (int j = 0; j < word.NameList.Count; j++) {
-				float _coef1 = 1f + 0.7f * ((float)(word.NameList.Count - j) / (float)word.NameList.Count);
-				float hit = computeWordCoeff (word.NameList [j].ToLower (), args [i], argChars [i], charIntersect, false) * _coef * _coef1;
+			for (int j = 0; j < item.NameList.Count; j++) {
+				float _coef1 = 1f + 0.7f * ((float)(item.NameList.Count - j) / item.NameList.Count);
+				float hit = computeWordCoeff (item.NameList [j].ToLower (), args [i], argChars [i], charIntersect, false) * _coef * _coef1;
 				
 				if (hit > wordHit) {
-					_wordLight = word.NameList [j];
+					_wordLight = item.NameList [j];
 					wordHit = hit;
 				}
 			}
 
-			if (wordHit > (float)args [i].Length * 1.5f) {
+			if (wordHit > args [i].Length * 1.5f) {
 				_matchCoeff1++;
 			}
 
@@ -200,7 +200,7 @@ public class StorageSearchController
 			string _key = string.Empty;
 			// Unlike the drug search, these alternative names are a flat list with no key to
 			// highlight.
-			foreach (string _namesForSearch in word.NamesForSearchList) {
+			foreach (string _namesForSearch in item.NamesForSearchList) {
 				float hit = computeWordCoeff ( _namesForSearch.ToLower (), args [i], argChars [i], charIntersect, false) * _coef;
 				if (hit > wordKeyHit) {
 					_key = _namesForSearch;
@@ -208,18 +208,18 @@ public class StorageSearchController
 				}
 			}
 
-			if (wordKeyHit > (float)args [i].Length * 1.5f) {
+			if (wordKeyHit > args [i].Length * 1.5f) {
 				_matchCoeff3++;
 			}
 			result += wordKeyHit * 0.55f;
 		}
 
 		if (_matchCoeff1 > 1) {
-			result += 50f * _matchCoeff1 / (float)args.Count;
+			result += 50f * _matchCoeff1 / args.Count;
 		}
 
 		if (_matchCoeff3 > 1) {
-			result += 30f * _matchCoeff3 / (float)args.Count;
+			result += 30f * _matchCoeff3 / args.Count;
 		}
 
 		return result;
@@ -230,7 +230,7 @@ public class StorageSearchController
 		if (string.IsNullOrEmpty (word))
 			return 0f;
 		
-		string  _typo = word.ToLower();
+		string  lowerWord = word.ToLower();
 
 		var result = 0f;
 
@@ -238,7 +238,7 @@ public class StorageSearchController
 
 		for(int i = 0; i < argChars.Length; i++)
 		{
-			if(!_typo.Contains(argChars[i].ToString()))
+			if(!lowerWord.Contains(argChars[i].ToString()))
 			{	
 				wrongCharsCount++;
 				// Gives up once at least 70% of the query's characters are missing from the word.
@@ -248,16 +248,16 @@ public class StorageSearchController
 			else
 			{
 				float charCoef = 0;
-				if(_typo.Length > i)
+				if(lowerWord.Length > i)
 				{
-					int prevIndex = Mathf.Clamp(i -1, 0 , _typo.Length -1);
-					int nextIndex = Mathf.Clamp(i + 1, 0 , _typo.Length -1);
+					int prevIndex = Mathf.Clamp(i -1, 0 , lowerWord.Length -1);
+					int nextIndex = Mathf.Clamp(i + 1, 0 , lowerWord.Length -1);
 
-					if(_typo[i] == argChars[i])
+					if(lowerWord[i] == argChars[i])
 					{	
 						charCoef = 1.7f + 1.9f * (argChars.Length - i) / argChars.Length;
 					}
-					else if(_typo[nextIndex] == argChars[i] || _typo[prevIndex] == argChars[i] )
+					else if(lowerWord[nextIndex] == argChars[i] || lowerWord[prevIndex] == argChars[i] )
 					{
 						charCoef = 0.5f;
 					}
@@ -275,19 +275,19 @@ public class StorageSearchController
 		{
 			var str = argChars[i].ToString() + argChars[i+1] + argChars[i+2];
 			{
-				if(_typo.Contains(str) && argChars[i] != ' ' && argChars[i+1] != ' ' && argChars[i+2] != ' ' )
+				if(lowerWord.Contains(str) && argChars[i] != ' ' && argChars[i+1] != ' ' && argChars[i+2] != ' ' )
 				{	
 					result += 0.7f + 1.2f * (argChars.Length - i) / argChars.Length;
 				}	
 			}
 		}
 
-		if(_typo.Contains(arg))
+		if(lowerWord.Contains(arg))
 		{
-			result+=arg.Length * 0.5f - _typo.IndexOf(arg) * 2.5f ;
+			result+=arg.Length * 0.5f - lowerWord.IndexOf(arg) * 2.5f ;
 		}
 
-		if(_typo.Equals(arg))
+		if(lowerWord.Equals(arg))
 		{
 			result +=  word.Length * 4.5f  ;
 		}
@@ -295,7 +295,7 @@ public class StorageSearchController
 		// Scores under a third of the query length drop to zero; others grow by 1 over word
 		// length.
 		if(result >= argChars.Length / 3f )
-			return result * ( 1 +  1 /(float)_typo.Length);
+			return result * ( 1 +  1 /(float)lowerWord.Length);
 		
 		return 0f;
 	}
