@@ -12,7 +12,7 @@ public class StorageSearchController
 {
 	private static StorageSearchController _instance = null;
 
-	private List<StorageItem> words = new List<StorageItem>();
+	private List<StorageItem> items = new List<StorageItem>();
 
 	private Dictionary<string, List<StorageItem>> ngrams = new Dictionary<string, List<StorageItem>>();
 
@@ -58,47 +58,47 @@ public class StorageSearchController
 	[MethodImpl(MethodImplOptions.Synchronized)]
 	private void createNameIndex()
 	{
-		this.words.Clear();
+		this.items.Clear();
 		// The list is replaced by the one from Saves rather than filled, so Clear before it
 		// affects only the old list.
-		this.words = Saves.getStorageItems ();
+		this.items = Saves.getStorageItems ();
 
 		this.ngrams.Clear();
 		namesIndexBuilt = false;
 
-		foreach(StorageItem wr in words)
+		foreach(StorageItem item in items)
 		{
-			if(string.IsNullOrEmpty(wr.drugName))
+			if(string.IsNullOrEmpty(item.drugName))
 				continue;
-			wr.initForSearch();
+			item.initForSearch();
 
-			for(var n = 0; n < wr.drugName.Length - 2; n++)
+			for(var n = 0; n < item.drugName.Length - 2; n++)
 			{
 				// Name trigrams keep their case here, while queries are lower-cased only when
 				// split into words.
-				var g = wr.drugName[n].ToString() + wr.drugName[n+1] + wr.drugName[n+2];
+				var g = item.drugName[n].ToString() + item.drugName[n+1] + item.drugName[n+2];
 
 				if(!g.Contains(" ") && !g.Contains(","))
 				{
 					if(!ngrams.ContainsKey(g))
 						this.ngrams.Add(g,new List<StorageItem>());
 					
-					this.ngrams[g].Add(wr);
+					this.ngrams[g].Add(item);
 				}
 			}	
 
 			// Category names also feed the table, so searching a category finds its stored drugs.
-			if(wr.drugFullData != null)
-			for(var n = 0; n < wr.drugFullData.categoryName.Length - 2; n++)
+			if(item.drugFullData != null)
+			for(var n = 0; n < item.drugFullData.categoryName.Length - 2; n++)
 			{
-				var g = wr.drugFullData.categoryName[n].ToString() + wr.drugFullData.categoryName[n+1] + wr.drugFullData.categoryName[n+2];
+				var g = item.drugFullData.categoryName[n].ToString() + item.drugFullData.categoryName[n+1] + item.drugFullData.categoryName[n+2];
 
 				if(!g.Contains(" ") && !g.Contains(","))
 				{
 					if(!ngrams.ContainsKey(g))
 						this.ngrams.Add(g,new List<StorageItem>());
 
-					this.ngrams[g].Add(wr);
+					this.ngrams[g].Add(item);
 				}
 			}
 		}
@@ -111,46 +111,46 @@ public class StorageSearchController
 		var argChars = new List<char[]>();
 		var args = new List<string>();
 
-		string[] _strs = typo.ToLower().Split(new char[]{',',' '});
-		for (int i = 0; i < _strs.Length; i++) {
-			string _typoToLower = _strs[i].Trim();
-			if (_typoToLower.Length > 2) {
-				args.Add (_typoToLower);
-				argChars.Add (_typoToLower.ToCharArray ());
+		string[] parts = typo.ToLower().Split(new char[]{',',' '});
+		for (int i = 0; i < parts.Length; i++) {
+			string part = parts[i].Trim();
+			if (part.Length > 2) {
+				args.Add (part);
+				argChars.Add (part.ToCharArray ());
 			}
 		}
 
 		List< KeyValuePair<float, StorageItem>> sorted = new List<KeyValuePair<float, StorageItem>>();
-		List<StorageItem> _words = null;
+		List<StorageItem> candidates = null;
 		if( typo.Length > 5)
 		{
-			_words = new List<StorageItem>();
+			candidates = new List<StorageItem>();
 			for(var n = 0; n < typo.Length - 2; n++)
 			{
 				var g = typo[n].ToString() + typo[n+1] + typo[n+2];
 
 				if(!g.Contains(" ") && !g.Contains(",") && ngrams.ContainsKey(g))
 				{
-					_words.AddRange(ngrams[g]);	
+					candidates.AddRange(ngrams[g]);	
 				}
 			}
-			_words= _words.Distinct().ToList();
+			candidates= candidates.Distinct().ToList();
 		}
 		else
-			_words = words;
+			candidates = items;
 
-		for (int i = 0; i < _words.Count; i++)
+		for (int i = 0; i < candidates.Count; i++)
 		{
-			if(string.IsNullOrEmpty(_words[i].drugName))
+			if(string.IsNullOrEmpty(candidates[i].drugName))
 				continue;
 			// Reset first so items that no longer match do not keep a weight from an earlier
 			// search.
-			_words[i].searchWeight = 0f;
-			float hit = computeItemCoeff (_words [i], args, argChars, typo.Length <= 5);
+			candidates[i].searchWeight = 0f;
+			float hit = computeItemCoeff (candidates [i], args, argChars, typo.Length <= 5);
 
 			if (hit > 0) {	
-				_words[i].searchWeight = hit;
-				sorted.Add (new KeyValuePair<float, StorageItem> (hit, _words [i]));
+				candidates[i].searchWeight = hit;
+				sorted.Add (new KeyValuePair<float, StorageItem> (hit, candidates [i]));
 			}
 		}
 
@@ -167,7 +167,7 @@ public class StorageSearchController
 		return result;
 	}
 
-	private  float computeItemCoeff(StorageItem word, List<string> args, List<char[]> argChars, bool charIntersect = true, bool log = false)
+	private  float computeItemCoeff(StorageItem item, List<string> args, List<char[]> argChars, bool charIntersect = true, bool log = false)
 	{
 		float result = 0f;
 		int _matchCoeff1 = 0;
@@ -179,17 +179,17 @@ public class StorageSearchController
 			float wordHit = 0;
 			
 			string _wordLight = string.Empty;
-			for (int j = 0; j < word.NameList.Count; j++) {
-				float _coef1 = 1f + 0.7f * ((float)(word.NameList.Count - j) / (float)word.NameList.Count);
-				float hit = computeWordCoeff (word.NameList [j].ToLower (), args [i], argChars [i], charIntersect, false) * _coef * _coef1;
+			for (int j = 0; j < item.NameList.Count; j++) {
+				float _coef1 = 1f + 0.7f * ((float)(item.NameList.Count - j) / item.NameList.Count);
+				float hit = computeWordCoeff (item.NameList [j].ToLower (), args [i], argChars [i], charIntersect, false) * _coef * _coef1;
 				
 				if (hit > wordHit) {
-					_wordLight = word.NameList [j];
+					_wordLight = item.NameList [j];
 					wordHit = hit;
 				}
 			}
 
-			if (wordHit > (float)args [i].Length * 1.5f) {
+			if (wordHit > args [i].Length * 1.5f) {
 				_matchCoeff1++;
 			}
 
@@ -200,7 +200,7 @@ public class StorageSearchController
 			string _key = string.Empty;
 			// Unlike the drug search, these alternative names are a flat list with no key to
 			// highlight.
-			foreach (string _namesForSearch in word.NamesForSearchList) {
+			foreach (string _namesForSearch in item.NamesForSearchList) {
 				float hit = computeWordCoeff ( _namesForSearch.ToLower (), args [i], argChars [i], charIntersect, false) * _coef;
 				if (hit > wordKeyHit) {
 					_key = _namesForSearch;
@@ -208,18 +208,18 @@ public class StorageSearchController
 				}
 			}
 
-			if (wordKeyHit > (float)args [i].Length * 1.5f) {
+			if (wordKeyHit > args [i].Length * 1.5f) {
 				_matchCoeff3++;
 			}
 			result += wordKeyHit * 0.55f;
 		}
 
 		if (_matchCoeff1 > 1) {
-			result += 50f * _matchCoeff1 / (float)args.Count;
+			result += 50f * _matchCoeff1 / args.Count;
 		}
 
 		if (_matchCoeff3 > 1) {
-			result += 30f * _matchCoeff3 / (float)args.Count;
+			result += 30f * _matchCoeff3 / args.Count;
 		}
 
 		return result;
@@ -230,7 +230,7 @@ public class StorageSearchController
 		if (string.IsNullOrEmpty (word))
 			return 0f;
 		
-		string  _typo = word.ToLower();
+		string  lowerWord = word.ToLower();
 
 		var result = 0f;
 
@@ -238,7 +238,7 @@ public class StorageSearchController
 
 		for(int i = 0; i < argChars.Length; i++)
 		{
-			if(!_typo.Contains(argChars[i].ToString()))
+			if(!lowerWord.Contains(argChars[i].ToString()))
 			{	
 				wrongCharsCount++;
 				// Gives up once at least 70% of the query's characters are missing from the word.
@@ -248,16 +248,16 @@ public class StorageSearchController
 			else
 			{
 				float charCoef = 0;
-				if(_typo.Length > i)
+				if(lowerWord.Length > i)
 				{
-					int prevIndex = Mathf.Clamp(i -1, 0 , _typo.Length -1);
-					int nextIndex = Mathf.Clamp(i + 1, 0 , _typo.Length -1);
+					int prevIndex = Mathf.Clamp(i -1, 0 , lowerWord.Length -1);
+					int nextIndex = Mathf.Clamp(i + 1, 0 , lowerWord.Length -1);
 
-					if(_typo[i] == argChars[i])
+					if(lowerWord[i] == argChars[i])
 					{	
 						charCoef = 1.7f + 1.9f * (argChars.Length - i) / argChars.Length;
 					}
-					else if(_typo[nextIndex] == argChars[i] || _typo[prevIndex] == argChars[i] )
+					else if(lowerWord[nextIndex] == argChars[i] || lowerWord[prevIndex] == argChars[i] )
 					{
 						charCoef = 0.5f;
 					}
@@ -275,19 +275,19 @@ public class StorageSearchController
 		{
 			var str = argChars[i].ToString() + argChars[i+1] + argChars[i+2];
 			{
-				if(_typo.Contains(str) && argChars[i] != ' ' && argChars[i+1] != ' ' && argChars[i+2] != ' ' )
+				if(lowerWord.Contains(str) && argChars[i] != ' ' && argChars[i+1] != ' ' && argChars[i+2] != ' ' )
 				{	
 					result += 0.7f + 1.2f * (argChars.Length - i) / argChars.Length;
 				}	
 			}
 		}
 
-		if(_typo.Contains(arg))
+		if(lowerWord.Contains(arg))
 		{
-			result+=arg.Length * 0.5f - _typo.IndexOf(arg) * 2.5f ;
+			result+=arg.Length * 0.5f - lowerWord.IndexOf(arg) * 2.5f ;
 		}
 
-		if(_typo.Equals(arg))
+		if(lowerWord.Equals(arg))
 		{
 			result +=  word.Length * 4.5f  ;
 		}
@@ -295,7 +295,7 @@ public class StorageSearchController
 		// Scores under a third of the query length drop to zero; others grow by 1 over word
 		// length.
 		if(result >= argChars.Length / 3f )
-			return result * ( 1 +  1 /(float)_typo.Length);
+			return result * ( 1 +  1 /(float)lowerWord.Length);
 		
 		return 0f;
 	}
