@@ -90,42 +90,40 @@ public class SearchListCell : CellBase {
         }
         lightSymbols.Sort();
         if (lightSymbols.Count > 0) {
-            List<string> well = new List<string>();
+            List<string> runs = new List<string>();
             
-            int wystart = lightSymbols[0];
-            int wystop = lightSymbols[0];
-            string daasds = string.Empty;
+            int runStart = lightSymbols[0];
+            int runStop = lightSymbols[0];
             for (int i = 0; i < lightSymbols.Count; i++) {
-                daasds = daasds + ", " + lightSymbols[i];
                 // A gap larger than one position closes the current run of consecutive positions
                 // and starts a new one.
-                if (lightSymbols[i] - wystop > 1) {
-                    string addString = res.Substring(wystart, wystop - wystart + 1);
-                    well.Add(addString);
-                    wystart = lightSymbols[i];
+                if (lightSymbols[i] - runStop > 1) {
+                    string addString = res.Substring(runStart, runStop - runStart + 1);
+                    runs.Add(addString);
+                    runStart = lightSymbols[i];
                 }
-                wystop = lightSymbols[i];
+                runStop = lightSymbols[i];
             }
             
             // The last run is added only when it is longer than one character, so a single lit
             // character at the end is dropped.
-            if (wystart != -1)
-                if (wystop != wystart) {
-                    string addString = res.Substring(wystart, wystop - wystart + 1);
-                    well.Add(addString);
-                    wystart = -1;
+            if (runStart != -1)
+                if (runStop != runStart) {
+                    string addString = res.Substring(runStart, runStop - runStart + 1);
+                    runs.Add(addString);
+                    runStart = -1;
                 }
 
             
-            foreach (string str in well) {
+            foreach (string str in runs) {
                 // Each run is located by its first occurrence in the already tagged text, so a
                 // repeated run is coloured at its first place only.
-                int wyindex = res.IndexOf(str);
-                int wylast = wyindex + str.Length;
-                string sreal1 = res.Substring(0, wyindex);
-                string sreal2 = res.Substring(wyindex, wylast - wyindex);
-                string sreal3 = res.Substring(wylast, res.Length - wylast);
-                res = sreal1 + "<color=#E23462FF>" + sreal2 + "</color>" + sreal3;
+                int runIndex = res.IndexOf(str);
+                int runEnd = runIndex + str.Length;
+                string before = res.Substring(0, runIndex);
+                string run = res.Substring(runIndex, runEnd - runIndex);
+                string after = res.Substring(runEnd, res.Length - runEnd);
+                res = before + "<color=#E23462FF>" + run + "</color>" + after;
             }
         }
         return res;
