@@ -43,14 +43,14 @@ namespace LevenshteinAutomaton
             currentNode.IsWord = true;
         }
 
-        public bool СontainsPrefix(string prefix)
+        public bool ContainsPrefix(string prefix)
         {
-            return this.Сontains(prefix, false);
+            return this.Contains(prefix, false);
         }
 
-        public bool СontainsWord(string word)
+        public bool ContainsWord(string word)
         {
-            return this.Сontains(word, true);
+            return this.Contains(word, true);
         }
 
         public TrieNode GetWord(string word)
@@ -64,7 +64,7 @@ namespace LevenshteinAutomaton
             return this.GetNode(prefix);
         }
 
-        private bool Сontains(string argString, bool word)
+        private bool Contains(string argString, bool word)
         {
             var tn = this.GetNode(argString);
 
