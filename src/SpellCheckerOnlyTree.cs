@@ -108,7 +108,6 @@ public class SpellCheckerOnlyTree
 		infoNgrams.Clear();
 		infoIndexBuilt = false;
 		List<Belbetra.ItemInfo> words = Belbetra.DatabaseController.instance.getAllDiscriptionTexts();
-		int count = 0;
 
 		foreach(Belbetra.ItemInfo wr in words)
 		{
@@ -130,8 +129,6 @@ public class SpellCheckerOnlyTree
 				}
 			}
 
-			count +=1;
-
 		}
 		infoIndexBuilt = true;
 	}
@@ -142,8 +139,6 @@ public class SpellCheckerOnlyTree
 		while(!infoIndexBuilt)
 			yield return null;
 		var _words = new List<Belbetra.ItemInfo>();
-
-		_words = new List<Belbetra.ItemInfo>();
 
 		for(var n = 0; n < typo.Length - 2; n++)
 		{
@@ -161,7 +156,6 @@ public class SpellCheckerOnlyTree
 		List< KeyValuePair<float, Belbetra.ItemInfo>> sorted = new List<KeyValuePair<float, Belbetra.ItemInfo>>();
 
 
-		var argChars = new List<char[]>();
 		var args = new List<string>();
 		string[] _strs = typo.ToLower().Split(new char[]{',',' '});
 		for (int i = 0; i < _strs.Length; i++) {
@@ -170,7 +164,6 @@ public class SpellCheckerOnlyTree
 			// nothing is returned.
 			if (_typoToLower.Length > 2) {
 				args.Add (_typoToLower);
-				argChars.Add (_typoToLower.ToCharArray ());
 			}
 		}
 		for (int i = 0; i < _words.Count; i++)
@@ -216,7 +209,7 @@ public class SpellCheckerOnlyTree
 			float _result = 0;
 			foreach (KeyValuePair<string,List<string>> _key in word.NamesForSearchList) {
 				for (int j = 0; j < _key.Value.Count; j++) {
-					int _leven = levenstainAutomation (_key.Value [j].ToLower (), args [i]);
+					int _leven = levenshteinDistance (_key.Value [j].ToLower (), args [i]);
 
 					if ( _leven <=2) {
 						// Only names within edit distance 2 score; distance 0 gives twice the name
@@ -225,7 +218,7 @@ public class SpellCheckerOnlyTree
 
 						if (_hit > _result) {
 							_result = _hit;
-							if (_result > (float)args [i].Length) {
+							if (_result > args [i].Length) {
 								word.NamesForSearchLight += " " + _key.Value [j];
 							}
 						}
@@ -335,14 +328,12 @@ public class SpellCheckerOnlyTree
 			float _coef = 1f + 0.3f * (argChars.Count - i) / argChars.Count;
 			float wordHit = 0;
 
-			string _wordLight = string.Empty;
 			for (int j = 0; j < word.NameList.Count; j++) {
 				// Earlier names in NameList weigh more: with 2 names the factors are 1.7 and 1.35.
-				float _coef1 = 1f + 0.7f * ((float)(word.NameList.Count - j) / (float)word.NameList.Count);
+				float _coef1 = 1f + 0.7f * ((float)(word.NameList.Count - j) / word.NameList.Count);
 				float hit = computeWordCoeff (word.NameList [j].ToLower (), args [i], argChars [i], charIntersect, false) * _coef * _coef1;
 
 				if (hit > wordHit) {
-					_wordLight = word.NameList [j];
 					word.ItemNameForLight = word.NameList [j];
 					wordHit = hit;
 				}
@@ -358,12 +349,10 @@ public class SpellCheckerOnlyTree
 
 			float wordKeyHit = 0;
 
-			string _key = string.Empty;
 			foreach (KeyValuePair<string,List<string>> _keys in word.NamesForSearchList) {
 				foreach (string _namesForSearch in _keys.Value) {
 					float hit = computeWordCoeff (_namesForSearch.ToLower (), args [i], argChars [i], charIntersect, false) * _coef;
 					if (hit > wordKeyHit) {
-						_key = _namesForSearch;
 						wordKeyHit = hit;
 
 						if (wordKeyHit > argChars [i].Length / 2 && wordKeyHit > wordHit) {
@@ -382,11 +371,11 @@ public class SpellCheckerOnlyTree
 
 		if (_matchCoeff1 > 1) {
 			// With 2 of 3 words matching strongly the bonus is 50 * 2 / 3, about 33.3.
-			result += 50f * _matchCoeff1 / (float)args.Count;
+			result += 50f * _matchCoeff1 / args.Count;
 		}
 
 		if (_matchCoeff3 > 1) {
-			result += 30f * _matchCoeff3 / (float)args.Count;
+			result += 30f * _matchCoeff3 / args.Count;
 		}
 		return result;
 	}
@@ -396,7 +385,7 @@ public class SpellCheckerOnlyTree
 		if (string.IsNullOrEmpty (word))
 			return 0f;
 		
-		string  _typo = word.ToLower();
+		string  lowerWord = word.ToLower();
 
 		var result = 0f;
 
@@ -404,7 +393,7 @@ public class SpellCheckerOnlyTree
 
 		for(int i = 0; i < argChars.Length; i++)
 		{
-			if(!_typo.Contains(argChars[i].ToString()))
+			if(!lowerWord.Contains(argChars[i].ToString()))
 			{	
 				wrongCharsCount++;
 				// Gives up once at least 70% of the query's characters are missing from the word;
@@ -417,16 +406,16 @@ public class SpellCheckerOnlyTree
 				float charCoef = 0;
 				// A character in the same position scores most, weighted toward the start of the
 				// query; a neighbouring position scores 0.5.
-				if(_typo.Length > i)
+				if(lowerWord.Length > i)
 				{
-					int prevIndex = Mathf.Clamp(i -1, 0 , _typo.Length -1);
-					int nextIndex = Mathf.Clamp(i + 1, 0 , _typo.Length -1);
+					int prevIndex = Mathf.Clamp(i -1, 0 , lowerWord.Length -1);
+					int nextIndex = Mathf.Clamp(i + 1, 0 , lowerWord.Length -1);
 
-					if(_typo[i] == argChars[i])
+					if(lowerWord[i] == argChars[i])
 					{	
 						charCoef = 1.7f + 1.9f * (argChars.Length - i) / argChars.Length;
 					}
-					else if(_typo[nextIndex] == argChars[i] || _typo[prevIndex] == argChars[i] )
+					else if(lowerWord[nextIndex] == argChars[i] || lowerWord[prevIndex] == argChars[i] )
 					{
 						charCoef = 0.5f;
 					}
@@ -444,21 +433,21 @@ public class SpellCheckerOnlyTree
 		{
 			var str = argChars[i].ToString() + argChars[i+1] + argChars[i+2];
 			{
-				if(_typo.Contains(str) && argChars[i] != ' ' && argChars[i+1] != ' ' && argChars[i+2] != ' ' )
+				if(lowerWord.Contains(str) && argChars[i] != ' ' && argChars[i+1] != ' ' && argChars[i+2] != ' ' )
 				{	
 					result += 0.7f + 1.2f * (argChars.Length - i) / argChars.Length;
 				}	
 			}
 		}
 
-		if(_typo.Contains(arg))
+		if(lowerWord.Contains(arg))
 		{
 			// A substring match is worth less the later it starts: "spir" at index 1 adds 4 * 0.5
 			// - 2.5 = -0.5.
-			result+=arg.Length * 0.5f - _typo.IndexOf(arg) * 2.5f ;
+			result+=arg.Length * 0.5f - lowerWord.IndexOf(arg) * 2.5f ;
 		}
 
-		if(_typo.Equals(arg))
+		if(lowerWord.Equals(arg))
 		{
 			result +=  word.Length * 4.5f  ;
 		}
@@ -466,12 +455,12 @@ public class SpellCheckerOnlyTree
 		// Scores under a third of the query length drop to zero; others grow by 1 over word
 		// length, so shorter words gain more.
 		if(result >= argChars.Length / 3f )
-			return result * ( 1 +  1 /(float)_typo.Length);
+			return result * ( 1 +  1 /(float)lowerWord.Length);
 		
 		return 0f;
 	}
 
-	public static int levenstainAutomation(string s1, string s2)
+	public static int levenshteinDistance(string s1, string s2)
 	{
 		// Standard edit distance table: each insert, delete or substitution costs 1.
 		int[,] matrix = new int[s1.Length + 1, s2.Length + 1];
