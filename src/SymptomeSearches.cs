@@ -103,7 +103,7 @@ public class SymptomeSearches : SearchBase
     {
         // Called after the symptom is already in choisenSimp, so a count of 1 means this is the
         // first pick.
-        bool fr = choisenSimp.Count == 1;
+        bool isFirst = choisenSimp.Count == 1;
 
         searchVarBtn.setDelegate(() =>
         {
@@ -116,7 +116,7 @@ public class SymptomeSearches : SearchBase
 
         EventDelegate del = null;
         float finalPos = 0;
-        if (fr)
+        if (isFirst)
         {
             // The first pick rises to 165 and returns to the pool when done; it shows as the title
             // text, not as a removable button, so it never joins createdChoisenBtns and a tap on it
@@ -163,7 +163,7 @@ public class SymptomeSearches : SearchBase
         animPopup.timeOut = AnimationController.animTime;
         AnimationController.instance.Add(animPopup);
 
-        if (!fr)
+        if (!isFirst)
         {
             MoveInputField();
         }
@@ -230,10 +230,10 @@ public class SymptomeSearches : SearchBase
             }
         }
 
-        bool fr = choisenSimp.Count == 1;
+        bool isFirst = choisenSimp.Count == 1;
         bool created = searchVarBtn != null;
         // A first pick typed into search has no button to move, so only the title shows it.
-        if (!fr || created)
+        if (!isFirst || created)
         {
             if (!created)
             {
@@ -262,7 +262,7 @@ public class SymptomeSearches : SearchBase
 
         // There is nothing to conflict with on the first pick, so the conflict warning shows only
         // from the second one.
-        if(!fr && isStopSymptome)
+        if(!isFirst && isStopSymptome)
         {
             if (searchVarBtn != null)
             {
@@ -608,12 +608,12 @@ public class SymptomeSearches : SearchBase
         }
 
         // Picks are joined in the order they were chosen, as "A, B".
-        string sea = string.Empty;
+        string searchText = string.Empty;
 
         for (int i = 0; i < choisenSimp.Count; i++)
         {
-            if (i > 0) sea += ", ";
-            sea += choisenSimp[i];
+            if (i > 0) searchText += ", ";
+            searchText += choisenSimp[i];
         }
 
         List<int> ids = new List<int>();
@@ -626,10 +626,10 @@ public class SymptomeSearches : SearchBase
         {
             { "search_type", "symptom_search" },
             { "from", "symptome_search" },
-            { "search_keyword", sea }
+            { "search_keyword", searchText }
         };
         Analitycs.sendEvent("Search_start", pms);
 
-        DrugListWin.showForSymptoms(sea, ids, choisenSimp);
+        DrugListWin.showForSymptoms(searchText, ids, choisenSimp);
     }
 }
