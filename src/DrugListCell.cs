@@ -190,14 +190,14 @@ public class DrugListCell : CellBase
 	                    // the match, clamped to 0 to the match index. For example, match at 12
 	                    // searches back from 7, so it goes back to the earlier word's start, or to
 	                    // 0.
-	                    int s1 = Mathf.Clamp(data.searchInfo.Info.LastIndexOf(" ", Mathf.Clamp(idx - 5, 0, idx)), 0, idx);
+	                    int snippetStart = Mathf.Clamp(data.searchInfo.Info.LastIndexOf(" ", Mathf.Clamp(idx - 5, 0, idx)), 0, idx);
 		                // Snippet end is the first space at least five characters after the match.
 		                // If there is no space, it is clamped up to at least the match end. For
 		                // example, a word ending at 20 looks for a space from 25 onward.
-		                int s2 = Mathf.Clamp(data.searchInfo.Info.IndexOf(" ", Mathf.Clamp((idx + s.Length) + 5, 0, data.searchInfo.Info.Length)), (idx + s.Length), data.searchInfo.Info.Length);
-		                if (s1 >= 0 && s2 > s1)
+		                int snippetEnd = Mathf.Clamp(data.searchInfo.Info.IndexOf(" ", Mathf.Clamp((idx + s.Length) + 5, 0, data.searchInfo.Info.Length)), (idx + s.Length), data.searchInfo.Info.Length);
+		                if (snippetStart >= 0 && snippetEnd > snippetStart)
 		                {
-			                highlightData.Add(new KeyValuePair<int, int>(s1, s2));
+			                highlightData.Add(new KeyValuePair<int, int>(snippetStart, snippetEnd));
 		                }
 	                }
                 }
@@ -216,10 +216,10 @@ public class DrugListCell : CellBase
                     // two ends, so a window nested inside the first cuts nothing off.
                     if (highlightData[j].Value >= highlightData[j + 1].Key)
                     {
-                        KeyValuePair<int, int> kVP = new KeyValuePair<int, int>(highlightData[j].Key, Mathf.Max(highlightData[j].Value, highlightData[j + 1].Value));
+                        KeyValuePair<int, int> merged = new KeyValuePair<int, int>(highlightData[j].Key, Mathf.Max(highlightData[j].Value, highlightData[j + 1].Value));
                         highlightData.RemoveAt(j + 1);
                         highlightData.RemoveAt(j);
-                        highlightData.Insert(j, kVP);
+                        highlightData.Insert(j, merged);
                         j--;
                     }
                 }
@@ -242,24 +242,24 @@ public class DrugListCell : CellBase
 	                int idx = str.IndexOf(s);
 	                if (idx >= 0)
 	                {
-	                    int id1 = idx + s.Length;
-		                if (id1 > idx)
+	                    int matchEnd = idx + s.Length;
+		                if (matchEnd > idx)
 		                {
-			                string gStr = str.Substring(0, idx);
-			                string cStr = str.Substring(idx, id1 - idx);
-			                string bStr = str.Substring(id1, str.Length - id1);
+			                string before = str.Substring(0, idx);
+			                string match = str.Substring(idx, matchEnd - idx);
+			                string after = str.Substring(matchEnd, str.Length - matchEnd);
 			                // Rich-text colour tag. The label must have rich text enabled for this
 			                // to render.
-			                str = gStr + "<color=#E23462FF>" + cStr + "</color>" + bStr;
+			                str = before + "<color=#E23462FF>" + match + "</color>" + after;
 		                }
 	                }
                 }
             }
             searchInfoLabel.text = str;
         }
-        searchInfoLabel.gameObject.SetActive(data.searchInfo != null ? true : false);
+        searchInfoLabel.gameObject.SetActive(data.searchInfo != null);
         // Expand arrow shows only when there is more than one maker to list.
-        setArrowToBottom((data.drug.manufacturersCount > 1) ? true : false);
+        setArrowToBottom(data.drug.manufacturersCount > 1);
 
         // Badge priority is important drug, then dietary supplement, then homeopathy. If none
         // apply, the label keeps older text but its holder is hidden below.
