@@ -279,20 +279,20 @@ public class SearchFilterWin : Window {
                 drugsAfterFilter.Add(mfd);
         }
         // The three remaining flags are checked in the database; the result is the ids to keep,
-        // despite the ignore naming, and only drugs in it survive.
-        List<int> ignoreIds = DatabaseController.instance.getDrugIdsWhisFilter(drugsAfterFilter, 
+        // and only drugs in it survive.
+        List<int> keptIds = DatabaseController.instance.getDrugIdsWhisFilter(drugsAfterFilter, 
                                                                                searchFilterData.dietarySupplementChecked,
                                                                                searchFilterData.homeopathyChecked,
                                                                                searchFilterData.psychoactiveChecked);
 
 
-        List<ManufacturerFindedData> ignoreData = new List<ManufacturerFindedData>();
+        List<ManufacturerFindedData> keptData = new List<ManufacturerFindedData>();
         foreach (ManufacturerFindedData mfd in drugsAfterFilter) {
-            if (ignoreIds.Contains (mfd.ml.DrugId)){
-                ignoreData.Add(mfd);
+            if (keptIds.Contains (mfd.ml.DrugId)){
+                keptData.Add(mfd);
             }
         }
-        drugsAfterFilter = ignoreData;
+        drugsAfterFilter = keptData;
         finalDrugsCount = drugsAfterFilter.Count;
 
         if (finalDrugsCount == 0) {
