@@ -35,12 +35,12 @@ public class AnalogSearches : SearchBase
 		// search.
 		List<string> variants = new List<string>(){"Нурофен", "Бепантен", "Линекс", "Анальгин", "Парацетамол", "Но-шпа", "Омез 10 мг", "Лазолван", "АЦЦ", "Терафлю Бро", "Флюкостат", "Арбидол", "Витрум", "Магне В6", "Мезим форте", "Амброксол"};
 		int i = 0;
-		foreach (string var in variants) 
+		foreach (string variant in variants) 
 		{
 			GameObject go = PrefabWorkController.Instantiate ("Prefabs/elements/searchVarBtn");
 			SearchVarBtn svb = go.GetComponent<SearchVarBtn> ();
 			svb.dropParams ();
-			svb.txtLabel.text = var;
+			svb.txtLabel.text = variant;
 			svb.setImg("arrowNext");
 			svb.setImgColor(new Color(0.5f, 0.5f, 0.5f));
 			svb.setImgScale (0.25f);

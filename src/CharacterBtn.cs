@@ -15,19 +15,19 @@ public class CharacterBtn : MonoBehaviour
     public Button btn;
 
 	CharacterBtnDel del;
-	int num;
+	int index;
 
-	public void setDelegate(CharacterBtnDel _del, int _num)
+	public void setDelegate(CharacterBtnDel _del, int _index)
 	{
 		del = _del;
-		num = _num;
+		index = _index;
 	}
 
 	public void click()
 	{
 		if (del != null)
 		{
-			del(num);
+			del(index);
 		}
 	}
 

@@ -48,8 +48,8 @@ public class HistoryCell : CellBase {
 			DrugListWin.showForCategories(new ItemInfo(DatabaseController.instance.getCategoryIdForName (sd.texts [0]), sd.texts [0], string.Empty, ItemType.ItemTypeCategory), sd.texts[0]);
 		} else if (sd.type == HystorySearchType.ByDrug){
 			DrugInfoWin win= WinManager.instance.PushWin (WinType.WinTypeDrugInfoWin).GetComponent<DrugInfoWin>();
-			int did = DatabaseController.instance.getDrugIdForName (sd.texts [0]);
-			win.setDrugData(did, "hystory", string.Empty);
+			int drugId = DatabaseController.instance.getDrugIdForName (sd.texts [0]);
+			win.setDrugData(drugId, "hystory", string.Empty);
 
 		} else if (sd.type == HystorySearchType.BySubstance){
 			string eventName = "Search_start";
@@ -70,11 +70,11 @@ public class HistoryCell : CellBase {
 				parameters.Add("search_keyword", sd.getStringForTexts());
 				Analitycs.sendEvent(eventName, parameters);
 
-				List<int> sids = new List<int> ();
+				List<int> symptomIds = new List<int> ();
 				foreach (string symptome in sd.texts) {
-					sids.Add(DatabaseController.instance.getSymptomIdForName(symptome));
+					symptomIds.Add(DatabaseController.instance.getSymptomIdForName(symptome));
 				} 
-				DrugListWin.showForSymptoms(sd.getStringForTexts(), sids, sd.texts);
+				DrugListWin.showForSymptoms(sd.getStringForTexts(), symptomIds, sd.texts);
 			}
 		} else if (sd.type == HystorySearchType.FullSearch) {
 			string eventName = "Search_start";

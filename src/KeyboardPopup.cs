@@ -129,10 +129,10 @@ public class KeyboardPopup : PrevNextPopup {
 				go.transform.SetParent (alphabetPlaceAnchor.transform, false);
 				CharacterBtn btn = go.GetComponent<CharacterBtn> ();
 				btns.Add (btn);
-				int cnt = btns.Count - 1;
+				int btnIndex = btns.Count - 1;
 				btn.setDelegate (delegate(int num) {
 					clickBtn (num);
-				}, cnt);
+				}, btnIndex);
 				
 				btn.text.text = datalistLines [lineCounter].btns [btnCounter].str;
 				if (btn.text.text.Length == 1) {

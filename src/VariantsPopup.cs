@@ -33,29 +33,29 @@ public class VariantsPopup : PrevNextPopup {
 		foreach (string v in variants) {
 			GameObject go = PrefabWorkController.Instantiate ("Prefabs/elements/variant");
 
-			VariantIem favoriteListCell = go.GetComponent<VariantIem> ();
-			cells.Add (favoriteListCell);
+			VariantIem variantCell = go.GetComponent<VariantIem> ();
+			cells.Add (variantCell);
 
-			favoriteListCell.text.text = v;
+			variantCell.text.text = v;
 
-			favoriteListCell.point.gameObject.SetActive (false);
+			variantCell.point.gameObject.SetActive (false);
 			if (i == 0) {
-				favoriteListCell.point.gameObject.SetActive (true);
-				result = favoriteListCell.text.text;
+				variantCell.point.gameObject.SetActive (true);
+				result = variantCell.text.text;
 			}
 			// The captured cell is this iteration's own local, so each handler marks its own row.
-			favoriteListCell.setDel (() => {
+			variantCell.setDel (() => {
 				for (int j = 0; j < cells.Count; j++) {
 					cells[j].point.gameObject.SetActive (false);
 				}
-				favoriteListCell.point.gameObject.SetActive (true);
-				result = favoriteListCell.text.text; 
+				variantCell.point.gameObject.SetActive (true);
+				result = variantCell.text.text; 
 			});
 
 			go.transform.SetParent (scroll.content, false);
 			// Rows are 50 apart under a 20-unit top margin. Three variants sit at -20, -70 and
 			// -120, and the content height is 170.
-			favoriteListCell.rt.anchoredPosition = new Vector2 (0, -(i * 50 + 20));
+			variantCell.rt.anchoredPosition = new Vector2 (0, -(i * 50 + 20));
 			i++;
 		}
 
