@@ -129,8 +129,7 @@ public class CategorySearches : SearchBase
 
 		allCategoriesBtn.setBtnChoisen(false);
 
-		List<Belbetra.Category> popCats = new  List<Belbetra.Category>();
-		popCats = DatabaseController.instance.getPopCategories();
+		List<Belbetra.Category> popCats = DatabaseController.instance.getPopCategories();
 		// The minus sign reverses CompareTo, giving descending IsPopular order.
 		popCats.Sort(delegate (Belbetra.Category lhs, Belbetra.Category rhs) { return -lhs.IsPopular.CompareTo(rhs.IsPopular); });
 

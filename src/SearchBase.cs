@@ -92,11 +92,9 @@ public class SearchBase : Window
                     {"search_keyword", text}
                 });
 				
-                string tempSymptom = itemInfo.ItemName;
                 // A single symptom is passed as one-item id and name lists to the list API that
                 // takes several.
-                List<int> tempSymptomId = new List<int> { itemInfo.ItemId };
-                DrugListWin.showForSymptoms(tempSymptom, tempSymptomId, new List<string> { itemInfo.ItemName });
+                DrugListWin.showForSymptoms(itemInfo.ItemName, new List<int> { itemInfo.ItemId }, new List<string> { itemInfo.ItemName });
                 break;
         }
     }
