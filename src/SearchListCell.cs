@@ -14,13 +14,13 @@ public class SearchListCell : CellBase {
     /// Fills the cell for a history entry: its text as the title and its search type as the
     /// caption, with no highlight.
     /// </summary>
-    public void setContent(SearchData itemInfo) {
+    public void setContent(SearchData searchData) {
         Debug.Log("setContent ");
-        titleLabel.text = itemInfo.getStringForTexts();
+        titleLabel.text = searchData.getStringForTexts();
         
         string itemType = string.Empty;
         
-        switch (itemInfo.type) {
+        switch (searchData.type) {
         case HystorySearchType.ByAnalog:
             itemType    = Localization.localize("str_analogs");
             break;
