@@ -115,7 +115,7 @@ public class DrugInfoWin : Window {
 			this.factoryTabClicked();
 		});
 		formTabBtn.setDelegate (delegate() {
-			this.symptTabClicked();
+			this.descriptionTabClicked();
 		});
 		reviewTabBtn.setDelegate (delegate() {
 			this.reviewTabClicked();
@@ -160,7 +160,7 @@ public class DrugInfoWin : Window {
 		this.formsTab.show(drugData, new ShowMainCellWithManufacturerDel(showMainCellWithManufacturer));
 	}
 
-	private void symptTabClicked() {
+	private void descriptionTabClicked() {
 		baseTabBtn.setBtnChoisen(false);
 		factoryTabBtn.setBtnChoisen(false);
 		formTabBtn.setBtnChoisen(true);
@@ -258,15 +258,15 @@ public class DrugInfoWin : Window {
 		}
 	}
 
-	public void setCurrentBaseCost (float c) {
-		this.showedCost = c;
+	public void setCurrentBaseCost (float cost) {
+		this.showedCost = cost;
 	}
 
-	public void setCostToLabel(float c) {
+	public void setCostToLabel(float cost) {
 		// Only prices strictly between 0 and int.MaxValue are shown, rounded to whole units ("f0",
 		// so 99.6 shows as "100"). Zero, negative and overflow sentinel values show "NA".
-		if (c > 0 && c < 2147483647f) {
-			costLabel.text = c.ToString("f0");
+		if (cost > 0 && cost < int.MaxValue) {
+			costLabel.text = cost.ToString("f0");
 		} else {
 			costLabel.text = "NA";
 		}
@@ -483,8 +483,8 @@ public class DrugInfoWin : Window {
 			// method.
 			if (iconImg.gameObject.activeInHierarchy) {
 				if (imgW < iconImg.sizeDelta.x * 5) {
-					float sC = imgW / 5.5f;
-					iconImg.sizeDelta = new Vector2 (iconImg.sizeDelta.x * sC / iconImg.sizeDelta.y, sC);
+					float scaledHeight = imgW / 5.5f;
+					iconImg.sizeDelta = new Vector2 (iconImg.sizeDelta.x * scaledHeight / iconImg.sizeDelta.y, scaledHeight);
 				}
 				iconImg.anchoredPosition = new Vector2 (currX, iconImg.anchoredPosition.y);
 				currX += (int)(iconImg.sizeDelta.x * 1.1f);
@@ -590,9 +590,9 @@ public class DrugInfoWin : Window {
 	/// The tabs' bottom edge is raised by 60 px only while the buy button is visible, so they do
 	/// not cover it. The x offset is taken from baseTab for all four tabs.
 	/// </summary>
-	private void showBuyBtn(bool t) {
-		this.buyBtn.gameObject.SetActive (t);
-		if (t) {
+	private void showBuyBtn(bool show) {
+		this.buyBtn.gameObject.SetActive (show);
+		if (show) {
 			this.baseTab.offsetMin = new Vector2(this.baseTab.offsetMin.x, 60);
 			this.formsTab.rt.offsetMin = new Vector2(this.baseTab.offsetMin.x, 60);
 			this.reviewTab.rt.offsetMin = new Vector2(this.baseTab.offsetMin.x, 60);
@@ -708,15 +708,15 @@ public class DrugInfoWin : Window {
 		// The popup is capped at the space between its anchor and the bottom of the base tab,
 		// where 40 is one row and 22 is an offset. When the rows need more room, they scroll
 		// inside that height.
-		float imgY = baseTab.rect.height + infoPopUp.anchoredPosition.y - 40 + 22;
+		float maxHeight = baseTab.rect.height + infoPopUp.anchoredPosition.y - 40 + 22;
 		// Each row is 40 px high, which matches the target offset -i * 40 used in
 		// CreatePopupInfoCell.
-		float viewSY = i * 40;
-		this.infoPopUpScroll.content.sizeDelta = new Vector2 (this.infoPopUpScroll.content.sizeDelta.x, viewSY);
-		if (viewSY > imgY) {
-			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, imgY);
+		float contentHeight = i * 40;
+		this.infoPopUpScroll.content.sizeDelta = new Vector2 (this.infoPopUpScroll.content.sizeDelta.x, contentHeight);
+		if (contentHeight > maxHeight) {
+			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, maxHeight);
 		} else {
-			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, viewSY);
+			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, contentHeight);
 		}
 	}
 
@@ -758,13 +758,13 @@ public class DrugInfoWin : Window {
 			}
 		}
 
-		float imgY = baseTab.rect.height + infoPopUp.anchoredPosition.y - 40 +22;
-		float viewSY = i * 40;
-		this.infoPopUpScroll.content.sizeDelta = new Vector2 (this.infoPopUpScroll.content.sizeDelta.x, viewSY);
-		if (viewSY > imgY) {
-			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, imgY);
+		float maxHeight = baseTab.rect.height + infoPopUp.anchoredPosition.y - 40 +22;
+		float contentHeight = i * 40;
+		this.infoPopUpScroll.content.sizeDelta = new Vector2 (this.infoPopUpScroll.content.sizeDelta.x, contentHeight);
+		if (contentHeight > maxHeight) {
+			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, maxHeight);
 		} else {
-			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, viewSY);
+			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, contentHeight);
 		}
 	}
 
@@ -783,31 +783,31 @@ public class DrugInfoWin : Window {
 		this.infoPopUp.gameObject.SetActive (true);
 		this.symptomeArrowImg.sprite = WinManager.instance.getSprite ("arrowTop", "nullImg"); 
 
-		var existSubstance = new System.Collections.Generic.List<string> ();
+		var existSymptom = new System.Collections.Generic.List<string> ();
         var allSymptomList = new System.Collections.Generic.List<Symptom>();
         allSymptomList.AddRange(drugData.baseSymptoms);
         allSymptomList.AddRange(drugData.additionSymptoms);
 
 		int i = 0;
 		foreach (Symptom symptome in allSymptomList) {
-			Symptom _symtomes = symptome;
-			if (!existSubstance.Contains (_symtomes.SymptomName)) {
-				CreatePopupInfoCell (i, _symtomes.SymptomName, delegate() {
+			Symptom _symptom = symptome;
+			if (!existSymptom.Contains (_symptom.SymptomName)) {
+				CreatePopupInfoCell (i, _symptom.SymptomName, delegate() {
 					SymptomeSearches ss = WinManager.instance.PushWin (WinType.WinTypeSymptomeSearches).GetComponent<SymptomeSearches> ();
-					ss.startWithSympt( _symtomes.SymptomName);
+					ss.startWithSympt( _symptom.SymptomName);
 				}); 
-				existSubstance.Add (_symtomes.SymptomName);
+				existSymptom.Add (_symptom.SymptomName);
 				i++;
 			}
 		}
 
-		float imgY = baseTab.rect.height + infoPopUp.anchoredPosition.y - 40 + 22;
-		float viewSY = i * 40;
-		this.infoPopUpScroll.content.sizeDelta = new Vector2 (this.infoPopUpScroll.content.sizeDelta.x, viewSY);
-		if (viewSY > imgY) {
-			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, imgY);
+		float maxHeight = baseTab.rect.height + infoPopUp.anchoredPosition.y - 40 + 22;
+		float contentHeight = i * 40;
+		this.infoPopUpScroll.content.sizeDelta = new Vector2 (this.infoPopUpScroll.content.sizeDelta.x, contentHeight);
+		if (contentHeight > maxHeight) {
+			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, maxHeight);
 		} else {
-			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, viewSY);
+			this.infoPopUpScroll.GetComponent<RectTransform> ().sizeDelta = new Vector2 (this.infoPopUpScroll.viewport.sizeDelta.x, contentHeight);
 		}
 	}
 
@@ -815,29 +815,29 @@ public class DrugInfoWin : Window {
 	{    //создание простой ячейки
 		GameObject go = PrefabWorkController.Instantiate("Prefabs/elements/searchVarBtnDropDown");
 
-		ListDropDownCell spc = go.GetComponent<ListDropDownCell>();
+		ListDropDownCell cell = go.GetComponent<ListDropDownCell>();
 
 		// The first cell has no top separator. Cells start at 0,0 and slide to their row over 0.2
 		// s.
-		spc.showTopLine(i > 0);
-		spc.setText(str);
+		cell.showTopLine(i > 0);
+		cell.setText(str);
 
-		spc.setDelegate(bcd);
+		cell.setDelegate(bcd);
 		go.transform.SetParent(this.infoPopUpScroll.content, false);
-		spc.rt.anchoredPosition = new Vector2(0, 0);
+		cell.rt.anchoredPosition = new Vector2(0, 0);
 
-		AnimatedObject ao = new AnimatedObject(spc.rt, 0.2f, null, null);
-		ao.setPosAnimationParam(spc.rt.anchoredPosition, new Vector2(0, -i * 40));
+		AnimatedObject ao = new AnimatedObject(cell.rt, 0.2f, null, null);
+		ao.setPosAnimationParam(cell.rt.anchoredPosition, new Vector2(0, -i * 40));
 		AnimationController.instance.Add(ao);
 
-		return spc;
+		return cell;
 	}
 
 	public void hideInfoPopup() {
 		// The child count is read once and child 0 is removed each time, because pushing a child
 		// back to the pool detaches it and shifts the indices.
-		int k = this.infoPopUpScroll.content.childCount;
-		for (int i = 0; i < k; i++) {
+		int count = this.infoPopUpScroll.content.childCount;
+		for (int i = 0; i < count; i++) {
 			PrefabWorkController.Push(this.infoPopUpScroll.content.GetChild(0).gameObject);
 		}
 		this.infoPopUp.gameObject.SetActive (false);
