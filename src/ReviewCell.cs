@@ -28,7 +28,7 @@ public class ReviewCell : CellBase {
     /// The cell height comes from the data object, so comment expansion state must already be set
     /// in rcd before this is called.
     /// </summary>
-    public void setCommentData(int index, ReviewCellData _rcd) {
+    public void setReviewData(int index, ReviewCellData _rcd) {
         sortingIndex = index;
         rcd = _rcd;
         commentsLabel.text = string.Format(Localization.localize("str_show_comments"), rcd.rd.comments);

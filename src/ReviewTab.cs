@@ -20,7 +20,7 @@ public class ReviewTab : MonoBehaviour
     bool itsLastPage;
     bool pageLoading;
 
-    List<ReviewCellData> commentsList = new List<ReviewCellData>();
+    List<ReviewCellData> reviewsList = new List<ReviewCellData>();
     List<CellBase> reviewListCells = new List<CellBase>();
     List<CellBase> reviewListCellsDisActive = new List<CellBase>();
 
@@ -111,23 +111,23 @@ public class ReviewTab : MonoBehaviour
             cb.rt.anchoredPosition = new Vector2(-1000 - Utils.RandomValue(0, 200), - Utils.RandomValue(0, 200));
         }
         reviewListCells.Clear();
-        commentsList.Clear();
+        reviewsList.Clear();
     }
 
-    void addReviews(List<ReviewData> comments)
+    void addReviews(List<ReviewData> reviews)
     {
         float curY = 0f;
         // Appends below the existing cells: the next top is the last cell's top plus its height,
         // e.g. posY -300 and height 120 give 420.
-        int start = commentsList.Count;
-        if (commentsList.Count > 0)
+        int start = reviewsList.Count;
+        if (reviewsList.Count > 0)
         {
-            curY = -commentsList[start - 1].posY + commentsList[start - 1].getCellHeight();
+            curY = -reviewsList[start - 1].posY + reviewsList[start - 1].getCellHeight();
         }
 
-        for (int i = 0; i < comments.Count; i++)
+        for (int i = 0; i < reviews.Count; i++)
         {
-            commentsList.Add(new ReviewCellData(comments[i], drugData.DrugId, -curY));
+            reviewsList.Add(new ReviewCellData(reviews[i], drugData.DrugId, -curY));
 
             // Only rows starting within one viewport height of the top get a live cell; later rows
             // are filled in while scrolling.
@@ -135,10 +135,10 @@ public class ReviewTab : MonoBehaviour
             {
                 ReviewCell dlc = CreateReviewCell();
                 reviewListCells.Add(dlc);
-                setCommentData(dlc, start + i);
+                setReviewData(dlc, start + i);
             }
 
-            curY += commentsList[start + i].getCellHeight();
+            curY += reviewsList[start + i].getCellHeight();
         }
 
         // 20 units of padding at the bottom.
@@ -159,26 +159,26 @@ public class ReviewTab : MonoBehaviour
         reviewListCells.Clear();
 
         float curY = 0f;
-        for (int i = 0; i < commentsList.Count; i++)
+        for (int i = 0; i < reviewsList.Count; i++)
         {
-            commentsList[i].posY = -curY;
+            reviewsList[i].posY = -curY;
 
             // A cell is made only when the row overlaps the visible band between the scroll offset
             // and offset plus viewport height.
             if (curY - Mathf.Abs(scroll.content.anchoredPosition.y) < scroll.viewport.rect.height)
             {
-                if (curY + commentsList[i].getCellHeight() > Mathf.Abs(scroll.content.anchoredPosition.y))
+                if (curY + reviewsList[i].getCellHeight() > Mathf.Abs(scroll.content.anchoredPosition.y))
                 {
                     // A row gets back the cell that just showed it, so a tap handler holding that cell
                     // stays on its row.
-                    ReviewCell dlc = (ReviewCell)reviewListCellsDisActive.FindLast(cb => ((ReviewCell)cb).rcd == commentsList[i]) ?? CreateReviewCell();
+                    ReviewCell dlc = (ReviewCell)reviewListCellsDisActive.FindLast(cb => ((ReviewCell)cb).rcd == reviewsList[i]) ?? CreateReviewCell();
                     reviewListCellsDisActive.Remove(dlc);
                     reviewListCells.Add(dlc);
-                    setCommentData(dlc, i);
+                    setReviewData(dlc, i);
                 }
             }
 
-            curY += commentsList[i].getCellHeight();
+            curY += reviewsList[i].getCellHeight();
         }
 
         scroll.content.sizeDelta = new Vector2(scroll.content.sizeDelta.x, curY + 20f);
@@ -199,10 +199,10 @@ public class ReviewTab : MonoBehaviour
         return dlc2;
     }
 
-    void setCommentData(ReviewCell dlc, int j)
+    void setReviewData(ReviewCell dlc, int j)
     {
-        dlc.setCommentData(j, commentsList[j]);
-        dlc.rt.anchoredPosition = new Vector2(0f, commentsList[j].posY);
+        dlc.setReviewData(j, reviewsList[j]);
+        dlc.rt.anchoredPosition = new Vector2(0f, reviewsList[j].posY);
 
         // The closures capture the row index j, which stays correct only while no row is inserted
         // above it.
@@ -212,7 +212,7 @@ public class ReviewTab : MonoBehaviour
             if (!dlc.rcd.isActive && dlc.rcd.rd.comments != 0)
             {
                 Loader.Push();
-                ServerConnector.getComments(commentsList[j].rd.id, 0, (comments) => {
+                ServerConnector.getComments(reviewsList[j].rd.id, 0, (comments) => {
 
                     Loader.Pull();
                     dlc.rcd.comments = comments;
@@ -260,7 +260,7 @@ public class ReviewTab : MonoBehaviour
             if (dlc.rcd.comments == null)
             {
                 Loader.Push();
-                ServerConnector.getComments(commentsList[j].rd.id, 0, (comments) => {
+                ServerConnector.getComments(reviewsList[j].rd.id, 0, (comments) => {
                     Loader.Pull();
                     dlc.rcd.comments = comments;
                     dlc.rcd.isActive = !dlc.rcd.isActive;
@@ -330,7 +330,7 @@ public class ReviewTab : MonoBehaviour
             if (myReview == null)
             {
                 myReview = new ReviewData(Saves.userId, stars, sender, text);
-                commentsList.Insert(0, new ReviewCellData(myReview, drugData.DrugId, 0));
+                reviewsList.Insert(0, new ReviewCellData(myReview, drugData.DrugId, 0));
             }
             else
             {
@@ -363,7 +363,7 @@ public class ReviewTab : MonoBehaviour
     // Второй скролл вывода коментариев к обзору
     public void secondTabScrolled(Vector2 pos)
     {
-        if (commentsList.Count == 0)
+        if (reviewsList.Count == 0)
         {
             return;
         }
@@ -385,7 +385,7 @@ public class ReviewTab : MonoBehaviour
                 dlcUP = (ReviewCell)cb;
             }
 
-            float height = commentsList[cb.sortingIndex].getCellHeight();
+            float height = reviewsList[cb.sortingIndex].getCellHeight();
             if (vertPosition - height < downPointY)
             {
                 downPointY = vertPosition - height;
@@ -406,9 +406,9 @@ public class ReviewTab : MonoBehaviour
         }
 
         // Выкидываем
-        foreach (CellBase efs in disactiveList)
+        foreach (CellBase cb in disactiveList)
         {
-            reviewListCells.Remove(efs);
+            reviewListCells.Remove(cb);
         }
         disactiveList.Clear();
 
@@ -416,20 +416,20 @@ public class ReviewTab : MonoBehaviour
         while (-upperPointY > curY && dlcUP.sortingIndex > 0)
         {
             ReviewCell dlc = CreateReviewCell();
-            setCommentData(dlc, dlcUP.sortingIndex - 1);
+            setReviewData(dlc, dlcUP.sortingIndex - 1);
             reviewListCells.Add(dlc);
             dlcUP = dlc;
             upperPointY = dlc.rt.anchoredPosition.y;
         }
 
         // Докладываем нижние, пока не закроют промежуток
-        while (downPointY > -curY - scroll.viewport.rect.height && dlcDOWN.sortingIndex < commentsList.Count - 1)
+        while (downPointY > -curY - scroll.viewport.rect.height && dlcDOWN.sortingIndex < reviewsList.Count - 1)
         {
             ReviewCell dlc = CreateReviewCell();
-            setCommentData(dlc, dlcDOWN.sortingIndex + 1);
+            setReviewData(dlc, dlcDOWN.sortingIndex + 1);
             reviewListCells.Add(dlc);
             dlcDOWN = dlc;
-            downPointY = dlc.rt.anchoredPosition.y - commentsList[dlc.sortingIndex].getCellHeight();
+            downPointY = dlc.rt.anchoredPosition.y - reviewsList[dlc.sortingIndex].getCellHeight();
         }
 
         // Подгрузка новых
@@ -444,15 +444,15 @@ public class ReviewTab : MonoBehaviour
             page++;
             pageLoading = true;
             Loader.Push();
-            ServerConnector.getReviews(drugData.DrugId, page, (comments) => {
+            ServerConnector.getReviews(drugData.DrugId, page, (reviews) => {
                 pageLoading = false;
-                if (comments.Count < 20)
+                if (reviews.Count < 20)
                 {
                     itsLastPage = true;
                 }
                 // The user's own review is already shown first.
-                comments.RemoveAll(r => r.user_id == Saves.userId);
-                addReviews(comments);
+                reviews.RemoveAll(r => r.user_id == Saves.userId);
+                addReviews(reviews);
                 Loader.Pull();
             });
         }
