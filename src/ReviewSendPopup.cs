@@ -94,34 +94,35 @@ public class ReviewSendPopup : Popup
     /// Weight grows with how closely the user tracks the drug; the first matching list wins, so
     /// reminders (20) beat storage (15), which beats favorites (10); otherwise 5.
     /// </summary>
-    int getCommentWeight()
+    int getReviewWeight()
     {
-        int w = 5;
+        int weight = 5;
         if (Saves.isInReminders(drugId))
         {
-            w = 20;
+            weight = 20;
         }
         else if (Saves.isInStorage(drugId))
         {
-            w = 15;
+            weight = 15;
         }
         else if (Saves.isInFavorite(drugId))
         {
-            w = 10;
+            weight = 10;
         }
 
-        return w;
+        return weight;
     }
 
     // UI
 
-    public void starClicked(int s)
+    public void starClicked(int stars)
     {
-        starChoisen = s;
-        // Star i is filled when i < s, so s = 3 fills the first three images and s = 0 fills none.
+        starChoisen = stars;
+        // Star i is filled when i < stars, so stars = 3 fills the first three images and stars = 0
+        // fills none.
         for (int i = 0; i < starsImage.Length; i++)
         {
-            starsImage[i].sprite = WinManager.instance.getSprite(i <= s - 1 ? "favoritRemove" : "favoritAdd", "nullImg");
+            starsImage[i].sprite = WinManager.instance.getSprite(i <= stars - 1 ? "favoritRemove" : "favoritAdd", "nullImg");
         }
     }
 
@@ -134,24 +135,24 @@ public class ReviewSendPopup : Popup
             wp.setText(Localization.localize("str_rating_required"), true);
             // Converts the keyboard height from screen pixels to canvas units so the warning sits
             // above the keyboard, e.g. canvas 1920 on a 960 px screen gives k = 2.
-            float k = WinManager.instance.canvasSize.y / (float)Screen.height;
+            float k = WinManager.instance.canvasSize.y / Screen.height;
             wp.setAnimationEndPosDelta(-(Utils.getKeyboardHeight() * k));
             return;
         }
 
-        string name = Saves.getActiveProfile().name;
+        string sender = Saves.getActiveProfile().name;
         // The literal default profile name is replaced by a localized sender name.
-        if (name.Equals("Вы"))
+        if (sender.Equals("Вы"))
         {
-            name = Localization.localize("str_default_review_sender_name");
+            sender = Localization.localize("str_default_review_sender_name");
         }
-        int weight = getCommentWeight();
+        int weight = getReviewWeight();
 
         if (myReview != null)
         {
             string my_review_updated = "review_updated";
             Dictionary<string, object> my_review_updatedParameters = new Dictionary<string, object>();
-            my_review_updatedParameters.Add("sender", name);
+            my_review_updatedParameters.Add("sender", sender);
             my_review_updatedParameters.Add("text", inputField.text);
             my_review_updatedParameters.Add("user_id", Saves.userId);
             my_review_updatedParameters.Add("drug_id", drugId);
@@ -161,14 +162,14 @@ public class ReviewSendPopup : Popup
 
             // The server callbacks ignore the result; the caller is told of success immediately
             // below regardless.
-            ServerConnector.updateReview(myReview.id, starChoisen, weight, name, inputField.text, (result) => {
+            ServerConnector.updateReview(myReview.id, starChoisen, weight, sender, inputField.text, (result) => {
             });
         }
         else
         {
             string my_review_sent = "review_sent";
             Dictionary<string, object> my_review_sentParameters = new Dictionary<string, object>();
-            my_review_sentParameters.Add("sender", name);
+            my_review_sentParameters.Add("sender", sender);
             my_review_sentParameters.Add("text", inputField.text);
             my_review_sentParameters.Add("user_id", Saves.userId);
             my_review_sentParameters.Add("drug_id", drugId);
@@ -176,12 +177,12 @@ public class ReviewSendPopup : Popup
             my_review_sentParameters.Add("weight", weight);
             Analitycs.sendEvent(my_review_sent, my_review_sentParameters);
 
-            ServerConnector.addReview(drugId, starChoisen, weight, name, inputField.text, (result) => {
+            ServerConnector.addReview(drugId, starChoisen, weight, sender, inputField.text, (result) => {
             });
         }
 
         // Runs before closing so the list shows the new review without waiting for the server.
-        sendDelegate(starChoisen, name, inputField.text);
+        sendDelegate(starChoisen, sender, inputField.text);
         backClicked();
     }
 }
