@@ -36,10 +36,8 @@ public class DrugFormCellData : CellData
             searchOverlap = dffd.searchOverlap;
             searchQueueNum = dffd.searchQueueNum;
             searchQueueLength = dffd.searchQueueLength;
-            var drug = dffd.drugData;
-            var man = dffd.manData;
 
-            initialize(drug, man, _posY, _viewType, pDel);
+            initialize(dffd.drugData, dffd.manData, _posY, _viewType, pDel);
         }
 
     public DrugFormCellData(DrugMidleData _drug, ManufacturerLinkFullData _man, float _posY = 0f,

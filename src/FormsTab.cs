@@ -72,10 +72,10 @@ public class FormsTab : MonoBehaviour
 		for (int i = 0; i < drugData.ManufacturerNames.Count; ++i)
         {
 			ManufacturerLinkFullData manufacturer= drugData.ManufacturerNames[i];
-			DrugFormCellData md = new DrugFormCellData(drugData, manufacturer, currentYPos, DrugListCellViewType.DrugListCellViewTypeDopInfo);
+			DrugFormCellData cellData = new DrugFormCellData(drugData, manufacturer, currentYPos, DrugListCellViewType.DrugListCellViewTypeDopInfo);
 
 
-            drugListDatas.Add(md);
+            drugListDatas.Add(cellData);
 
             if (Mathf.Abs(currentYPos + 20) < scroll.viewport.rect.height)
             {
@@ -124,10 +124,10 @@ public class FormsTab : MonoBehaviour
         drugListCell.setDrug(drugListDatas[index]);
         drugListCell.rt.anchoredPosition = new Vector2(0, -drugListDatas[index].posY - 20);
 
-        float p = LawController.ComputeRealCost(mn.ImportantDrug, drugData.Psychoactive, mn.MinCost, Saves.getActiveProfile().regionData);
+        float realCost = LawController.ComputeRealCost(mn.ImportantDrug, drugData.Psychoactive, mn.MinCost, Saves.getActiveProfile().regionData);
 
         drugListCell.setTitle(mn.ManufacturerName);
-        drugListCell.setCostToLabel(p);
+        drugListCell.setCostToLabel(realCost);
         drugListCell.sortingIndex = index;
         drugListCell.setArrowToBottom(false);
 

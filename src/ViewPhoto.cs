@@ -18,8 +18,8 @@ public class ViewPhoto : Window
 		photoImg.sprite = sprite;
 
 		// Keeps the aspect ratio at the current width. A 1000 x 500 photo shown 400 wide gets a
-		// height of 200. Despite its name, w is a height.
-		float w = photoImg.rectTransform.rect.width * texture.height / texture.width;
-		photoImg.rectTransform.sizeDelta = new Vector2(photoImg.rectTransform.sizeDelta.x, w);
+		// height of 200.
+		float height = photoImg.rectTransform.rect.width * texture.height / texture.width;
+		photoImg.rectTransform.sizeDelta = new Vector2(photoImg.rectTransform.sizeDelta.x, height);
 	}
 }
