@@ -133,9 +133,9 @@ public class ReviewTab : MonoBehaviour
             // are filled in while scrolling.
             if (Mathf.Abs(curY + 20f) < scroll.viewport.rect.height)
             {
-                ReviewCell dlc = CreateReviewCell();
-                reviewListCells.Add(dlc);
-                setReviewData(dlc, start + i);
+                ReviewCell cell = CreateReviewCell();
+                reviewListCells.Add(cell);
+                setReviewData(cell, start + i);
             }
 
             curY += reviewsList[start + i].getCellHeight();
@@ -171,10 +171,10 @@ public class ReviewTab : MonoBehaviour
                 {
                     // A row gets back the cell that just showed it, so a tap handler holding that cell
                     // stays on its row.
-                    ReviewCell dlc = (ReviewCell)reviewListCellsDisActive.FindLast(cb => ((ReviewCell)cb).rcd == reviewsList[i]) ?? CreateReviewCell();
-                    reviewListCellsDisActive.Remove(dlc);
-                    reviewListCells.Add(dlc);
-                    setReviewData(dlc, i);
+                    ReviewCell cell = (ReviewCell)reviewListCellsDisActive.FindLast(cb => ((ReviewCell)cb).rcd == reviewsList[i]) ?? CreateReviewCell();
+                    reviewListCellsDisActive.Remove(cell);
+                    reviewListCells.Add(cell);
+                    setReviewData(cell, i);
                 }
             }
 
@@ -189,103 +189,103 @@ public class ReviewTab : MonoBehaviour
         // Reuses a pooled cell first; new cells are parented to the scroll content.
         if(reviewListCellsDisActive.Count > 0)
         {
-            ReviewCell dlc = (ReviewCell)reviewListCellsDisActive[0];
+            ReviewCell cell = (ReviewCell)reviewListCellsDisActive[0];
             reviewListCellsDisActive.RemoveAt(0);
-            return dlc;
+            return cell;
         }
         GameObject go = PrefabWorkController.Instantiate("Prefabs/elements/reviewCell");
-        ReviewCell dlc2 = go.GetComponent<ReviewCell>();
+        ReviewCell newCell = go.GetComponent<ReviewCell>();
         go.transform.SetParent(scroll.content.transform, false);
-        return dlc2;
+        return newCell;
     }
 
-    void setReviewData(ReviewCell dlc, int j)
+    void setReviewData(ReviewCell cell, int j)
     {
-        dlc.setReviewData(j, reviewsList[j]);
-        dlc.rt.anchoredPosition = new Vector2(0f, reviewsList[j].posY);
+        cell.setReviewData(j, reviewsList[j]);
+        cell.rt.anchoredPosition = new Vector2(0f, reviewsList[j].posY);
 
         // The closures capture the row index j, which stays correct only while no row is inserted
         // above it.
-        dlc.setCommentDelegate(() => {
+        cell.setCommentDelegate(() => {
             // Comments are loaded and shown before the comment popup opens, so the new comment
             // lands above the loaded ones.
-            if (!dlc.rcd.isActive && dlc.rcd.rd.comments != 0)
+            if (!cell.rcd.isActive && cell.rcd.rd.comments != 0)
             {
                 Loader.Push();
                 ServerConnector.getComments(reviewsList[j].rd.id, 0, (comments) => {
 
                     Loader.Pull();
-                    dlc.rcd.comments = comments;
-                    dlc.rcd.isActive = true;
+                    cell.rcd.comments = comments;
+                    cell.rcd.isActive = true;
                     recomputePositions();
-                    dlc.showComments();
-                    CommentSendPopup.push().setReviewId(dlc.rcd.rd.id, drugData.DrugId, (sender, text) => {
-                        dlc.rcd.rd.increaseCommentsCont();
+                    cell.showComments();
+                    CommentSendPopup.push().setReviewId(cell.rcd.rd.id, drugData.DrugId, (sender, text) => {
+                        cell.rcd.rd.increaseCommentsCont();
 
                         // Comments may never have been loaded if the review had none.
-                        if(dlc.rcd.comments == null)
+                        if(cell.rcd.comments == null)
                         {
-                            dlc.rcd.comments = new List<CommentData>();
+                            cell.rcd.comments = new List<CommentData>();
                         }
                         
-                        dlc.rcd.isActive = true;
-                        dlc.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
+                        cell.rcd.isActive = true;
+                        cell.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
                         recomputePositions();
                     });
                 });
             }
             else
             {
-                CommentSendPopup.push().setReviewId(dlc.rcd.rd.id, drugData.DrugId, (sender, text) => {
-                    dlc.rcd.rd.increaseCommentsCont();
+                CommentSendPopup.push().setReviewId(cell.rcd.rd.id, drugData.DrugId, (sender, text) => {
+                    cell.rcd.rd.increaseCommentsCont();
 
-                    if (dlc.rcd.comments == null)
+                    if (cell.rcd.comments == null)
                     {
-                        dlc.rcd.comments = new List<CommentData>();
+                        cell.rcd.comments = new List<CommentData>();
                     }
 
-                    dlc.rcd.isActive = true;
-                    dlc.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
+                    cell.rcd.isActive = true;
+                    cell.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
                     recomputePositions();
                 });
             }
         });
-        dlc.setBottomArrowDelegate(() => {
+        cell.setBottomArrowDelegate(() => {
             // Nothing to expand when the review has no comments.
-            if(dlc.rcd.rd.comments == 0)
+            if(cell.rcd.rd.comments == 0)
             {
                 return;
             }
 
-            if (dlc.rcd.comments == null)
+            if (cell.rcd.comments == null)
             {
                 Loader.Push();
                 ServerConnector.getComments(reviewsList[j].rd.id, 0, (comments) => {
                     Loader.Pull();
-                    dlc.rcd.comments = comments;
-                    dlc.rcd.isActive = !dlc.rcd.isActive;
+                    cell.rcd.comments = comments;
+                    cell.rcd.isActive = !cell.rcd.isActive;
                     recomputePositions();
-                    if (dlc.rcd.isActive)
+                    if (cell.rcd.isActive)
                     {
-                        dlc.showComments();
+                        cell.showComments();
                     }
                     else
                     {
-                        dlc.hideComments();
+                        cell.hideComments();
                     }
                 });
             }
             else
             {
-                dlc.rcd.isActive = !dlc.rcd.isActive;
+                cell.rcd.isActive = !cell.rcd.isActive;
                 recomputePositions();
-                if (dlc.rcd.isActive)
+                if (cell.rcd.isActive)
                 {
-                    dlc.showComments();
+                    cell.showComments();
                 }
                 else
                 {
-                    dlc.hideComments();
+                    cell.hideComments();
                 }
             }
         });
@@ -368,7 +368,7 @@ public class ReviewTab : MonoBehaviour
             return;
         }
 
-        ReviewCell dlcUP = null, dlcDOWN = null;
+        ReviewCell topCell = null, bottomCell = null;
         float upperPointY = float.MinValue, downPointY = float.MaxValue;
 
         // Positive content y is the scrolled distance from the top; cell y values are negative
@@ -382,14 +382,14 @@ public class ReviewTab : MonoBehaviour
             if (vertPosition > upperPointY)
             {
                 upperPointY = vertPosition;
-                dlcUP = (ReviewCell)cb;
+                topCell = (ReviewCell)cb;
             }
 
             float height = reviewsList[cb.sortingIndex].getCellHeight();
             if (vertPosition - height < downPointY)
             {
                 downPointY = vertPosition - height;
-                dlcDOWN = (ReviewCell)cb;
+                bottomCell = (ReviewCell)cb;
             }
 
             // Keeps cells whose span reaches the visible band; others go back to the pool.
@@ -413,23 +413,23 @@ public class ReviewTab : MonoBehaviour
         disactiveList.Clear();
 
         // Докладываем верхние, пока не закроют промежуток
-        while (-upperPointY > curY && dlcUP.sortingIndex > 0)
+        while (-upperPointY > curY && topCell.sortingIndex > 0)
         {
-            ReviewCell dlc = CreateReviewCell();
-            setReviewData(dlc, dlcUP.sortingIndex - 1);
-            reviewListCells.Add(dlc);
-            dlcUP = dlc;
-            upperPointY = dlc.rt.anchoredPosition.y;
+            ReviewCell cell = CreateReviewCell();
+            setReviewData(cell, topCell.sortingIndex - 1);
+            reviewListCells.Add(cell);
+            topCell = cell;
+            upperPointY = cell.rt.anchoredPosition.y;
         }
 
         // Докладываем нижние, пока не закроют промежуток
-        while (downPointY > -curY - scroll.viewport.rect.height && dlcDOWN.sortingIndex < reviewsList.Count - 1)
+        while (downPointY > -curY - scroll.viewport.rect.height && bottomCell.sortingIndex < reviewsList.Count - 1)
         {
-            ReviewCell dlc = CreateReviewCell();
-            setReviewData(dlc, dlcDOWN.sortingIndex + 1);
-            reviewListCells.Add(dlc);
-            dlcDOWN = dlc;
-            downPointY = dlc.rt.anchoredPosition.y - reviewsList[dlc.sortingIndex].getCellHeight();
+            ReviewCell cell = CreateReviewCell();
+            setReviewData(cell, bottomCell.sortingIndex + 1);
+            reviewListCells.Add(cell);
+            bottomCell = cell;
+            downPointY = cell.rt.anchoredPosition.y - reviewsList[cell.sortingIndex].getCellHeight();
         }
 
         // Подгрузка новых
