@@ -34,7 +34,7 @@ public class DrugInfoWin : Window {
 	private bool isImageIncreased = false;
 	private float imageAnimTime = 0f;
 	private Vector2 imgAnimStartPos;
-	private const float imgAnimTime = 0.3f;
+	private const float imageAnimDuration = 0.3f;
 	public ScrollRect therdTabScroll;
 	public Text offDescriptionLabel;
 
@@ -222,13 +222,13 @@ public class DrugInfoWin : Window {
 			imageAnimTime -= Time.deltaTime;
 			// The clamp keeps a long frame from pushing the remaining time below zero, so the
 			// end-of-animation block below still sees exactly 0.
-			imageAnimTime = Mathf.Clamp (imageAnimTime, 0, imgAnimTime);
+			imageAnimTime = Mathf.Clamp (imageAnimTime, 0, imageAnimDuration);
 			// Progress runs from 0 to 1 while the image grows and from 1 back to 0 while it
 			// shrinks, because isImageIncreased only flips once the animation ends. With 0.3 s
 			// total and 0.1 s left, growing gives 1 - 0.1/0.3 ≈ 0.67.
-			float lerpTime = 1f - imageAnimTime/imgAnimTime;
+			float lerpTime = 1f - imageAnimTime/imageAnimDuration;
 			if (isImageIncreased) {
-				lerpTime = imageAnimTime/imgAnimTime;
+				lerpTime = imageAnimTime/imageAnimDuration;
 			}
 			lerpTime = Mathf.Clamp (lerpTime, 0, 1);
 
@@ -650,7 +650,7 @@ public class DrugInfoWin : Window {
 		// A click is ignored while an animation is running and when the drug has no image data, so
 		// the "no photo" placeholder never enlarges.
 		if (this.drugData.ImgData && this.imageAnimTime <= 0) {
-			this.imageAnimTime = imgAnimTime;
+			this.imageAnimTime = imageAnimDuration;
 			if (!isImageIncreased) {
 				shadowImg.color = new Color (0, 0, 0, 0);
 				shadowImg.gameObject.SetActive (true);
