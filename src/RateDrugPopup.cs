@@ -22,10 +22,10 @@ public class RateDrugPopup : Popup {
     }
 
     public static RateDrugPopup push(string _drugName) {
-        RateDrugPopup w = WinManager.instance.PushWin("Prefabs/popup/RateDrugPopup").GetComponent<RateDrugPopup>();
-        w.isAutoHide = false;
-        w.drugName = _drugName;
-        return w;
+        RateDrugPopup popup = WinManager.instance.PushWin("Prefabs/popup/RateDrugPopup").GetComponent<RateDrugPopup>();
+        popup.isAutoHide = false;
+        popup.drugName = _drugName;
+        return popup;
     }
 
     public void yesClicked() {
