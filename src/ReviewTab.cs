@@ -20,7 +20,7 @@ public class ReviewTab : MonoBehaviour
     bool itsLastPage;
     bool pageLoading;
 
-    List<ReviewCellData> commentsList = new List<ReviewCellData>();
+    List<ReviewCellData> reviewsList = new List<ReviewCellData>();
     List<CellBase> reviewListCells = new List<CellBase>();
     List<CellBase> reviewListCellsDisActive = new List<CellBase>();
 
@@ -111,34 +111,34 @@ public class ReviewTab : MonoBehaviour
             cb.rt.anchoredPosition = new Vector2(-1000 - Utils.RandomValue(0, 200), - Utils.RandomValue(0, 200));
         }
         reviewListCells.Clear();
-        commentsList.Clear();
+        reviewsList.Clear();
     }
 
-    void addReviews(List<ReviewData> comments)
+    void addReviews(List<ReviewData> reviews)
     {
         float curY = 0f;
         // Appends below the existing cells: the next top is the last cell's top plus its height,
         // e.g. posY -300 and height 120 give 420.
-        int start = commentsList.Count;
-        if (commentsList.Count > 0)
+        int start = reviewsList.Count;
+        if (reviewsList.Count > 0)
         {
-            curY = -commentsList[start - 1].posY + commentsList[start - 1].getCellHeight();
+            curY = -reviewsList[start - 1].posY + reviewsList[start - 1].getCellHeight();
         }
 
-        for (int i = 0; i < comments.Count; i++)
+        for (int i = 0; i < reviews.Count; i++)
         {
-            commentsList.Add(new ReviewCellData(comments[i], drugData.DrugId, -curY));
+            reviewsList.Add(new ReviewCellData(reviews[i], drugData.DrugId, -curY));
 
             // Only rows starting within one viewport height of the top get a live cell; later rows
             // are filled in while scrolling.
             if (Mathf.Abs(curY + 20f) < scroll.viewport.rect.height)
             {
-                ReviewCell dlc = CreateReviewCell();
-                reviewListCells.Add(dlc);
-                setCommentData(dlc, start + i);
+                ReviewCell cell = CreateReviewCell();
+                reviewListCells.Add(cell);
+                setReviewData(cell, start + i);
             }
 
-            curY += commentsList[start + i].getCellHeight();
+            curY += reviewsList[start + i].getCellHeight();
         }
 
         // 20 units of padding at the bottom.
@@ -159,26 +159,26 @@ public class ReviewTab : MonoBehaviour
         reviewListCells.Clear();
 
         float curY = 0f;
-        for (int i = 0; i < commentsList.Count; i++)
+        for (int i = 0; i < reviewsList.Count; i++)
         {
-            commentsList[i].posY = -curY;
+            reviewsList[i].posY = -curY;
 
             // A cell is made only when the row overlaps the visible band between the scroll offset
             // and offset plus viewport height.
             if (curY - Mathf.Abs(scroll.content.anchoredPosition.y) < scroll.viewport.rect.height)
             {
-                if (curY + commentsList[i].getCellHeight() > Mathf.Abs(scroll.content.anchoredPosition.y))
+                if (curY + reviewsList[i].getCellHeight() > Mathf.Abs(scroll.content.anchoredPosition.y))
                 {
                     // A row gets back the cell that just showed it, so a tap handler holding that cell
                     // stays on its row.
-                    ReviewCell dlc = (ReviewCell)reviewListCellsDisActive.FindLast(cb => ((ReviewCell)cb).rcd == commentsList[i]) ?? CreateReviewCell();
-                    reviewListCellsDisActive.Remove(dlc);
-                    reviewListCells.Add(dlc);
-                    setCommentData(dlc, i);
+                    ReviewCell cell = (ReviewCell)reviewListCellsDisActive.FindLast(cb => ((ReviewCell)cb).rcd == reviewsList[i]) ?? CreateReviewCell();
+                    reviewListCellsDisActive.Remove(cell);
+                    reviewListCells.Add(cell);
+                    setReviewData(cell, i);
                 }
             }
 
-            curY += commentsList[i].getCellHeight();
+            curY += reviewsList[i].getCellHeight();
         }
 
         scroll.content.sizeDelta = new Vector2(scroll.content.sizeDelta.x, curY + 20f);
@@ -189,103 +189,103 @@ public class ReviewTab : MonoBehaviour
         // Reuses a pooled cell first; new cells are parented to the scroll content.
         if(reviewListCellsDisActive.Count > 0)
         {
-            ReviewCell dlc = (ReviewCell)reviewListCellsDisActive[0];
+            ReviewCell cell = (ReviewCell)reviewListCellsDisActive[0];
             reviewListCellsDisActive.RemoveAt(0);
-            return dlc;
+            return cell;
         }
         GameObject go = PrefabWorkController.Instantiate("Prefabs/elements/reviewCell");
-        ReviewCell dlc2 = go.GetComponent<ReviewCell>();
+        ReviewCell newCell = go.GetComponent<ReviewCell>();
         go.transform.SetParent(scroll.content.transform, false);
-        return dlc2;
+        return newCell;
     }
 
-    void setCommentData(ReviewCell dlc, int j)
+    void setReviewData(ReviewCell cell, int j)
     {
-        dlc.setCommentData(j, commentsList[j]);
-        dlc.rt.anchoredPosition = new Vector2(0f, commentsList[j].posY);
+        cell.setReviewData(j, reviewsList[j]);
+        cell.rt.anchoredPosition = new Vector2(0f, reviewsList[j].posY);
 
         // The closures capture the row index j, which stays correct only while no row is inserted
         // above it.
-        dlc.setCommentDelegate(() => {
+        cell.setCommentDelegate(() => {
             // Comments are loaded and shown before the comment popup opens, so the new comment
             // lands above the loaded ones.
-            if (!dlc.rcd.isActive && dlc.rcd.rd.comments != 0)
+            if (!cell.rcd.isActive && cell.rcd.rd.comments != 0)
             {
                 Loader.Push();
-                ServerConnector.getComments(commentsList[j].rd.id, 0, (comments) => {
+                ServerConnector.getComments(reviewsList[j].rd.id, 0, (comments) => {
 
                     Loader.Pull();
-                    dlc.rcd.comments = comments;
-                    dlc.rcd.isActive = true;
+                    cell.rcd.comments = comments;
+                    cell.rcd.isActive = true;
                     recomputePositions();
-                    dlc.showComments();
-                    CommentSendPopup.push().setReviewId(dlc.rcd.rd.id, drugData.DrugId, (sender, text) => {
-                        dlc.rcd.rd.increaseCommentsCont();
+                    cell.showComments();
+                    CommentSendPopup.push().setReviewId(cell.rcd.rd.id, drugData.DrugId, (sender, text) => {
+                        cell.rcd.rd.increaseCommentsCont();
 
                         // Comments may never have been loaded if the review had none.
-                        if(dlc.rcd.comments == null)
+                        if(cell.rcd.comments == null)
                         {
-                            dlc.rcd.comments = new List<CommentData>();
+                            cell.rcd.comments = new List<CommentData>();
                         }
                         
-                        dlc.rcd.isActive = true;
-                        dlc.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
+                        cell.rcd.isActive = true;
+                        cell.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
                         recomputePositions();
                     });
                 });
             }
             else
             {
-                CommentSendPopup.push().setReviewId(dlc.rcd.rd.id, drugData.DrugId, (sender, text) => {
-                    dlc.rcd.rd.increaseCommentsCont();
+                CommentSendPopup.push().setReviewId(cell.rcd.rd.id, drugData.DrugId, (sender, text) => {
+                    cell.rcd.rd.increaseCommentsCont();
 
-                    if (dlc.rcd.comments == null)
+                    if (cell.rcd.comments == null)
                     {
-                        dlc.rcd.comments = new List<CommentData>();
+                        cell.rcd.comments = new List<CommentData>();
                     }
 
-                    dlc.rcd.isActive = true;
-                    dlc.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
+                    cell.rcd.isActive = true;
+                    cell.rcd.comments.Insert(0, new CommentData(Saves.userId, sender, text));
                     recomputePositions();
                 });
             }
         });
-        dlc.setBottomArrowDelegate(() => {
+        cell.setBottomArrowDelegate(() => {
             // Nothing to expand when the review has no comments.
-            if(dlc.rcd.rd.comments == 0)
+            if(cell.rcd.rd.comments == 0)
             {
                 return;
             }
 
-            if (dlc.rcd.comments == null)
+            if (cell.rcd.comments == null)
             {
                 Loader.Push();
-                ServerConnector.getComments(commentsList[j].rd.id, 0, (comments) => {
+                ServerConnector.getComments(reviewsList[j].rd.id, 0, (comments) => {
                     Loader.Pull();
-                    dlc.rcd.comments = comments;
-                    dlc.rcd.isActive = !dlc.rcd.isActive;
+                    cell.rcd.comments = comments;
+                    cell.rcd.isActive = !cell.rcd.isActive;
                     recomputePositions();
-                    if (dlc.rcd.isActive)
+                    if (cell.rcd.isActive)
                     {
-                        dlc.showComments();
+                        cell.showComments();
                     }
                     else
                     {
-                        dlc.hideComments();
+                        cell.hideComments();
                     }
                 });
             }
             else
             {
-                dlc.rcd.isActive = !dlc.rcd.isActive;
+                cell.rcd.isActive = !cell.rcd.isActive;
                 recomputePositions();
-                if (dlc.rcd.isActive)
+                if (cell.rcd.isActive)
                 {
-                    dlc.showComments();
+                    cell.showComments();
                 }
                 else
                 {
-                    dlc.hideComments();
+                    cell.hideComments();
                 }
             }
         });
@@ -330,7 +330,7 @@ public class ReviewTab : MonoBehaviour
             if (myReview == null)
             {
                 myReview = new ReviewData(Saves.userId, stars, sender, text);
-                commentsList.Insert(0, new ReviewCellData(myReview, drugData.DrugId, 0));
+                reviewsList.Insert(0, new ReviewCellData(myReview, drugData.DrugId, 0));
             }
             else
             {
@@ -363,12 +363,12 @@ public class ReviewTab : MonoBehaviour
     // Второй скролл вывода коментариев к обзору
     public void secondTabScrolled(Vector2 pos)
     {
-        if (commentsList.Count == 0)
+        if (reviewsList.Count == 0)
         {
             return;
         }
 
-        ReviewCell dlcUP = null, dlcDOWN = null;
+        ReviewCell topCell = null, bottomCell = null;
         float upperPointY = float.MinValue, downPointY = float.MaxValue;
 
         // Positive content y is the scrolled distance from the top; cell y values are negative
@@ -382,14 +382,14 @@ public class ReviewTab : MonoBehaviour
             if (vertPosition > upperPointY)
             {
                 upperPointY = vertPosition;
-                dlcUP = (ReviewCell)cb;
+                topCell = (ReviewCell)cb;
             }
 
-            float height = commentsList[cb.sortingIndex].getCellHeight();
+            float height = reviewsList[cb.sortingIndex].getCellHeight();
             if (vertPosition - height < downPointY)
             {
                 downPointY = vertPosition - height;
-                dlcDOWN = (ReviewCell)cb;
+                bottomCell = (ReviewCell)cb;
             }
 
             // Keeps cells whose span reaches the visible band; others go back to the pool.
@@ -406,30 +406,30 @@ public class ReviewTab : MonoBehaviour
         }
 
         // Выкидываем
-        foreach (CellBase efs in disactiveList)
+        foreach (CellBase cb in disactiveList)
         {
-            reviewListCells.Remove(efs);
+            reviewListCells.Remove(cb);
         }
         disactiveList.Clear();
 
         // Докладываем верхние, пока не закроют промежуток
-        while (-upperPointY > curY && dlcUP.sortingIndex > 0)
+        while (-upperPointY > curY && topCell.sortingIndex > 0)
         {
-            ReviewCell dlc = CreateReviewCell();
-            setCommentData(dlc, dlcUP.sortingIndex - 1);
-            reviewListCells.Add(dlc);
-            dlcUP = dlc;
-            upperPointY = dlc.rt.anchoredPosition.y;
+            ReviewCell cell = CreateReviewCell();
+            setReviewData(cell, topCell.sortingIndex - 1);
+            reviewListCells.Add(cell);
+            topCell = cell;
+            upperPointY = cell.rt.anchoredPosition.y;
         }
 
         // Докладываем нижние, пока не закроют промежуток
-        while (downPointY > -curY - scroll.viewport.rect.height && dlcDOWN.sortingIndex < commentsList.Count - 1)
+        while (downPointY > -curY - scroll.viewport.rect.height && bottomCell.sortingIndex < reviewsList.Count - 1)
         {
-            ReviewCell dlc = CreateReviewCell();
-            setCommentData(dlc, dlcDOWN.sortingIndex + 1);
-            reviewListCells.Add(dlc);
-            dlcDOWN = dlc;
-            downPointY = dlc.rt.anchoredPosition.y - commentsList[dlc.sortingIndex].getCellHeight();
+            ReviewCell cell = CreateReviewCell();
+            setReviewData(cell, bottomCell.sortingIndex + 1);
+            reviewListCells.Add(cell);
+            bottomCell = cell;
+            downPointY = cell.rt.anchoredPosition.y - reviewsList[cell.sortingIndex].getCellHeight();
         }
 
         // Подгрузка новых
@@ -444,15 +444,15 @@ public class ReviewTab : MonoBehaviour
             page++;
             pageLoading = true;
             Loader.Push();
-            ServerConnector.getReviews(drugData.DrugId, page, (comments) => {
+            ServerConnector.getReviews(drugData.DrugId, page, (reviews) => {
                 pageLoading = false;
-                if (comments.Count < 20)
+                if (reviews.Count < 20)
                 {
                     itsLastPage = true;
                 }
                 // The user's own review is already shown first.
-                comments.RemoveAll(r => r.user_id == Saves.userId);
-                addReviews(comments);
+                reviews.RemoveAll(r => r.user_id == Saves.userId);
+                addReviews(reviews);
                 Loader.Pull();
             });
         }
