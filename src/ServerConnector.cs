@@ -140,8 +140,6 @@ public class ServerConnector : MonoBehaviour
 
         foreach(ServerRequest sr in serverRequests)
         {
-            ServerRequest _serverRequest = sr;
-
             WebLoader.GetResponseData getResponseData = delegate (long responceCode, string dataStr)
             {
                 Dictionary<string, object> prevResponse = null;
@@ -163,7 +161,7 @@ public class ServerConnector : MonoBehaviour
 
                 if (responceCode <= 204 || isAptekaServerError)
                 {
-                    serverRequests.Remove(_serverRequest);
+                    serverRequests.Remove(sr);
 
                     saveServerRequests();
                 }
@@ -510,17 +508,17 @@ public class ServerConnector : MonoBehaviour
 
         if (_reminder.dose_per_day >= 1)
         {
-            time_node = time_node.Date.AddMinutes((double)_reminder.time_1);
+            time_node = time_node.Date.AddMinutes(_reminder.time_1);
             time += string.Format("{0:HH:mm}", time_node) + " ";
         }
         if (_reminder.dose_per_day >= 2)
         {
-            time_node = time_node.Date.AddMinutes((double)_reminder.time_2);
+            time_node = time_node.Date.AddMinutes(_reminder.time_2);
             time += string.Format("{0:HH:mm}", time_node) + " ";
         }
         if (_reminder.dose_per_day >= 3)
         {
-            time_node = time_node.Date.AddMinutes((double)_reminder.time_3);
+            time_node = time_node.Date.AddMinutes(_reminder.time_3);
             time += string.Format("{0:HH:mm}", time_node) + " ";
         }
 
@@ -946,8 +944,6 @@ public class ServerConnector : MonoBehaviour
         string relUrl = url + "/drug-reviews/user-id/" + Saves.userId + "/drug-id/" + drugId;
         WebLoader.instanse.sendRequestGet(relUrl, delegate (long responceCode, string responceData) {
 
-            List<ReviewData> reviews = new List<ReviewData>();
-
             try
             {
                 Dictionary<string, object> responceDict = (Dictionary<string, object>)Json.Deserialize(responceData);
@@ -1085,16 +1081,16 @@ public class ServerConnector : MonoBehaviour
 
         WebLoader.SendDataToServer("getOfficialDescription", "belbetra.php", data, delegate (string responce) {
 
-            Dictionary<string, object> productData1 = null;
+            Dictionary<string, object> descriptionData = null;
 
             try {
-                productData1 = Json.Deserialize(responce) as Dictionary<string, object>;
+                descriptionData = Json.Deserialize(responce) as Dictionary<string, object>;
             } catch {
 
             }
 
-            if(productData1 != null && productData1.ContainsKey("OfficialDescription")) {
-                requestResultDel(productData1["OfficialDescription"].ToString());
+            if(descriptionData != null && descriptionData.ContainsKey("OfficialDescription")) {
+                requestResultDel(descriptionData["OfficialDescription"].ToString());
             } else {
                 requestResultDel(string.Empty);
             }
