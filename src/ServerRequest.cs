@@ -25,13 +25,13 @@ public class ServerRequest
 
     public static ServerRequest FromDict(Dictionary<string, object> data)
     {
-        ServerRequest resT = new ServerRequest();
+        ServerRequest request = new ServerRequest();
 
-        resT.data = (Dictionary<string, object>)data["data"];
-        resT.url = data["url"].ToString();
-        resT.method = (RequestMethod)System.Convert.ToInt32(data["method"]);
+        request.data = (Dictionary<string, object>)data["data"];
+        request.url = data["url"].ToString();
+        request.method = (RequestMethod)System.Convert.ToInt32(data["method"]);
 
-        return resT;
+        return request;
     }
 
     public Dictionary<string, object> ToDict()

@@ -192,11 +192,11 @@ public class WebLoader : MonoBehaviour
     {
         string rnd = Utils.getRandomStr(10);
         data.Add("rndStr", rnd);
-        string otpuStr = MiniJSON.Json.Serialize(data);
+        string jsonStr = MiniJSON.Json.Serialize(data);
 
         string keyiv = Utils.GenerateKeyIV();
 
-        string encData = Convert.ToBase64String(Encoding.UTF8.GetBytes(otpuStr));
+        string encData = Convert.ToBase64String(Encoding.UTF8.GetBytes(jsonStr));
 
         string strOutput = Utils.EncryptString(encData, Convert.ToBase64String(Encoding.UTF8.GetBytes(cryptKey)), keyiv);
 
