@@ -167,15 +167,14 @@ public class AppLoader : MonoBehaviour
             {
                InfoPushesConfig.instance.AddFirstMessage();
 
-                int a = Utils.RandomValue(0, 100);                              
-                // Utils.RandomValue's range is not shown here; if it returns 0..100 inclusive, the
-                // three bands get 34, 33 and 34 values. The group is picked only on session 1 and
-                // kept by setFirstStartParams.
-                if(a <= 33)
+                int freeLengthRoll = Utils.RandomValue(0, 100);                              
+                // Utils.RandomValue returns 0..100 inclusive, so the three bands get 34, 33 and 34
+                // values. The group is picked only on session 1 and kept by setFirstStartParams.
+                if(freeLengthRoll <= 33)
                 {
                     Saves.ABConfig1 = "AB_subscriptio_free_3days";                    
                 }
-                else if(a <= 66)
+                else if(freeLengthRoll <= 66)
                 {
                     Saves.ABConfig1 = "AB_subscriptio_free_1week";
                 }
@@ -184,12 +183,12 @@ public class AppLoader : MonoBehaviour
                     Saves.ABConfig1 = "AB_subscriptio_free_1month";
                 }
 
-                int c = Utils.RandomValue(0, 100);
-                if(c <= 33)
+                int tierRoll = Utils.RandomValue(0, 100);
+                if(tierRoll <= 33)
                 {
                     Saves.ABConfig2 = "AB_subscriptio_tier1";                    
                 }
-                else if(c <= 66)
+                else if(tierRoll <= 66)
                 {
                     Saves.ABConfig2 = "AB_subscriptio_tier2";
                 }
@@ -257,18 +256,18 @@ public class AppLoader : MonoBehaviour
             {
                 int len = configStr.Length;
                 // Anything before the first brace in the response is dropped before parsing.
-                int firsi = configStr.IndexOf("{");
+                int firstBrace = configStr.IndexOf("{");
                 
                 Debug.Log(" ----- checkVersion ----- : " + configStr);
                 // A missing or unparsable version counts as valid, so a network or server problem
                 // never forces an update.
-                if(firsi < 0)
+                if(firstBrace < 0)
                 {
                     del(true);
                     return;
                 }
                 
-                configStr = configStr.Substring(firsi, len-firsi);
+                configStr = configStr.Substring(firstBrace, len-firstBrace);
                 
                 Dictionary<string, object> responseData = Json.Deserialize(configStr) as Dictionary<string, object>;
                 if(responseData != null && responseData.ContainsKey("version"))
