@@ -125,8 +125,8 @@ public class Analitycs : MonoBehaviour {
         if(ap != null)
         {
             // Gender 1 is reported as male, and any other value as female.
-            if(analiticsName.Length>0)instanse.googleAnalytics.LogEvent(name,analiticsName,ap.gender == 1 ? "Мale" : "Female",(long)ap.age);
-            else instanse.googleAnalytics.LogEvent(name,name,ap.gender == 1 ? "Мale" : "Female",(long)ap.age);
+            if(analiticsName.Length>0)instanse.googleAnalytics.LogEvent(name,analiticsName,ap.gender == 1 ? "Мale" : "Female",ap.age);
+            else instanse.googleAnalytics.LogEvent(name,name,ap.gender == 1 ? "Мale" : "Female",ap.age);
         }
         else instanse.googleAnalytics.LogEvent(name,analiticsName,string.Empty,0);
 
@@ -158,8 +158,8 @@ public class Analitycs : MonoBehaviour {
 
         if(ap != null)
         {
-            if(secondParam.Length>0)instanse.googleAnalytics.LogEvent(name,secondParam,ap.gender == 1 ? "Мale" : "Female",(long)ap.age);
-            else instanse.googleAnalytics.LogEvent(name,name,ap.gender == 1 ? "Мale" : "Female",(long)ap.age);
+            if(secondParam.Length>0)instanse.googleAnalytics.LogEvent(name,secondParam,ap.gender == 1 ? "Мale" : "Female",ap.age);
+            else instanse.googleAnalytics.LogEvent(name,name,ap.gender == 1 ? "Мale" : "Female",ap.age);
         }
         else instanse.googleAnalytics.LogEvent(name,secondParam,string.Empty,0);
 
@@ -192,7 +192,7 @@ public class Analitycs : MonoBehaviour {
             bool isInt = (kvp.Value is int);
             
             if(isInt)
-                parList[ii] = new Firebase.Analytics.Parameter(kvp.Key, (long)Convert.ToInt32(kvp.Value));
+                parList[ii] = new Firebase.Analytics.Parameter(kvp.Key, Convert.ToInt32(kvp.Value));
             else
                 parList[ii] = new Firebase.Analytics.Parameter(kvp.Key, kvp.Value.ToString());
 

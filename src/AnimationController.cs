@@ -71,8 +71,8 @@ public class AnimatedObject
 
     public void setPosAnimationParam(Vector2 _startPos ,Vector2 _endPos)
     {
-        startVector = (Vector2)_startPos;
-        endVector = (Vector2)_endPos;
+        startVector = _startPos;
+        endVector = _endPos;
         // The start value is applied at once so the object does not show its old state during
         // timeOut.
         this.rt.anchoredPosition = _startPos;
