@@ -38,7 +38,7 @@ public class MailBox : Window {
 			return lho.viewed.CompareTo(rho.viewed);
 		});
 
-		int i = 10;
+		int posY = 10;
 		foreach ( MessageInfo message in messageInfos )
 		{
 			GameObject go = PrefabWorkController.Instantiate("Prefabs/elements/MailBoxCell");
@@ -58,9 +58,9 @@ public class MailBox : Window {
 				fill();
 			});
 			go.transform.SetParent(scroll.gameObject.transform, false);
-			cell.rt.anchoredPosition = new Vector2(0, -i);
-			i += (int)cell.rt.sizeDelta.y + 10;
+			cell.rt.anchoredPosition = new Vector2(0, -posY);
+			posY += (int)cell.rt.sizeDelta.y + 10;
 		}
-		scroll.sizeDelta = new Vector2( scroll.sizeDelta.x, i + 100 );
+		scroll.sizeDelta = new Vector2( scroll.sizeDelta.x, posY + 100 );
 	}
 }

@@ -23,8 +23,8 @@ public class MailPushPopup : Popup
     {
         // The cache key is "mail_" plus server_id, but a downloaded image is written under the
         // local id; a null sprite means nothing usable is cached yet.
-        Sprite spite = WinManager.getSpriteFromPath("mail_" + mi.server_id,mi.imgPath);
-        if (spite == null)
+        Sprite sprite = WinManager.getSpriteFromPath("mail_" + mi.server_id,mi.imgPath);
+        if (sprite == null)
         {
             Loader.Push ();
             // On a failed download (null bytes) the loader is released and no popup is shown at
@@ -45,20 +45,20 @@ public class MailPushPopup : Popup
             return;
         }
         MailPushPopup mailPushPopup = WinManager.instance.PushWin("Prefabs/popup/MailPushPopup").GetComponent<MailPushPopup>();
-        mailPushPopup.setData(mi,spite);
+        mailPushPopup.setData(mi,sprite);
     }
 
-	void setData(MessageInfo _mi,Sprite spite)
+	void setData(MessageInfo _mi,Sprite sprite)
     {
         mi = _mi;
         ServerConnector.mailOpened (mi.server_id, (bool b) => {});
         
         titleLabel.text = mi.text;
         textLabel.text = mi.full_text;
-        img.sprite = spite;
+        img.sprite = sprite;
         // Keeps the image's aspect ratio at the current width, e.g. a 400x200 sprite in a 300-wide
         // rect gets height 150.
-        img.rectTransform.sizeDelta = new Vector2 (img.rectTransform.sizeDelta.x,spite.rect.height * img.rectTransform.rect.width / spite.rect.width);
+        img.rectTransform.sizeDelta = new Vector2 (img.rectTransform.sizeDelta.x,sprite.rect.height * img.rectTransform.rect.width / sprite.rect.width);
         btnLabel.text = mi.button_text;
 	}
 

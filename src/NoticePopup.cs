@@ -12,11 +12,11 @@ public class NoticePopup : Popup
 		return WinManager.instance.PushWin("Prefabs/popup/NoticePopup").GetComponent<NoticePopup>();
 	}
 
-	public NoticePopup setContent(string titleStr,string testStr,string imgName,bool _isAutoHide = false)
+	public NoticePopup setContent(string titleStr,string textStr,string imgName,bool _isAutoHide = false)
 	{
 		isAutoHide = _isAutoHide;
 		titleLabel.text = titleStr;
-		textLabel.text = testStr;
+		textLabel.text = textStr;
 		img.sprite = WinManager.instance.getSprite (imgName,"nullImg");
 		// Scales the image to a fixed height of 60 and keeps its aspect ratio, e.g. a 120x40
 		// sprite becomes 180x60.

@@ -11,7 +11,7 @@ public class Popup : Window
     public Button backBtn;
 
     protected float desapearTime = 2;
-    float T = 0;
+    float autoHideTimer = 0;
     protected bool isAutoHide = true;
 
     public Popup()
@@ -37,10 +37,10 @@ public class Popup : Window
         {
             // Counts time only while the window is in its work state, then closes once after
             // desapearTime seconds; subclasses turn this off by clearing isAutoHide.
-            if (T < desapearTime && windowFSM.GetState() == eWinState.WinStateWork)
+            if (autoHideTimer < desapearTime && windowFSM.GetState() == eWinState.WinStateWork)
             {
-                T += Time.deltaTime;
-                if (T >= desapearTime)
+                autoHideTimer += Time.deltaTime;
+                if (autoHideTimer >= desapearTime)
                     backClicked();
             } 
         }
