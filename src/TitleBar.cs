@@ -326,10 +326,9 @@ public class TitleBar : MonoBehaviour {
 			return;
 		SearchListCell searchCell = createCell ();
 
-		ItemInfo __itemInfo = _itemInfo;
 		searchCell.setDelegate (() => {
 			if(callback != null) {
-				callback(__itemInfo);
+				callback(_itemInfo);
 			}
 		});
 
@@ -341,10 +340,9 @@ public class TitleBar : MonoBehaviour {
 			return;
 		SearchListCell searchCell = createCell ();
 
-		SearchData __itemInfo = _itemInfo;
 		searchCell.setDelegate (() => {
 			if(callback != null) {
-				callback(__itemInfo);
+				callback(_itemInfo);
 			}
 		});
 
