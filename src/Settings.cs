@@ -35,8 +35,8 @@ public class Settings : Window {
         doYouWantRateUsLabel.text = Localization.localize("str_do_you_want_rate_us");
         pushNotifLabel.text = Localization.localize("str_push_notification");
 
-        // The delegate is set before isActive is assigned; whether that assignment fires the
-        // delegate depends on CheckBox.
+        // The delegate is set before isActive is assigned; that assignment does not fire the
+        // delegate, which only a click does.
         pushCheckBox.setChangeStateDel(new CheckBoxEventDelegate(pushBtnClicked));
         pushCheckBox.isActive = Saves.pushActive;
 
