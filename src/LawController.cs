@@ -14,36 +14,36 @@ public class LawController {
         if (!isImportantDrug || rcc == null) {
             return 0.0f;
         }
-        float p1 = 0.0f;
-        float p2 = 0.0f;
+        float coef = 0.0f;
+        float optCoef = 0.0f;
 
         if (baseCost <= 50.0f) {
             if (isPsychoactive) {
-                p1 = rcc.PsychoactiveCoef1;
-                p2 = rcc.PsychoactiveOptCoef1;
+                coef = rcc.PsychoactiveCoef1;
+                optCoef = rcc.PsychoactiveOptCoef1;
             } else {
-                p1 = rcc.NormCoef1;
-                p2 = rcc.NormOptCoef1;
+                coef = rcc.NormCoef1;
+                optCoef = rcc.NormOptCoef1;
             }
         } else if (baseCost <= 500.0f) {
             if (isPsychoactive) {
-                p1 = rcc.PsychoactiveCoef2;
-                p2 = rcc.PsychoactiveOptCoef2;
+                coef = rcc.PsychoactiveCoef2;
+                optCoef = rcc.PsychoactiveOptCoef2;
             } else {
-                p1 = rcc.NormCoef2;
-                p2 = rcc.NormOptCoef2;
+                coef = rcc.NormCoef2;
+                optCoef = rcc.NormOptCoef2;
             }
         } else {
             if (isPsychoactive) {
-                p1 = rcc.PsychoactiveCoef3;
-                p2 = rcc.PsychoactiveOptCoef3;
+                coef = rcc.PsychoactiveCoef3;
+                optCoef = rcc.PsychoactiveOptCoef3;
             } else {
-                p1 = rcc.NormCoef3;
-                p2 = rcc.NormOptCoef3;
+                coef = rcc.NormCoef3;
+                optCoef = rcc.NormOptCoef3;
             }
         }
             
-        return p1 + p2;
+        return coef + optCoef;
     }
 
     public static float ComputeRealCost (bool isImportantDrug, bool isPsychoactive, float baseCost,
