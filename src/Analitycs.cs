@@ -184,7 +184,7 @@ public class Analitycs : MonoBehaviour {
         //Для Firebase
         Firebase.Analytics.Parameter[] parList = new Firebase.Analytics.Parameter[param.Count];
 
-        int ii=0;
+        int index=0;
         // Int values go to Firebase as long and all others as strings. The array is filled in
         // dictionary order, one slot per entry.
         foreach ( KeyValuePair<string,object> kvp in param)
@@ -192,11 +192,11 @@ public class Analitycs : MonoBehaviour {
             bool isInt = (kvp.Value is int);
             
             if(isInt)
-                parList[ii] = new Firebase.Analytics.Parameter(kvp.Key, Convert.ToInt32(kvp.Value));
+                parList[index] = new Firebase.Analytics.Parameter(kvp.Key, Convert.ToInt32(kvp.Value));
             else
-                parList[ii] = new Firebase.Analytics.Parameter(kvp.Key, kvp.Value.ToString());
+                parList[index] = new Firebase.Analytics.Parameter(kvp.Key, kvp.Value.ToString());
 
-            ii++;
+            index++;
         }
         if(isFirbaseInitialized)
             Firebase.Analytics.FirebaseAnalytics.LogEvent(name, parList);

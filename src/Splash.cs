@@ -28,10 +28,10 @@ public class Splash : MonoBehaviour {
             animProgress += Time.deltaTime;
             // Lerp clamps its factor, so animProgress running past 0.4 seconds just holds the
             // target.
-            float _progress = Mathf.Lerp(startProgress, targetProgres, animProgress / 0.4f);
+            float progress = Mathf.Lerp(startProgress, targetProgres, animProgress / 0.4f);
 
-            currentProgress = _progress;
-            loaderProgress.sizeDelta = new Vector2(loaderBack.rect.width * _progress, 0f);
+            currentProgress = progress;
+            loaderProgress.sizeDelta = new Vector2(loaderBack.rect.width * progress, 0f);
         }
     }
 
