@@ -269,12 +269,12 @@ public class Saves
             {
                 return false;
             } 
-            string lastShow = GetValueOrDefaultObj<string>("RaitmeBadgeHideTime", string.Empty);
-            if (lastShow.Length > 0)
+            string hideTimeStr = GetValueOrDefaultObj<string>("RaitmeBadgeHideTime", string.Empty);
+            if (hideTimeStr.Length > 0)
             {
                 // The format and culture must match the setter below. Both use UTC with
                 // InvariantCulture, so a phone's locale cannot break the parse.
-                DateTime hideTime = DateTime.ParseExact(lastShow, "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                DateTime hideTime = DateTime.ParseExact(hideTimeStr, "d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                 return (DateTime.UtcNow - hideTime).TotalHours >= 24;
             }
             return true;
@@ -332,10 +332,10 @@ public class Saves
     {
         get
         {
-            string lastShow = GetValueOrDefaultObj<string>("firstStartTime", string.Empty);
-            if (lastShow.Length > 0)
+            string firstStartStr = GetValueOrDefaultObj<string>("firstStartTime", string.Empty);
+            if (firstStartStr.Length > 0)
             {
-                return DateTime.ParseExact(lastShow,"d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
+                return DateTime.ParseExact(firstStartStr,"d/M/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
             }
             AddOrUpdateValueObj<string>("firstStartTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", DateTime.UtcNow));
             return DateTime.UtcNow;
@@ -344,8 +344,8 @@ public class Saves
 
     public static void setFirstStartParams()
     {
-        string lastShow = GetValueOrDefaultObj<string>("firstStartTime", string.Empty);
-        if (lastShow.Length == 0)
+        string firstStartStr = GetValueOrDefaultObj<string>("firstStartTime", string.Empty);
+        if (firstStartStr.Length == 0)
         {
             // The first start time is set 10 minutes earlier, so that dayOfUse and any time-based
             // checks made right after first launch already see elapsed time. An existing value is
@@ -820,20 +820,20 @@ public class Saves
      /// </summary>
      public static List<MessageInfo> getMessagesJSON()
      {
-         List<object> remsobj =  GetValueOrDefaultObj<List<object>>("messages", null);
+         List<object> messagesObj =  GetValueOrDefaultObj<List<object>>("messages", null);
 
-         if (remsobj == null)
+         if (messagesObj == null)
          {
-             remsobj = Json.Deserialize(PlayerPrefs.GetString("messages","[]")) as List<object>;
+             messagesObj = Json.Deserialize(PlayerPrefs.GetString("messages","[]")) as List<object>;
          }
 
-         List<MessageInfo> rems = new List<MessageInfo>();
+         List<MessageInfo> messages = new List<MessageInfo>();
 
-         foreach (Dictionary<string, object> di in  remsobj)
+         foreach (Dictionary<string, object> di in  messagesObj)
          {
-             rems.Add(MessageInfo.FromDict(di));
+             messages.Add(MessageInfo.FromDict(di));
          }
-         return rems;
+         return messages;
      }
      
      public static List<MessageInfo> getMessages()
