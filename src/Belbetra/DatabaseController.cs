@@ -239,14 +239,14 @@ namespace Belbetra
 			List<Symptomatic> symptomatics = getSymptomaticsForSymptoms (baseSymptIds, symptIds);
 
 			int symptId = getSymptomIdForName (sympt);
-			foreach (Symptomatic sim in symptomatics) {
+			foreach (Symptomatic symptomatic in symptomatics) {
 
 				List<StopSymptomLink> stopSymptoms = conn.Query<StopSymptomLink> (
 					                                     "SELECT * FROM StopSymptomLinks WHERE SymptomaticId=?", 
-					                                     sim.SymptomaticId);
+					                                     symptomatic.SymptomaticId);
 
-				foreach (StopSymptomLink sssl in stopSymptoms) {
-					if (symptId == sssl.SymptomeId) {
+				foreach (StopSymptomLink stopSymptom in stopSymptoms) {
+					if (symptId == stopSymptom.SymptomeId) {
 						return true;
 					}
 				}
@@ -292,18 +292,18 @@ namespace Belbetra
 			if (symptomatics.Count == 0)
 				return new List<Symptom> ();
 
-			string str2 = "SELECT * FROM Symptoms WHERE ";
+			string symptomsQuery = "SELECT * FROM Symptoms WHERE ";
 
 			// The OR chain has one term per symptomatic. A base id repeated across symptomatics
 			// still returns a single Symptoms row.
 			for (int i = 0; i < symptomatics.Count; i++) {
 				if (i != 0) {
-					str2 += " OR ";
+					symptomsQuery += " OR ";
 				}
-				str2 += string.Format (" SymptomeId = {0} ", symptomatics [i].BaseSymptomeId);
+				symptomsQuery += string.Format (" SymptomeId = {0} ", symptomatics [i].BaseSymptomeId);
 			}
 
-			List<Symptom> res = conn.Query<Symptom> (str2);
+			List<Symptom> res = conn.Query<Symptom> (symptomsQuery);
 
 			return res;
 		}
@@ -991,9 +991,9 @@ namespace Belbetra
 
 		        var res = _dbcm.ExecuteDeferredQuery<ManufacturerLink>();
 
-				foreach (ManufacturerLink dsd in res)
+				foreach (ManufacturerLink ml in res)
 				{
-					yield return dsd;
+					yield return ml;
 				}
 			}
 		}
