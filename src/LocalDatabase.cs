@@ -32,8 +32,7 @@ public class LocalDatabaseController {
 
     private string DatabasePath {
         get {
-            string resultDviceDb = Application.persistentDataPath + "/localDB.db3";
-            return resultDviceDb;
+            return Application.persistentDataPath + "/localDB.db3";
         }
     }
 

@@ -157,7 +157,7 @@ public class Notifications {
 
         initialized = true;
         // The return value is not used.
-        bool initComplited = manager.Initialize(true);
+        manager.Initialize(true);
 
     }
 

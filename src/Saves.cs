@@ -1365,9 +1365,7 @@ public class Saves
         get {
             var DatabaseName = "Save.db3";
 
-             string dbPath  = Application.persistentDataPath + "/" + DatabaseName;
-            
-            return dbPath;
+            return Application.persistentDataPath + "/" + DatabaseName;
         }
     }
 

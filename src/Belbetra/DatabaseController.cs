@@ -96,9 +96,7 @@ namespace Belbetra
 		//Получить все формы из базы
 		public List<Form> getAllForms()
 		{
-			List<Form> forms = conn.Query<Form>("SELECT * FROM Forms");
-
-			return forms;
+			return conn.Query<Form>("SELECT * FROM Forms");
 		}
 
 		//Получить названия всех регионов из базы
@@ -117,9 +115,7 @@ namespace Belbetra
 		//Получить все популярные категории из базы
 		public List<Category> getPopCategories()
 		{
-			List<Category> categories = conn.Query<Category>("SELECT * FROM Categories WHERE IsPopular>0");
-
-			return categories;
+			return conn.Query<Category>("SELECT * FROM Categories WHERE IsPopular>0");
 		}
 
 		public RegionCostCoef getRegionCCForId(int rccId)
@@ -303,9 +299,7 @@ namespace Belbetra
 				symptomsQuery += string.Format (" SymptomeId = {0} ", symptomatics [i].BaseSymptomeId);
 			}
 
-			List<Symptom> res = conn.Query<Symptom> (symptomsQuery);
-
-			return res;
+			return conn.Query<Symptom> (symptomsQuery);
 		}
 
 		/// <summary>
@@ -399,9 +393,7 @@ namespace Belbetra
 				str += string.Format (" SymptomeId = {0} ", sortedAddSymptomsDict[i].Key);
 			}
 
-			List<Symptom> results = conn.Query<Symptom>(str);
-
-			return results;
+			return conn.Query<Symptom>(str);
 		}
 
 		//получить симптоматики для введенных симптомов
@@ -514,9 +506,7 @@ namespace Belbetra
 
 			strCommand += " ) GROUP BY ml.FormId";
 
-			List<FormUseFrequncy> forms = conn.Query<FormUseFrequncy>(strCommand);
-
-			return forms;
+			return conn.Query<FormUseFrequncy>(strCommand);
 		}
 
         /// <summary>
@@ -1081,9 +1071,7 @@ namespace Belbetra
         public List<ItemInfo> getAllDiscriptionTexts()
         {
             // Only drugs with a non-empty Info text are returned.
-            List<ItemInfo> results = conn.Query<ItemInfo>("SELECT DrugId as ItemId, Name as ItemName, Info FROM Drugs WHERE NOT Info=''");
-
-            return results;
+            return conn.Query<ItemInfo>("SELECT DrugId as ItemId, Name as ItemName, Info FROM Drugs WHERE NOT Info=''");
         }
 
         //полнотекстовый поиск, substr
@@ -1198,10 +1186,8 @@ namespace Belbetra
 
         public List<Category> getCategoriesForAncestor(int ancestor)
         {
-            List<Category> cat = conn.Query<Category>("SELECT * FROM Categories cat JOIN CategoryClosureTable cct ON " +
+            return conn.Query<Category>("SELECT * FROM Categories cat JOIN CategoryClosureTable cct ON " +
                 "(cat.CategoryId = cct.CategoryDescendantId) WHERE CategoryAncestorId=?", ancestor);
-
-            return cat;
         }
 
 		/// <summary>
@@ -1255,9 +1241,7 @@ namespace Belbetra
 				"ON sub.SubstanceId = sl.SubstanceId "+
 				"WHERE sl.DrugId=? ";
 
-			List<Substance> res = conn.Query<Substance> (str, DrugId);
-
-			return res;
+			return conn.Query<Substance> (str, DrugId);
 		}
 
 		/// <summary>
