@@ -548,24 +548,24 @@ namespace Belbetra
 			 WHERE DrugId=" + df.DrugId;
 
 			
-				List<ManufacturerLinkFullData> ll = conn.Query<ManufacturerLinkFullData>(command);
+				List<ManufacturerLinkFullData> manLinks = conn.Query<ManufacturerLinkFullData>(command);
 				
 				// Appends rather than replaces, so the list must start empty; it does for an
 				// object that has just been loaded.
-				foreach (ManufacturerLinkFullData dosLink in ll)
+				foreach (ManufacturerLinkFullData manLink in manLinks)
 				{
-					df.ManufacturerNames.Add(dosLink);	
+					df.ManufacturerNames.Add(manLink);	
 				}
 
 				
-				List<Registration> ll2 = conn.Query<Registration> ("SELECT * FROM Registrations JOIN RegistrationLinks USING (RegistrationId) WHERE DrugId=?",
+				List<Registration> registrations = conn.Query<Registration> ("SELECT * FROM Registrations JOIN RegistrationLinks USING (RegistrationId) WHERE DrugId=?",
 					df.DrugId);
 				
 				// Only the last matching registration is kept; with no RegistrationLinks row
 				// RegistrationName stays as read from the Drugs row.
-				foreach (Registration dosLink in ll2)
+				foreach (Registration registration in registrations)
 				{
-					df.RegistrationName = dosLink.RegistrationName;
+					df.RegistrationName = registration.RegistrationName;
 				}
 			
 			return df;
