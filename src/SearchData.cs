@@ -97,26 +97,26 @@ public class SearchData
     /// Joins the terms with ", " for display.
     /// </summary>
     public string getStringForTexts() {
-        string firstrun = string.Empty;
+        string joined = string.Empty;
         for(int j = 0; j < texts.Count; j++) {
-            firstrun += texts[j];
+            joined += texts[j];
             if(j < texts.Count - 1) {
-                firstrun += ", ";
+                joined += ", ";
             }
         }
-        return firstrun;
+        return joined;
     }
 
     public Dictionary<string, object> ToDict()
     {
         Dictionary<string, object> data = new Dictionary<string, object>();
 
-        List<object> shilist = new List<object>();
+        List<object> textList = new List<object>();
         foreach (var item in texts)
         {
-            shilist.Add(item.ToString());
+            textList.Add(item.ToString());
         }
-        data.Add("texts", shilist);
+        data.Add("texts", textList);
         data.Add("searchTime", string.Format(CultureInfo.InvariantCulture, "{0:d/M/yyyy HH:mm:ss}", searchTime));
         data.Add("type", (int)type);
 		data.Add("category", category);
@@ -127,8 +127,8 @@ public class SearchData
 
     public static SearchData FromDict(Dictionary<string, object> data) {
         SearchData p = new SearchData();
-        List<object> shilist = (List<object>)data["texts"];
-        foreach(object o in shilist) {
+        List<object> textList = (List<object>)data["texts"];
+        foreach(object o in textList) {
             p.texts.Add(o.ToString());
         }
 
