@@ -239,16 +239,16 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
-                            if (inn.Count > 0) {
-                                DrugListWin.showForAnalogs (inn[0].ItemId, inn[0].ItemName, HystorySearchType.AnalogBySubstance, false, -1);
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
+                            if (items.Count > 0) {
+                                DrugListWin.showForAnalogs (items[0].ItemId, items[0].ItemName, HystorySearchType.AnalogBySubstance, false, -1);
                             }
                             break;
                         }
                     case "drug": {
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
-                            if (inn.Count > 0) {
-                                WinManager.instance.PushWin (WinType.WinTypeDrugInfoWin).GetComponent<DrugInfoWin> ().setDrugData (inn[0].ItemId, "info_push");
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
+                            if (items.Count > 0) {
+                                WinManager.instance.PushWin (WinType.WinTypeDrugInfoWin).GetComponent<DrugInfoWin> ().setDrugData (items[0].ItemId, "info_push");
                             }
                         }
                         break;
@@ -258,11 +258,11 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSymptome);
-                            if (inn.Count > 0) {
-                                string symptom_name = inn[0].ItemName;
-                                List<int> symptom_id_list = new List<int>() { inn[0].ItemId };
-                                DrugListWin.showForSymptoms (symptom_name, symptom_id_list, new List<string>() { inn[0].ItemName });
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSymptome);
+                            if (items.Count > 0) {
+                                string symptom_name = items[0].ItemName;
+                                List<int> symptom_id_list = new List<int>() { items[0].ItemId };
+                                DrugListWin.showForSymptoms (symptom_name, symptom_id_list, new List<string>() { items[0].ItemName });
                             }
                         }
                         break;
@@ -275,9 +275,9 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSubstance);
-                            if (inn.Count > 0) {
-                                DrugListWin.showForSubstances (inn[0].ItemId, inn[0].ItemName);
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSubstance);
+                            if (items.Count > 0) {
+                                DrugListWin.showForSubstances (items[0].ItemId, items[0].ItemName);
                             }
                         }
                         break;
@@ -287,9 +287,9 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeCategory);
-                            if (inn.Count > 0) {
-                                DrugListWin.showForCategories(inn[0], inn[0].ItemName);
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeCategory);
+                            if (items.Count > 0) {
+                                DrugListWin.showForCategories(items[0], items[0].ItemName);
                             }
                         }
                         break;
