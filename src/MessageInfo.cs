@@ -25,16 +25,16 @@ public class MessageInfo
         imgPath = string.Empty;
     }
 
-    public MessageInfo(UserExpirienceNotyfication noify)
+    public MessageInfo(UserExpirienceNotyfication notification)
     {
-        button_text = noify.button_text;
+        button_text = notification.button_text;
         // The prefix keeps these ids apart from server messages, whose custom_id is the bare
         // numeric server id.
-        custom_id = "user_exp_push_"+noify.id;
-        full_text = noify.push_text;
-        search_keyword = noify.search_keyword;
-        search_type = noify.search_type;
-        text = noify.push_text;
+        custom_id = "user_exp_push_"+notification.id;
+        full_text = notification.push_text;
+        search_keyword = notification.search_keyword;
+        search_type = notification.search_type;
+        text = notification.push_text;
         viewed = false;
         message_type = UserExpiriensePushType;
         imgPath = string.Empty;

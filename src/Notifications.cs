@@ -249,8 +249,8 @@ public class NotificationScheduler {
 
             List<PushData> pushes = Notifications.instance.getPushDatas();
             // Sorts the live list in place, so later calls to getPushDatas see it in time order.
-            pushes.Sort(delegate(PushData emp1, PushData emp2) {
-                return emp1.second.CompareTo(emp2.second);
+            pushes.Sort(delegate(PushData left, PushData right) {
+                return left.second.CompareTo(right.second);
             });
 
             StreamWriter OutputStream = new StreamWriter(path, false);
