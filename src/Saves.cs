@@ -15,19 +15,19 @@ public class Saves
     static Saves _instance;
     static Profile activeProfile = null;
 
-    public Saves(string str)
+    public Saves(string json)
     {
         // The database file is opened or created under persistentDataPath. The second argument
         // makes the library store DateTime values as ticks.
         conn = new SQLiteConnection(DatabasePath, true);
-        Debug.Log("Saves str = " + str);
-        if (str.Length == 0)
+        Debug.Log("Saves json = " + json);
+        if (json.Length == 0)
         {
             userInfo = new Dictionary<string, object>();
         }
         else
         {
-            userInfo = Json.Deserialize(str) as Dictionary<string, object>;
+            userInfo = Json.Deserialize(json) as Dictionary<string, object>;
         }
         // The moves below read through the static helpers, which must find this instance.
         _instance = this;
