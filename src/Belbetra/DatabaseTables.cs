@@ -335,10 +335,6 @@ namespace Belbetra
 		[SQLite4Unity3d.Indexed]
 		public int BaseSymptomeId { get; set; }
 		
-		/// <summary>
-		/// Unlike most of these classes, this one declares no table name, so the mapper uses its
-		/// default name for the class.
-		/// </summary>
 		public bool byPrescriptionOnly { get; set; }
 	}
 
