@@ -28,8 +28,8 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
     }
 
     public void StartUnit() {
-        List<UserExpirienceNotyfication> upe = Saves.getUserExpNotifys ();
-        foreach (UserExpirienceNotyfication ue in upe) {
+        List<UserExpirienceNotyfication> notifications = Saves.getUserExpNotifys ();
+        foreach (UserExpirienceNotyfication ue in notifications) {
             if ((ue.show_time - Utils.localTime ()).TotalSeconds < 5) {
                 Saves.addOrUpdateMessage (new MessageInfo (ue));
                 Saves.removeUserExpNotifys (ue.id);
@@ -47,9 +47,9 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
     }
     private DateTime getFreeDayForDateFree() {
         if (Saves.instance.conn.ExecuteScalar<int> ("SELECT Count(*) FROM UserExpirienceNotyfications WHERE is_date_free=1") > 0) {
-            List<UserExpirienceNotyfication> upe = Saves.instance.conn.Query<UserExpirienceNotyfication> ("SELECT max(show_time) as show_time FROM UserExpirienceNotyfications WHERE is_date_free=1");
-            if (upe.Count > 0) {
-                return upe [0].show_time.AddDays (1).Date;
+            List<UserExpirienceNotyfication> notifications = Saves.instance.conn.Query<UserExpirienceNotyfication> ("SELECT max(show_time) as show_time FROM UserExpirienceNotyfications WHERE is_date_free=1");
+            if (notifications.Count > 0) {
+                return notifications [0].show_time.AddDays (1).Date;
             }
         }
         return Utils.localTime ().AddDays (1).Date;
@@ -192,8 +192,8 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
     }
 
     public void ScheduleNotifications() {
-        List<UserExpirienceNotyfication> upe = Saves.getUserExpNotifys ();
-        foreach (UserExpirienceNotyfication ue in upe) {
+        List<UserExpirienceNotyfication> notifications = Saves.getUserExpNotifys ();
+        foreach (UserExpirienceNotyfication ue in notifications) {
             if ((ue.show_time - Utils.localTime ()).TotalSeconds > 5) {
                 Notifications.instance.scheduleLocalNotification (
                     ue.push_text, Localization.localize("str_reminder_push_title"), 
