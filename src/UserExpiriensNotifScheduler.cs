@@ -28,8 +28,8 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
     }
 
     public void StartUnit() {
-        List<UserExpirienceNotyfication> upe = Saves.getUserExpNotifys ();
-        foreach (UserExpirienceNotyfication ue in upe) {
+        List<UserExpirienceNotyfication> notifications = Saves.getUserExpNotifys ();
+        foreach (UserExpirienceNotyfication ue in notifications) {
             if ((ue.show_time - Utils.localTime ()).TotalSeconds < 5) {
                 Saves.addOrUpdateMessage (new MessageInfo (ue));
                 Saves.removeUserExpNotifys (ue.id);
@@ -47,9 +47,9 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
     }
     private DateTime getFreeDayForDateFree() {
         if (Saves.instance.conn.ExecuteScalar<int> ("SELECT Count(*) FROM UserExpirienceNotyfications WHERE is_date_free=1") > 0) {
-            List<UserExpirienceNotyfication> upe = Saves.instance.conn.Query<UserExpirienceNotyfication> ("SELECT max(show_time) as show_time FROM UserExpirienceNotyfications WHERE is_date_free=1");
-            if (upe.Count > 0) {
-                return upe [0].show_time.AddDays (1).Date;
+            List<UserExpirienceNotyfication> notifications = Saves.instance.conn.Query<UserExpirienceNotyfication> ("SELECT max(show_time) as show_time FROM UserExpirienceNotyfications WHERE is_date_free=1");
+            if (notifications.Count > 0) {
+                return notifications [0].show_time.AddDays (1).Date;
             }
         }
         return Utils.localTime ().AddDays (1).Date;
@@ -192,8 +192,8 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
     }
 
     public void ScheduleNotifications() {
-        List<UserExpirienceNotyfication> upe = Saves.getUserExpNotifys ();
-        foreach (UserExpirienceNotyfication ue in upe) {
+        List<UserExpirienceNotyfication> notifications = Saves.getUserExpNotifys ();
+        foreach (UserExpirienceNotyfication ue in notifications) {
             if ((ue.show_time - Utils.localTime ()).TotalSeconds > 5) {
                 Notifications.instance.scheduleLocalNotification (
                     ue.push_text, Localization.localize("str_reminder_push_title"), 
@@ -239,16 +239,16 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
-                            if (inn.Count > 0) {
-                                DrugListWin.showForAnalogs (inn[0].ItemId, inn[0].ItemName, HystorySearchType.AnalogBySubstance, false, -1);
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
+                            if (items.Count > 0) {
+                                DrugListWin.showForAnalogs (items[0].ItemId, items[0].ItemName, HystorySearchType.AnalogBySubstance, false, -1);
                             }
                             break;
                         }
                     case "drug": {
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
-                            if (inn.Count > 0) {
-                                WinManager.instance.PushWin (WinType.WinTypeDrugInfoWin).GetComponent<DrugInfoWin> ().setDrugData (inn[0].ItemId, "info_push");
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeDrug);
+                            if (items.Count > 0) {
+                                WinManager.instance.PushWin (WinType.WinTypeDrugInfoWin).GetComponent<DrugInfoWin> ().setDrugData (items[0].ItemId, "info_push");
                             }
                         }
                         break;
@@ -258,11 +258,11 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSymptome);
-                            if (inn.Count > 0) {
-                                string symptom_name = inn[0].ItemName;
-                                List<int> symptom_id_list = new List<int>() { inn[0].ItemId };
-                                DrugListWin.showForSymptoms (symptom_name, symptom_id_list, new List<string>() { inn[0].ItemName });
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSymptome);
+                            if (items.Count > 0) {
+                                string symptom_name = items[0].ItemName;
+                                List<int> symptom_id_list = new List<int>() { items[0].ItemId };
+                                DrugListWin.showForSymptoms (symptom_name, symptom_id_list, new List<string>() { items[0].ItemName });
                             }
                         }
                         break;
@@ -275,9 +275,9 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSubstance);
-                            if (inn.Count > 0) {
-                                DrugListWin.showForSubstances (inn[0].ItemId, inn[0].ItemName);
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeSubstance);
+                            if (items.Count > 0) {
+                                DrugListWin.showForSubstances (items[0].ItemId, items[0].ItemName);
                             }
                         }
                         break;
@@ -287,9 +287,9 @@ public class UserExpiriensNotifScheduler : NotificationsListner {
                                     { "from", "info_push" },
                                     { "search_keyword", mi.search_keyword}                                
                                 });
-                            List<ItemInfo> inn = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeCategory);
-                            if (inn.Count > 0) {
-                                DrugListWin.showForCategories(inn[0], inn[0].ItemName);
+                            List<ItemInfo> items = SpellCheckerOnlyTree.instance.GetVariants(mi.search_keyword, Belbetra.ItemType.ItemTypeCategory);
+                            if (items.Count > 0) {
+                                DrugListWin.showForCategories(items[0], items[0].ItemName);
                             }
                         }
                         break;
