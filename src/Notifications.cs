@@ -156,7 +156,6 @@ public class Notifications {
         }
 
         initialized = true;
-        // The return value is not used.
         manager.Initialize(true);
 
     }
